@@ -1,0 +1,389 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using System.Data;
+using Oracle.ManagedDataAccess.Client;
+using System.Runtime.InteropServices;
+
+namespace Veldevio
+{
+    public class clientdetail : BLL.BllDisposable
+    {
+        #region "New Feature "
+
+        public DataTable Frontendprefexport(Ldcommon.ldclasslibrary loLdcommon, int tnEntireZone, string tcZonefilter, int tnEntireregion, string tcRegionfilter, int tnEntirebranch, string tcBranchfilter, int tnEntireFamily, string tcFamilyfilter, int tnEntiredealer, string tcDealerfilter, int tnEntireteam, string tcTeamfilter, int tnEntireintroducer, string tcIntrofilter, int tnEntireRelationship, string tcRelationfilter, int tnEntiresubfamily, string tcSubfamilyfilter, int tnSoftwareprovider, string tcComFirmnumber, string tcPeriodicityfilter, string tcFilepath, string tcVersioncontrol, int tnTemplateselection, out DataTable tblFrontfileexport)
+        {
+
+            //Declation for Variables/objects
+            tblFrontfileexport = null;
+			string cSQL = string.Empty;
+			
+            StreamWriter lofile = null;
+            DataTable gcdset, curDatatable;
+            string cWHERESUBFAMILY, cWHEREFAMILY, cWHEREBRANCH, cWHEREZONE, cWHEREREGION, cWHEREDEALER, cWHERETEAM, cWHEREINTRODUCER, cWHERERELATIONSHIP, cWHEREPERIODICITY, cLwhere, cWherehierarchy;
+            string cMainbranch;
+            string tcFilename;
+            DataRow dr;
+            string fname;
+
+            try
+            {
+
+                //To check the Connection
+                if (loLdcommon.gcConn.State != ConnectionState.Open)
+                {
+                    loLdcommon.gcErrormessage = "Open Connection First";
+                    return null;
+                }
+
+                // On a 64-bit OS the process must also be 64-bit, otherwise the export stops
+                // before doing any work.
+                if (System.Environment.Is64BitOperatingSystem)
+                {
+                    if (System.Environment.Is64BitProcess == false)
+                    {
+                        loLdcommon.gcErrormessage = "Application not in 64 bit mode";
+                        if (loLdcommon.gcConn.State == ConnectionState.Open)
+                            loLdcommon.gcConn.Close();
+                        return null;
+                    }
+                }
+
+                //Initalization of Variables/objects
+                gcdset = new DataTable();
+                curDatatable = new DataTable();
+                cWHERESUBFAMILY = string.Empty;
+                cWHEREFAMILY = string.Empty;
+                cWHEREBRANCH = string.Empty;
+                cWHEREZONE = string.Empty;
+                cWHEREDEALER = string.Empty;
+                cWHERETEAM = string.Empty;
+                cWHEREINTRODUCER = string.Empty;
+                cWHERERELATIONSHIP = string.Empty;
+                cWHEREPERIODICITY = string.Empty;
+                cWHEREREGION = string.Empty;
+                cWherehierarchy = string.Empty;
+                tcFilename = string.Empty;
+
+                //25-Oct-2021 N032 - Check Directory exists or not to place the input file
+                if (tcFilepath.Trim() == "")
+                    tcFilename = System.IO.Path.GetTempPath();
+                else
+                    tcFilename = tcFilepath.Trim();
+
+                //25-Oct-2021 N032 - Directory Creation 
+                if (!System.IO.Directory.Exists(tcFilename))
+                {
+                    if (loLdcommon.Createdirectory(tcFilename) == false)
+                        return null;
+                }
+
+                //Family
+                if (tnEntireFamily == 0)
+                    cWHEREFAMILY = " AND familycode IN (" + Sqlquote(tcFamilyfilter).Replace(";", "','") + ") ";
+
+                //Dealer
+                if (tnEntiredealer == 0)
+                    cWHEREDEALER = " AND dealercode IN (" + Sqlquote(tcDealerfilter).Replace(";", "','") + ") ";
+
+                //TeamLeader
+                if (tnEntireteam == 0)
+                    cWHERETEAM = " AND teamleadercode IN (" + Sqlquote(tcTeamfilter).Replace(";", "','") + ") ";
+
+                //Introducer
+                if (tnEntireintroducer == 0)
+                    cWHEREINTRODUCER = " AND introducercode IN (" + Sqlquote(tcIntrofilter).Replace(";", "','") + ") ";
+
+                //Relationship
+                if (tnEntireRelationship == 0)
+                    cWHERERELATIONSHIP = " AND relationshipcode IN (" + Sqlquote(tcRelationfilter).Replace(";", "','") + ") ";
+
+                if (tnEntiresubfamily == 0)
+                    cWHERESUBFAMILY = " AND csubfamilycode IN (" + Sqlquote(tcSubfamilyfilter).Replace(";", "','") + ") ";
+
+                //24-AUG-2022 24-AUG-2022 for similar like function
+                if (!string.IsNullOrEmpty(tcPeriodicityfilter))
+                {
+                    // Unlike the other filters, the periodicity filter is applied whenever the
+                    // string is non-empty, not through an "entire" flag.
+                    cWHEREPERIODICITY = " AND PERIODICITYCODE  IN (" + Sqlquote(tcPeriodicityfilter).Replace(";", "','") + ")) ";
+                }
+
+                //Zone
+                if (tnEntireZone == 0)
+                {
+                    // Hierarchy filter                    
+                    cWherehierarchy += " AND companycode IN (";
+                    cWherehierarchy += " SELECT DISTINCT ZONECOLL FROM SACCDEF WHERE";
+                    cWherehierarchy += " MY_BRANCH IN (";
+                    cWherehierarchy += " SELECT BRANCH_CODE FROM SYS_PARENT_BRANCH_MASTER WHERE";
+
+                    // Zone Level
+                    cWHEREZONE = " AND zonecode IN (" + Sqlquote(tcZonefilter).Replace(";", "','") + ") ";
+                }
+
+                // Region level
+                if (tnEntireregion == 0)
+                {
+                    // The region filter is placed differently depending on whether the zone filter
+                    // already opened the hierarchy subquery.
+                    if(tnEntireZone==0)
+                        cWHEREREGION = " AND regioncode IN (" + Sqlquote(tcRegionfilter).Replace(";", "','") + ") ";
+                    else
+                    {
+                        cWherehierarchy += " AND companycode IN (";
+                        cWherehierarchy += " SELECT DISTINCT ZONECOLL FROM SACCDEF WHERE";
+                        cWHEREREGION = " AND regioncode IN (" + Sqlquote(tcRegionfilter).Replace(";", "','") + ") ";
+                    }
+                }
+
+
+                //Branch
+                if (tnEntirebranch == 0)
+                    cWHEREBRANCH = cWHEREBRANCH + " AND branchcode IN (" + Sqlquote(tcBranchfilter).Replace(";", "','") + ") ";
+
+                //16-May-2022 Filter the export based on role
+                cLwhere = string.Empty;
+                // Role filter: branch ids starting with "H", other than H001, are limited either
+                // to their sub-branch list (gnSubho = 1) or to their own branch code. H001 and ids
+                // without the "H" prefix get no role restriction. Substring(0, 1) throws on an
+                // empty gcBranchid.
+                if (loLdcommon.gcBranchid.Substring(0, 1) == "H")
+                {
+                    if (loLdcommon.gcBranchid != "H001")
+                    {
+                        if (loLdcommon.gnSubho == 1)
+                        {
+                            // The list opens with an empty literal '' so that each sub-branch can
+                            // be appended with a leading comma. The list is cut off at the first
+                            // blank entry after the current one.
+                            cLwhere = " AND (''";
+                            for (int loidx = 0; loidx <= loLdcommon.gaSubbranchho.Length - 1; loidx++)
+                            {
+                                cLwhere += ",'" + Sqlquote(loLdcommon.gaSubbranchho[loidx]) + "'";
+                                if (loidx + 1 <= loLdcommon.gaSubbranchho.Length - 1)
+                                {
+                                    if (loLdcommon.gaSubbranchho[loidx + 1].Trim() != string.Empty)
+                                        cLwhere += "|";
+                                    else
+                                    {
+                                        cLwhere += ")";
+                                        break;
+                                    }
+                                }
+                            }
+                            //11-Jul-2022
+                            //If role filter set then it search the subbranch list from branch interior link master 
+                            if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
+                            {
+                                // Only the first role flag that is set, in the order checked
+                                // below, picks the prefix added to every sub-branch code.
+                                int Int32 = 0;
+                                cLwhere += " AND $HOBR=''";
+                                for (Int32 = 0; Int32 <= loLdcommon.gaSubbranchcode.Length - 1; Int32++)
+                                {
+                                    if (loLdcommon.gnFamilyfilter == 1)
+                                    {
+                                        cLwhere += ",'$BROJCOL" + Sqlquote(loLdcommon.gaSubbranchcode[Int32]) + "'";
+                                    }
+                                    else if (loLdcommon.gnSubFamilyfilter == 1)
+                                    {
+                                        cLwhere += ",'$BRGFAMILY" + Sqlquote(loLdcommon.gaSubbranchcode[Int32]) + "'";
+                                    }
+                                    else if (loLdcommon.gnDealerfilter == 1)
+                                    {
+                                        cLwhere += ",'$BRDEFFAMILY" + Sqlquote(loLdcommon.gaSubbranchcode[Int32]) + "'";
+                                    }
+                                    else if (loLdcommon.gnCurDealerfilter == 1)
+                                    {
+                                        cLwhere += ",'$BRCOMFAMILY" + Sqlquote(loLdcommon.gaSubbranchcode[Int32]) + "'";
+                                    }
+                                    else if (loLdcommon.gnTeamleaderfilter == 1)
+                                    {
+                                        cLwhere += ",'$BRZOCFAMILY" + Sqlquote(loLdcommon.gaSubbranchcode[Int32]) + "'";
+                                    }
+                                    else if (loLdcommon.gnIntroducerfilter == 1)
+                                    {
+                                        cLwhere += ",'$TOWNCODE" + Sqlquote(loLdcommon.gaSubbranchcode[Int32]) + "'";
+                                    }
+                                    else
+                                    {
+                                        cLwhere = cLwhere + ",'" + Sqlquote(loLdcommon.gaSubbranchcode[Int32]) + "'";
+                                    }
+
+                                    if (Int32 + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
+                                    {
+                                        if (loLdcommon.gaSubbranchcode[Int32 + 1].Trim() != string.Empty)
+                                        {
+                                            cLwhere += "|";
+                                        }
+                                        else
+                                        {
+                                            cLwhere += ")";
+                                            break;
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                        else
+                        {
+                            cLwhere = " AND branchcode IN( '" + Sqlquote(loLdcommon.gcBranchcode) + "'";
+                        }
+                    }
+                }
+
+                //Query Based On ORACLE
+                cSQL = "";
+                cSQL += "select siorqs(JOINCOLL) Companyname,OFFICECODE,BRANCHCODE,BRANCHNAME,SORACODE,PeriodicityCode,";
+                cSQL += "NRCCODE,NRCNAME,ZONECODE,ZONECODE||'-'||Zonename Zonename,";
+                cSQL += "REGIONCODE,(Select oname from OXSDEFREGION where Onrccode=@S And Oregion=@P And Regionname not like '***%' And Substr(Oregion,1,1)||'001'=NRCCODE) RegionName,";
+                cSQL += "TANKCODE,TANKNAME,LEVELCODE,LEVELNAME,";
+                cSQL += "PENDCODE,PENDNAME,TEAMLEADERCODE,TEAMLEADERNAME,";
+                cSQL += "TOWNCODE,TOWNNAME,FAMILYCODE,FAMILYNAME,FAMILYMAXLIMIT,";
+                cSQL += "DEALERCODE,DEALERNAME,TEAMINGDATE,OFFICE_NAME,";
+                cSQL += "RELATIONSHIPCODE,RELATIONSHIPNAME,ZRANK,ZIntroDate,ZTeamCode,";
+                cSQL += "ZMonthlyCreditDays,BusinessPartnerid,C101PartnerStatus,COMPLIANCESERVICECODE,NOMINEECOMPLIANCESERVICECODE,";
+                cSQL += "siorqs(JOINCOLL) Companyname,FIRMNUMBER,TELEPH1,TELEPH2,TELEPH3,TELEPH4,TELEFAX,CREATEPROJECTCODE,CSUBFAMILYCODE,CSUBFAMILYNAME,ACTIVITYCODE        ";
+                cSQL += "FROM VIEW_CLIENTDETAIL WHERE ";
+                cSQL = cSQL + " firmnumber =('" + Sqlquote(tcComFirmnumber) + "') " + cLwhere;
+                cSQL = cSQL + cWherehierarchy + cWHEREZONE + cWHEREREGION + cWHEREBRANCH;
+                cSQL = cSQL + cWHEREFAMILY + cWHEREDEALER + cWHERETEAM + cWHEREINTRODUCER + cWHERERELATIONSHIP + cWHERESUBFAMILY;
+                //24-AUG-2022 PeriodicityCode added for similar like function
+                cSQL = cSQL + cWHEREPERIODICITY;
+                cSQL += " ORDER BY BRANCHCODE,FAMILYCODE";
+                      
+                //Fills the returned data to General dataset
+                loLdcommon.moDataadapter = new OracleDataAdapter(cSQL, loLdcommon.gcConn);
+                int setcount = loLdcommon.moDataadapter.Fill(gcdset);
+
+                // On no rows, only gcErrormessage tells the caller why null came back. Both the
+                // error case and the success case leave the message in that same field.
+                if (gcdset.Rows.Count == 0)
+                {
+                    loLdcommon.gcErrormessage = "No rows found";
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
+                        loLdcommon.gcConn.Close();
+                    gcdset?.Dispose();
+                    gcdset = null;
+                    curDatatable?.Dispose();
+                    curDatatable = null;
+                    tblFrontfileexport?.Dispose();
+                    tblFrontfileexport = null;
+                    return null;
+                }
+
+                // curDatatable is filled from SREFPREFFLNM first, so the returned file list holds
+                // those stored names followed by every file this run writes.
+                cSQL = "SELECT FILENAME from SREFPREFFLNM ORDER BY LINENUM";
+                loLdcommon.moDataadapter = new OracleDataAdapter(cSQL, loLdcommon.gcConn);
+                // The connection is closed right after the second fill, because everything after
+                // this point works only on the in-memory tables.
+                int setcounts = loLdcommon.moDataadapter.Fill(curDatatable);
+                loLdcommon.gcErrormessage = "TOTAL ROWS FOUND  :" + gcdset.Rows.Count;
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                    loLdcommon.gcConn.Close();
+
+                //16-Apr-13 T1 gcFilename -new logic 
+                fname = tcFilename + @"\EXP" + Convert.ToString(gcdset.Rows[0]["cMainBranch"]).Trim() + "_" + loLdcommon.gcUserid.Trim() + "_" + DateTime.Now.ToString("ddMMyyhhmmss") + ".txt";
+
+                dr = curDatatable.NewRow();
+                dr["FILENAME"] = fname;
+                curDatatable.Rows.Add(dr);
+
+                cMainbranch = Convert.ToString(gcdset.Rows[0]["cMainBranch"]);
+
+                lofile = new StreamWriter(fname);
+                // Rows come back ordered by BRANCHCODE, and a new file is opened each time
+                // cMainBranch differs from the previous row. If rows of one main branch are not
+                // contiguous, that branch gets more than one file, and a later file with the same
+                // name inside the same second overwrites the earlier one.
+                for (int liRowIndex = 0; liRowIndex <= gcdset.Rows.Count - 1; liRowIndex++)
+                {
+                    //16-Apr-13 T1 gcFilename -new logic 
+                    if (cMainbranch != Convert.ToString(gcdset.Rows[liRowIndex]["cMainBranch"]))
+                    {
+                        if (lofile != null)
+                            lofile.Close();
+                        cMainbranch = Convert.ToString(gcdset.Rows[liRowIndex]["cMainBranch"]);
+
+                        fname = tcFilename + @"\EXP" + Convert.ToString(gcdset.Rows[liRowIndex]["cMainBranch"]).Trim() + "_" + loLdcommon.gcUserid.Trim() + "_" + DateTime.Now.ToString("ddMMyyhhmmss") + ".txt";
+
+                        dr = curDatatable.NewRow();
+                        dr["FILENAME"] = fname;
+                        curDatatable.Rows.Add(dr);
+
+                        lofile = new StreamWriter(fname);
+
+                    }
+                    // Version "004" writes only office, customer and sub-customer codes. Every
+                    // other version writes the full pipe-delimited layout, so the column order
+                    // there is the file format and must not be reordered.
+                    if (tcVersioncontrol.Trim() == "004")
+                        lofile.WriteLine(Convert.ToString(gcdset.Rows[liRowIndex]["OFFICECODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["CCUSTCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["CSUBCUSTCODE"]).Trim() + "|");
+                    else
+                        lofile.WriteLine(Convert.ToString(gcdset.Rows[liRowIndex]["OFFICECODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["CCUSTCODE"]).Trim() + "|" + Convert.ToString(Convert.ToInt32(gcdset.Rows[liRowIndex]["CFAMILYCODE"])).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["NRCCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["ZONECODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["REGIONCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TANKCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["LEVELCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["PENDCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TEAMLEADERCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TOWNCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["FAMILYCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["FAMILYMAXLIMIT"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["DEALERCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TEAMINGDATE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["RELATIONSHIPCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["ZRANK"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["ZINTRODATE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["ZTEAMCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["ZMONTHLYCREDITDAYS"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["BusinessPartnerid"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["C101PartnerStatus"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["COMPLIANCESERVICECODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["NOMINEECOMPLIANCESERVICECODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["CFAMILYNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["DEALERNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["PENDNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TEAMLEADERNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["NRCCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TOWNNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["LEVELNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["ZONENAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["REGIONNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TANKNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["RELATIONSHIPNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["CFAMILYCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["FIRMNUMBER"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TELEPH1"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TELEPH2"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TELEPH3"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TELEPH4"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TELEFAX"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["Zintrocode"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["CREATEPROJECTCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["CSUBFAMILYCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["CSUBFAMILYNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["ACTIVITYCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["PeriodicityCode"]).Trim());
+                }
+
+                if (lofile != null)
+                    lofile.Close();
+                lofile?.Dispose();
+                lofile = null;
+
+                // The file list is handed back as a copy, so the working table can be disposed
+                // here.
+                tblFrontfileexport = curDatatable.Copy();
+                curDatatable?.Dispose();
+                curDatatable = null;
+				cSQL = null;
+
+                return gcdset;
+            }
+            catch (Exception loEx)
+            {
+                Int64 ErrLein = 0;
+                // Reads the number that follows "line" in the stack trace into the error message.
+                // It stays 0 when the trace carries no line information.
+                if (Regex.IsMatch(loEx.StackTrace, "line"))
+                {
+                    if (Regex.Match(loEx.StackTrace, "line").Index > 0)
+                    {
+                        ErrLein = Convert.ToInt32(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf("line", 0) + 6));
+                    }
+                }
+                loLdcommon.gcErrormessage = "Error : " + loEx.Message + Environment.NewLine + "Function : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " and the error Line is : " + ErrLein.ToString();
+                // The SQL text is logged along with the error. cSQL holds whichever query was last
+                // built when the failure happened.
+                loLdcommon.WriteToErrorLog("ERROR", loEx.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, cSQL);
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                    loLdcommon.gcConn.Close();
+                lofile?.Close();
+                lofile?.Dispose();
+                lofile = null;
+                tblFrontfileexport = null;
+                return null;
+            }
+            finally
+            {
+                // Runs on every path, including the early returns, so the adapter and connection
+                // on loLdcommon are always released and cleared.
+                loLdcommon.moDataadapter?.Dispose();
+                loLdcommon.moDataadapter = null;
+                loLdcommon.gcConn.Dispose();
+                loLdcommon.gcConn = null;
+            }
+        }
+
+        /// <summary>
+        /// Doubles each single quote so a value can sit inside a '...' SQL literal; null stays
+        /// null. Callers then turn ";" into "','", so "A;B" becomes A','B and, wrapped in the outer
+        /// quotes, reads 'A','B'.
+        /// </summary>
+        private static string Sqlquote(string tcValue)
+        {
+            return tcValue == null ? null : tcValue.Replace("'", "''");
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,229 @@
+namespace Veldevio
+{
+    using BLL;
+    using Oracle.ManagedDataAccess.Client;
+    using System;
+    using System.Data;
+    using System.IO;
+    using System.Reflection;
+    using System.Text.RegularExpressions;
+
+    public class clientdetail : BllDisposable
+    {
+        /// <summary>
+        /// Exports the firm's margin-trading haircut master and detail as two files, records stats
+        /// for each, and returns the selected rows. It returns null with both out paths null when
+        /// it fails. The connection is always disposed in the finally block, so the caller needs a
+        /// new one before the next call.
+        /// </summary>
+        public DataTable CompanyMtfHaircut(string tcFilepath, Ldcommon.ldclasslibrary loLdcommon, string tcExchangeOperation, out string tcProductfile, string tcVersionnumber, DateTime tdTransactiondate, out string tcSecondProductfile)
+        {
+            StreamWriter writer = null;
+            StreamWriter writer2 = null;
+            string lcMyError = string.Empty;
+            try
+            {
+                // A connection that is not open stops the export before any file is touched.
+                if (loLdcommon.gcConn.State != ConnectionState.Open)
+                {
+                    loLdcommon.gcErrormessage = "Error establishing SQL database connection. Please login again.";
+                    tcProductfile = null;
+                    tcSecondProductfile = null;
+                    return null;
+                }
+                if (Environment.Is64BitOperatingSystem)
+                {
+                    // A 32-bit process on a 64-bit OS is refused before any query runs.
+                    if (!Environment.Is64BitProcess)
+                    {
+                        loLdcommon.gcErrormessage = "Error loading 32-bit components in 64-bit process. Please run the application as 64-bit process in properties.";
+                        if (loLdcommon.gcConn.State == ConnectionState.Open)
+                        {
+                            loLdcommon.gcConn.Close();
+                        }
+                        tcProductfile = null;
+                        tcSecondProductfile = null;
+                        return null;
+                    }
+                }
+                // A blank path falls back to the temp folder, which ends with a separator. File
+                // names are appended without one, so a supplied tcFilepath must end with a
+                // separator itself.
+                string path = (tcFilepath.Trim() == "") ? Path.GetTempPath() : tcFilepath.Trim();
+                if (!Directory.Exists(path))
+                {
+                    try
+                    {
+                        // A failure here is logged with the query text, which is still empty at
+                        // this point, and the method returns null.
+                        Directory.CreateDirectory(path);
+                    }
+                    catch (Exception exception)
+                    {
+                        string lnError = string.Empty;
+                        if (Regex.IsMatch(exception.StackTrace, "line \\d+"))
+                        {
+                            Match match = Regex.Match(exception.StackTrace, "line \\d+");
+                            if (match.Index > 0)
+                            {
+                                lnError = Convert.ToString(exception.StackTrace.Substring(exception.StackTrace.IndexOf("line", 0) + 6));
+                            }
+                        }
+                        loLdcommon.gcErrormessage = "Error in creating Directory" + path + ", Error=";
+                        loLdcommon.WriteToErrorLog("Error", exception.StackTrace, loLdcommon.gcErrormessage, "", ",", lcMyError);
+                        if (loLdcommon.gcConn.State == ConnectionState.Open)
+                        {
+                            loLdcommon.gcConn.Close();
+                        }
+                        tcProductfile = null;
+                        tcSecondProductfile = null;
+                        return null;
+                    }
+                }
+                string destFileName = string.Empty;
+                string path2 = string.Empty;
+                // GETPAYOUT gets the "Doc" prefix on both file names. Any other operation value
+                // uses the plain names.
+                destFileName = (tcExchangeOperation.Trim() == "GETPAYOUT") ? (path + @"DocMstMTFCompanyMTFHaircut.xml") : (path + @"MstMTFCompanyMTFHaircut.xml");
+                path2 = (tcExchangeOperation.Trim() == "GETPAYOUT") ? (path + @"DocMstMTFCompanyMTFHaircutDetail.xml") : (path + @"MstMTFCompanyMTFHaircutDetail.xml");
+                DataTable dataTable = new DataTable();
+                if (tcExchangeOperation.Trim() == "GETPAYOUT")
+                {
+                    lcMyError = "Select Mtfinterestcode_PK,";
+                    lcMyError = lcMyError + "'INS' || FN_ADD_LEADING_CHAR(:firmnumber,'0',3)||MTFINTERESTCODE_PK AS CPCODE,";
+                    // REQUESTKEY is "DSE" followed by a random fraction scaled to six digits. For
+                    // example, 0.123456 becomes 123456. It is regenerated on every run.
+                    lcMyError = lcMyError + "'D' || 'S' || 'E' || FN_TO_REAL_ZERO(ROUND(DBMS_RANDOM.VALUE,6)*1000000,6) AS REQUESTKEY,";
+                    lcMyError = lcMyError + "'I' || FN_ADD_LEADING_CHAR(MTFINTERESTCODE_PK,'0',3) || FN_ADD_LEADING_CHAR(:firmnumber,'0',3) as INSCODE,";
+                    lcMyError = lcMyError + "MTFINTERESTCODE_PK as CUSTOMERCODE,";
+                    lcMyError = lcMyError + "Mtfinterestname as customername,";
+                    lcMyError = lcMyError + "'CP' as cpccode,";
+                    lcMyError = lcMyError + ":firmnumber as cpfirmnumber,";
+                    lcMyError = lcMyError + "1 as haircutbatch,";
+                    lcMyError = lcMyError + "Cbldttrandate as haircutdate,";
+                    lcMyError = lcMyError + ":firmnumber as insblcustofirm,";
+                    lcMyError = lcMyError + ":firmnumber as insblcustacfirm,";
+                    lcMyError = lcMyError + "Cbldttrandate as digeneratedate,";
+                    lcMyError = lcMyError + "'1' as haircutversion";
+                    // Every mtfinterest row pairs with every controlbl row past the date, so the
+                    // row count is interest codes times matching controlbl rows. For example, 3
+                    // codes and 1 controlbl row give 3 rows.
+                    lcMyError = lcMyError + " from mtfinterest inner join controlbl on cbldttrandate>'15-DEC-14'";
+                }
+                else
+                {
+                    // This query reads only CONTROLBL, so it yields one row per CONTROLBL row and
+                    // no interest codes.
+                    lcMyError = "Select 'BRANEFEN' AS DOCSENDER,'CP' || FN_ADD_LEADING_CHAR(:firmnumber,'0',3) AS CPCODE,";
+                    lcMyError = lcMyError + "'INS' || FN_ADD_LEADING_CHAR(:firmnumber,'0',3) AS INSCODE,";
+                    lcMyError = lcMyError + "'D' || 'S' || 'E' || FN_TO_REAL_ZERO(ROUND(DBMS_RANDOM.VALUE,6)*1000000,6) AS REQUESTKEY,";
+                    lcMyError = lcMyError + ":firmnumber AS CPFIRMNUMBER,'I' ||";
+                    lcMyError = lcMyError + "FN_ADD_LEADING_CHAR(:firmnumber,'0',3) AS INSBLCUSTOFIRM,";
+                    lcMyError = lcMyError + ":firmnumber AS INSBLCUSTACFIRM,";
+                    lcMyError = lcMyError + "Cbldttrandate as DIGENERATEDATE,1 AS haircutbatch,";
+                    lcMyError = lcMyError + "Cbldttrandate as HAIRCUTDATE,1 haircutversion,";
+                    lcMyError = lcMyError + "'N' as Staypositioncutoff ";
+                    lcMyError = lcMyError + " FROM CONTROLBL";
+                }
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcMyError, loLdcommon.gcConn);
+                // :firmnumber appears several times in both queries. ODP.NET binds by position
+                // unless BindByName is set, so a single named parameter would fill only the first
+                // placeholder.
+                loLdcommon.moDataadapter.SelectCommand.BindByName = true;
+                loLdcommon.moDataadapter.SelectCommand.Parameters.Add("firmnumber", Convert.ToString(loLdcommon.gcFirmnumber));
+                int num2 = loLdcommon.moDataadapter.Fill(dataTable);
+                writer = new StreamWriter(destFileName);
+                writer2 = new StreamWriter(path2);
+                int rowcount = dataTable.Rows.Count;
+                long numberofrowsexported = 0L;
+                // Lines are written only for GETPAYOUT. For any other operation both files are
+                // created empty, but numberofrowsexported still counts every row.
+                for (int i = 0; i <= (dataTable.Rows.Count - 1); i++)
+                {
+                    if (tcExchangeOperation.Trim() == "GETPAYOUT")
+                    {
+                        writer.WriteLine("INSERT INTO MTFCOMPANYMTFHAIRCUT (MTFINTERESTCODE_FK,SECURITITYCODE,INSBLCODERR,INSBLBARCODE,INSBLCUSTCODE,INSBLLSTNAME,INSBLIDNumber,INSBLNRIC,INSBLPassportno,StayPositionCutOff) VALUES ('" + Convert.ToString(dataTable.Rows[i]["CPCODE"]).Trim() + "','" + Convert.ToString(dataTable.Rows[i]["INSCODE"]).Trim() + "','" + Convert.ToString(dataTable.Rows[i]["CUSTOMERCODE"]).Trim() + "','" + Convert.ToString(dataTable.Rows[i]["CUSTOMERNAME"]) + @"','000000000000','','','','','N');");
+                    }
+                    if (tcExchangeOperation.Trim() == "GETPAYOUT")
+                    {
+                        writer2.WriteLine("INSERT INTO MTFCOMPANYMTFHAIRCUTDETAIL (MTFINTERESTCODE_FK,SECURITITYCODE,INSBLCODERR,INSBLBARCODE,INSBLCUSTCODE,INSBLLSTNAME,INSBLIDNumber,INSBLNRIC,INSBLPassportno,StayPositionCutOff,SecInstrName,SecQCMarkingRateBL,SecIsinSharelotType) VALUES ('" + Convert.ToString(dataTable.Rows[i]["CPCODE"]).Trim() + "','" + Convert.ToString(dataTable.Rows[i]["INSCODE"]).Trim() + "','" + Convert.ToString(dataTable.Rows[i]["CUSTOMERCODE"]).Trim() + "','" + Convert.ToString(dataTable.Rows[i]["CUSTOMERNAME"]) + @"','000000000000','','','','','N','',0,'');");
+                    }
+                    numberofrowsexported++;
+                }
+                // Writers must be closed before the FileInfo length and last-write time are read
+                // below. Otherwise buffered text is not yet on disk and the recorded size is too
+                // small.
+                if (writer != null)
+                {
+                    writer.Close();
+                }
+                if (writer2 != null)
+                {
+                    writer2.Close();
+                }
+                // Each file gets its own stats entry. Both share the same selected and exported
+                // counts because each row feeds one line in each file.
+                string setuserimportfilesstatresponse = loLdcommon.setUserImportFilesstat(DateTime.Now, "Export" + tcExchangeOperation.Trim(), destFileName.Trim() + "," + tcVersionnumber.Trim(), ",", ",", 0, (long)rowcount, numberofrowsexported, new FileInfo(destFileName).Length, File.GetLastWriteTime(destFileName), 0, 0.0);
+                string setuserimportfilesstat1response = loLdcommon.setUserImportFilesstat(DateTime.Now, "ExportCompanyHaircutDetail" + tcExchangeOperation.Trim(), path2.Trim() + "," + tcVersionnumber.Trim(), ",", ",", 0, (long)rowcount, numberofrowsexported, new FileInfo(path2).Length, File.GetLastWriteTime(path2), 0, 0.0);
+                tcProductfile = destFileName;
+                tcSecondProductfile = path2;
+                // gcErrormessage carries the row count on success as well as error text on
+                // failure.
+                loLdcommon.gcErrormessage = "Number of Rows = " + dataTable.Rows.Count.ToString();
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+                // Dispose after Close has no further effect. The writers are nulled so the catch
+                // block does not close them again.
+                writer?.Dispose();
+                writer2?.Dispose();
+                writer = null;
+                writer2 = null;
+                return dataTable;
+            }
+            catch (Exception exception3)
+            {
+                int lnError = 0;
+                if (Regex.IsMatch(exception3.StackTrace, "line \\d+"))
+                {
+                    Match match2 = Regex.Match(exception3.StackTrace, "line \\d+");
+                    if (match2.Index > 0)
+                    {
+                        // The line number is parsed from the text after the first "line" in the
+                        // stack trace. It stays 0 when no match is found.
+                        lnError = Convert.ToInt32(exception3.StackTrace.Substring(exception3.StackTrace.IndexOf("line", 0) + 6));
+                    }
+                }
+                loLdcommon.gcErrormessage = "Error = " + exception3.Message + Environment.NewLine + "Sub Routine=" + MethodBase.GetCurrentMethod().Name + ",Error Line No :" + lnError.ToString();
+                loLdcommon.WriteToErrorLog("Error", exception3.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcMyError);
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+                if (writer != null)
+                {
+                    writer.Close();
+                }
+                if (writer2 != null)
+                {
+                    writer2.Close();
+                }
+                writer?.Dispose();
+                writer2?.Dispose();
+                writer = null;
+                writer2 = null;
+                tcProductfile = null;
+                tcSecondProductfile = null;
+                return null;
+            }
+            finally
+            {
+                loLdcommon.moDataadapter?.Dispose();
+                loLdcommon.moDataadapter = null;
+                loLdcommon.gcConn?.Dispose();
+                loLdcommon.gcConn = null;
+            }
+        }
+    }
+}
