@@ -13,7 +13,7 @@ namespace Veldevio
     /// Builds the client export for one firm from clientextract_id. Every call consumes the
     /// connection held by loLdcommon, so the caller must supply a fresh open connection each time.
     /// </summary>
-    public class clientdetail:BllDisposable
+    public partial class clientdetail:BllDisposable
     {
         /// <summary>
         /// Returns the filled table, or null on any failure, with the reason left in

@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 
 namespace Veldevio
 {
-    public class clientdetail : BLL.BllDisposable
+    public partial class clientdetail : BLL.BllDisposable
     {
         #region "New Feature "
 

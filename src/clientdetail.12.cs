@@ -6,14 +6,12 @@ using System.Security.Principal;
 using System.IO;
 
 using BLL;
-using VOB;
-using initconnect;
 using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
 
 namespace Veldevio
 {
-    public class clientdetail : BllDisposable
+    public partial class clientdetail : BllDisposable
     {
         /// <summary>
         /// Builds the new-clients and modifications upload files for the selected clients. It

@@ -7,7 +7,7 @@ using BLL;
 
 
 namespace Veldevio
-{  public class clientdetail : BllDisposable
+{  public partial class clientdetail : BllDisposable
     {        
         
        /// <summary>

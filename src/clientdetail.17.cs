@@ -9,7 +9,7 @@ using System.Text.RegularExpressions;
 
 namespace Veldevio
 {
-    public class clientdetail : BLL.BllDisposable
+    public partial class clientdetail : BLL.BllDisposable
     {
         public DataTable getUsertemplate(Ldcommon.ldclasslibrary loLdcommon
             , int tnEntireclients, string tcClientcode, int tnUserdefinedfortemplate, string tcExportdatafor, int tnTimeselection

@@ -18,7 +18,7 @@ namespace Veldevio
     /// supplies one kind of record (client, contacts, vendors, staff, qualifiers, local counsel,
     /// matters), and its Tablename column says which.
     /// </summary>
-    public class clientdetail : BllDisposable
+    public partial class clientdetail : BllDisposable
     {
         #region Export Qvl template
         /// <summary>

@@ -11,13 +11,12 @@ using System.Text.RegularExpressions;
 using System.Reflection;
 using System.Diagnostics;
 using A;
-using B;
 using BLL;
 using Strings = A.c5017699bd238949a5e6169185bb7bd00;
 
 namespace Veldevio
 {
-    public class clientdetail : BllDisposable
+    public partial class clientdetail : BllDisposable
     {
         public DataTable getGSTtemplate(ldclasslibrary loLdcommon, int tnEntireclients, string tcClientcode, int tnUserdefinedGST
                                                                 , string tcExportdatafor, int tnTimeselection, DateTime tdStartdate, DateTime tdEnddate

@@ -11,7 +11,7 @@ using System.Net.Mail;
 
 namespace Veldevio
 {
-    public class clientdetail : BLL.BllDisposable
+    public partial class clientdetail : BLL.BllDisposable
     {
         /// <summary>
         /// Returns null whenever it fails or the connection is not open, and leaves the reason in

@@ -8,7 +8,7 @@ namespace Veldevio
     using System.Reflection;
     using System.Text.RegularExpressions;
 
-    public class clientdetail : BllDisposable
+    public partial class clientdetail : BllDisposable
     {
         /// <summary>
         /// Exports the firm's margin-trading haircut master and detail as two files, records stats

@@ -8,7 +8,7 @@ using BLL;
 using Ldcommon;
 namespace Veldevio
 {
-    public class clientdetail : BllDisposable
+    public partial class clientdetail : BllDisposable
     {
         //To Import client detail on Webcontacts datafile provided by SiebelDataManagement
         public DataSet getOdinWebcontact(ldclasslibrary loLdcommon, string tcFirmnumber, string tcContactfile, string tcfilepath, string tcBlankemailaddress, string tcBlankmobilenumber, DateTime tdDateofbirth, int tnEntiredate, DateTime tdStartdate, DateTime tdEnddate)

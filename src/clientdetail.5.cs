@@ -6,7 +6,7 @@ using BLL;
 using Oracle.ManagedDataAccess.Client;
 namespace Veldevio
 {
-    public class clientdetail:BllDisposable
+    public partial class clientdetail:BllDisposable
     {
 
         public DataTable getOdin2faexport(Ldcommon.ldclasslibrary loLdcommon, string tcFirmnumber, int tnEntiredate, DateTime tdStartdate, DateTime tdEnddate, int tnVendornumber, int tnLoginLevel)

@@ -11,7 +11,7 @@ using System.Reflection;
 namespace Veldevio
 {
     #region Client Class
-    public class clientdetail : BllDisposable
+    public partial class clientdetail : BllDisposable
     {
         public DataTable dealermapping(int tnOptionselected, int tnEntireclients, string tcClientcode, int tnIgnoreInternetclients, int tnTimeselection
                                                         , DateTime tdStartdate, DateTime tdEnddate, string tcFilepath, string tcFilename,

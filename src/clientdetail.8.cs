@@ -10,7 +10,6 @@ using System.Reflection;
 using System.Data.Common;
 using System.Data.OleDb;
 using System.Text.RegularExpressions;
-using Oracle.ManagedDataAccess.Types;
 
 namespace Veldevio
 {

@@ -5,7 +5,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace Veldevio
 {
-    public class clientdetail : BLL.BllDisposable
+    public partial class clientdetail : BLL.BllDisposable
     {
         public DataTable Frontendlimit(Ldcommon.ldclasslibrary loLdcommon, string tcPeriodicity, Int32 tnEntireZone, string tcZonefilter, Int32 tnEntireregion, string tcRegionfilter, Int32 tnEntirebranch, string tcBranchfilter, Int32 tnEntireFamily, string tcFamilyfilter, Int32 tnEntiredealer, string tcDealerfilter, Int32 tnEntireteam, string tcTeamfilter, Int32 tnEntireintroducer, string tcIntrofilter, Int32 tnEntireRelationship, string tcRelationfilter, Int32 tnEntiresubfamily, string tcSubfamilyfilter, Int32 tnSoftwareprovider, Int16 tnIgnoreprovider)
         {

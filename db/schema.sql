@@ -1,0 +1,47 @@
+-- The tables, views and functions that Veldevio's jobs and Ldcommon read and write, on PostgreSQL
+-- with orafce standing in for the Oracle server (only the columns that the code uses). Loaded by
+-- db/setup.sh into a new database. New objects go to public; names still resolve in orafce's
+-- oracle schema before pg_catalog, so DATE is Oracle's date with its time of day.
+SET search_path = public, oracle, pg_catalog;
+
+-- Ldcommon.ldclasslibrary: one row per exported file (setUserImportFilesstat).
+CREATE TABLE USERIMPORTFILESSTAT (
+    FIRMNUMBER   VARCHAR(20),
+    USERID       VARCHAR(30),
+    RUNDATE      DATE,
+    FILETYPE     VARCHAR(100),
+    FILENAME     VARCHAR(500),
+    REFERENCE1   VARCHAR(100),
+    REFERENCE2   VARCHAR(100),
+    STATUS       NUMERIC,
+    SOURCEROWS   NUMERIC,
+    FILEROWS     NUMERIC,
+    FILESIZE     NUMERIC,
+    FILETIME     DATE,
+    ERRORROWS    NUMERIC,
+    AMOUNT       NUMERIC
+);
+
+-- Ldcommon.ldclasslibrary: the firm's setup rows (getsetupparameters).
+CREATE TABLE SETUPPARAMETERS (
+    FIRMNUMBER     VARCHAR(20),
+    SETUPGROUP     NUMERIC,
+    SETUPTYPE      NUMERIC,
+    PARAMETERNAME  VARCHAR(100),
+    PARAMETERVALUE VARCHAR(500)
+);
+
+-- getOdin2faexport (clientdetail.5.cs)
+CREATE TABLE FIRMSETTINGSRETURN (
+    FIRMNUMBER VARCHAR(20),
+    BLOCKED    CHAR(1),
+    LASTLOGIN  DATE
+);
+CREATE TABLE EVTENEXUSER_FF2639 (
+    FIRMNUMBER   VARCHAR(20),
+    FULLNAME     VARCHAR(100),
+    UUID         VARCHAR(50),
+    LOGINLEVEL   NUMERIC,
+    VENDORNUMBER NUMERIC,
+    ATTORNEYID   VARCHAR(50)
+);

@@ -1,0 +1,9 @@
+namespace LdAddon
+{
+    /// <summary>
+    /// The add-on library's session object; Veldevio takes it as a parameter and calls nothing on it.
+    /// </summary>
+    public class ldclasslibrary
+    {
+    }
+}

@@ -1,0 +1,404 @@
+// Stand-in for the ODP.NET client (Oracle.ManagedDataAccess.Client), with only the members that
+// Veldevio and Ldcommon call. It hands on to Npgsql: a PostgreSQL 15 server with orafce stands in
+// for the Oracle server (db/setup.sh). The command bridges what PostgreSQL cannot take and the
+// server cannot be taught: bare SYSDATE and DBMS_RANDOM.VALUE, a derived table without an alias,
+// a database-link suffix (table@link), and :name placeholders, bound by name when BindByName is
+// set and by position otherwise, as ODP.NET binds them. Values go to the server untyped, so it
+// converts them where Oracle would; an empty string binds as NULL, as in Oracle.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.Globalization;
+using System.Text;
+using Npgsql;
+using NpgsqlTypes;
+
+namespace Oracle.ManagedDataAccess.Client
+{
+    public enum OracleDbType
+    {
+        Char,
+        Varchar2
+    }
+
+    public sealed class OracleConnection : DbConnection
+    {
+        private readonly NpgsqlConnection moConnection;
+
+        public OracleConnection(string tcConnectionstring)
+        {
+            moConnection = new NpgsqlConnection(tcConnectionstring);
+            moConnection.StateChange += (toSender, toArgs) => OnStateChange(toArgs);
+        }
+
+        internal NpgsqlConnection Connection => moConnection;
+
+        public override string ConnectionString
+        {
+            get => moConnection.ConnectionString;
+            set => moConnection.ConnectionString = value;
+        }
+
+        public override string Database => moConnection.Database;
+        public override string DataSource => moConnection.DataSource;
+        public override string ServerVersion => moConnection.ServerVersion;
+        public override ConnectionState State => moConnection.State;
+        public override void Open() => moConnection.Open();
+        public override void Close() => moConnection.Close();
+        public override void ChangeDatabase(string tcDatabase) => moConnection.ChangeDatabase(tcDatabase);
+        protected override DbTransaction BeginDbTransaction(IsolationLevel tnIsolationlevel) => moConnection.BeginTransaction(tnIsolationlevel);
+
+        // Nothing asks the connection for a command: callers build OracleCommand themselves.
+        protected override DbCommand CreateDbCommand() => throw new NotSupportedException();
+
+        protected override void Dispose(bool tlDisposing)
+        {
+            if (tlDisposing)
+            {
+                moConnection.Dispose();
+            }
+            base.Dispose(tlDisposing);
+        }
+    }
+
+    public sealed class OracleParameter
+    {
+        public OracleParameter(string tcName, object toValue)
+        {
+            ParameterName = tcName;
+            Value = toValue;
+        }
+
+        public OracleParameter(string tcName, OracleDbType tnType)
+        {
+            ParameterName = tcName;
+            OracleDbType = tnType;
+        }
+
+        public string ParameterName { get; set; }
+        public OracleDbType OracleDbType { get; set; }
+        public object Value { get; set; }
+    }
+
+    public sealed class OracleParameterCollection : List<OracleParameter>
+    {
+        public OracleParameter Add(string tcName, object toValue)
+        {
+            OracleParameter loParameter = new OracleParameter(tcName, toValue);
+            Add(loParameter);
+            return loParameter;
+        }
+
+        public OracleParameter Add(string tcName, OracleDbType tnType)
+        {
+            OracleParameter loParameter = new OracleParameter(tcName, tnType);
+            Add(loParameter);
+            return loParameter;
+        }
+
+        internal OracleParameter Find(string tcName)
+        {
+            return Find(loParameter => string.Equals(loParameter.ParameterName.TrimStart(':'), tcName, StringComparison.OrdinalIgnoreCase));
+        }
+    }
+
+    public sealed class OracleCommand : IDisposable
+    {
+        public OracleCommand(string tcCommandtext, OracleConnection toConnection)
+        {
+            CommandText = tcCommandtext;
+            Connection = toConnection;
+        }
+
+        public string CommandText { get; set; }
+        public OracleConnection Connection { get; set; }
+        public bool BindByName { get; set; }
+        public OracleParameterCollection Parameters { get; } = new OracleParameterCollection();
+
+        public int ExecuteNonQuery()
+        {
+            using (NpgsqlCommand loCommand = CreateNpgsqlCommand())
+            {
+                return loCommand.ExecuteNonQuery();
+            }
+        }
+
+        public void Dispose()
+        {
+        }
+
+        internal NpgsqlCommand CreateNpgsqlCommand()
+        {
+            List<string> laNames = new List<string>();
+            NpgsqlCommand loCommand = new NpgsqlCommand(OracleSql.Translate(CommandText, laNames), Connection.Connection);
+            for (int lnIndex = 0; lnIndex < laNames.Count; lnIndex++)
+            {
+                OracleParameter loParameter = BindByName ? Parameters.Find(laNames[lnIndex])
+                    : lnIndex < Parameters.Count ? Parameters[lnIndex] : null;
+                if (loParameter == null)
+                {
+                    loCommand.Dispose();
+                    throw new InvalidOperationException("ORA-01008: not all variables bound (:" + laNames[lnIndex] + ")");
+                }
+                loCommand.Parameters.Add(new NpgsqlParameter { NpgsqlDbType = NpgsqlDbType.Unknown, Value = OracleSql.ToText(loParameter.Value) });
+            }
+            return loCommand;
+        }
+    }
+
+    public sealed class OracleDataAdapter : IDisposable
+    {
+        public OracleDataAdapter(OracleCommand toSelectcommand)
+        {
+            SelectCommand = toSelectcommand;
+        }
+
+        public OracleDataAdapter(string tcSelectcommand, OracleConnection toConnection)
+            : this(new OracleCommand(tcSelectcommand, toConnection))
+        {
+        }
+
+        public OracleCommand SelectCommand { get; set; }
+
+        public int Fill(DataTable toDatatable)
+        {
+            using (NpgsqlCommand loCommand = SelectCommand.CreateNpgsqlCommand())
+            using (NpgsqlDataAdapter loAdapter = new NpgsqlDataAdapter(loCommand))
+            {
+                return loAdapter.Fill(toDatatable);
+            }
+        }
+
+        public int Fill(DataSet toDataset)
+        {
+            using (NpgsqlCommand loCommand = SelectCommand.CreateNpgsqlCommand())
+            using (NpgsqlDataAdapter loAdapter = new NpgsqlDataAdapter(loCommand))
+            {
+                return loAdapter.Fill(toDataset);
+            }
+        }
+
+        public void Dispose()
+        {
+            SelectCommand?.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// The bridge from Oracle's SQL text to PostgreSQL's: only what the server cannot be taught.
+    /// </summary>
+    internal static class OracleSql
+    {
+        // Words after which a derived table's closing parenthesis has no alias.
+        private static readonly HashSet<string> maClauseWords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "WHERE", "GROUP", "ORDER", "HAVING", "UNION", "INTERSECT", "MINUS", "EXCEPT", "CONNECT", "START",
+            "INNER", "LEFT", "RIGHT", "FULL", "CROSS", "JOIN", "FETCH", "ON"
+        };
+
+        internal static object ToText(object toValue)
+        {
+            switch (toValue)
+            {
+                case null:
+                case DBNull _:
+                    return DBNull.Value;
+                case string lcText:
+                    return lcText.Length == 0 ? (object)DBNull.Value : lcText;
+                case DateTime ldDate:
+                    return ldDate.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                case IFormattable loFormattable:
+                    return loFormattable.ToString(null, CultureInfo.InvariantCulture);
+                default:
+                    return toValue.ToString();
+            }
+        }
+
+        /// <summary>
+        /// Rewrites placeholders to $1..$n (their names, in order of occurrence, go to taNames),
+        /// bare SYSDATE and DBMS_RANDOM.VALUE to calls, drops a database-link suffix and gives a
+        /// derived table without an alias one. Quoted text and comments are left as they are.
+        /// </summary>
+        internal static string Translate(string tcSql, List<string> taNames)
+        {
+            StringBuilder loOut = new StringBuilder(tcSql.Length + 16);
+            int lnPos = 0;
+            while (lnPos < tcSql.Length)
+            {
+                char lcChar = tcSql[lnPos];
+                int lnEnd = SkipQuoted(tcSql, lnPos);
+                if (lnEnd > lnPos)
+                {
+                    loOut.Append(tcSql, lnPos, lnEnd - lnPos);
+                    lnPos = lnEnd;
+                }
+                else if (lcChar == ':' && lnPos + 1 < tcSql.Length && tcSql[lnPos + 1] == ':')
+                {
+                    loOut.Append("::");
+                    lnPos += 2;
+                }
+                else if (lcChar == ':' && lnPos + 1 < tcSql.Length && IsWordStart(tcSql[lnPos + 1]))
+                {
+                    lnEnd = WordEnd(tcSql, lnPos + 1, false);
+                    taNames.Add(tcSql.Substring(lnPos + 1, lnEnd - lnPos - 1));
+                    loOut.Append('$').Append(taNames.Count);
+                    lnPos = lnEnd;
+                }
+                else if (lcChar == '@' && lnPos > 0 && IsWordChar(tcSql[lnPos - 1]) && lnPos + 1 < tcSql.Length && IsWordStart(tcSql[lnPos + 1]))
+                {
+                    lnPos = WordEnd(tcSql, lnPos + 1, false);
+                }
+                else if (IsWordStart(lcChar) && (lnPos == 0 || !IsWordChar(tcSql[lnPos - 1])))
+                {
+                    lnEnd = WordEnd(tcSql, lnPos, true);
+                    string lcWord = tcSql.Substring(lnPos, lnEnd - lnPos);
+                    loOut.Append(lcWord);
+                    if ((lcWord.Equals("SYSDATE", StringComparison.OrdinalIgnoreCase) || lcWord.Equals("DBMS_RANDOM.VALUE", StringComparison.OrdinalIgnoreCase))
+                        && NextToken(tcSql, lnEnd) != "(")
+                    {
+                        loOut.Append("()");
+                    }
+                    lnPos = lnEnd;
+                }
+                else
+                {
+                    loOut.Append(lcChar);
+                    lnPos++;
+                }
+            }
+            return AliasDerivedTables(loOut.ToString());
+        }
+
+        private static string AliasDerivedTables(string tcSql)
+        {
+            StringBuilder loOut = new StringBuilder(tcSql);
+            int lnAliases = 0;
+            for (int lnPos = tcSql.Length - 1; lnPos >= 0; lnPos--)
+            {
+                if (tcSql[lnPos] != '(' || !NextToken(tcSql, lnPos + 1).Equals("SELECT", StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+                string lcBefore = PreviousWord(tcSql, lnPos);
+                if (!lcBefore.Equals("FROM", StringComparison.OrdinalIgnoreCase) && !lcBefore.Equals("JOIN", StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+                int lnClose = MatchingParenthesis(tcSql, lnPos);
+                if (lnClose < 0)
+                {
+                    continue;
+                }
+                string lcNext = NextToken(tcSql, lnClose + 1);
+                if (lcNext.Length == 0 || lcNext == ")" || lcNext == "," || lcNext == ";" || maClauseWords.Contains(lcNext))
+                {
+                    loOut.Insert(lnClose + 1, " dt" + (++lnAliases).ToString(CultureInfo.InvariantCulture) + " ");
+                }
+            }
+            return loOut.ToString();
+        }
+
+        private static int MatchingParenthesis(string tcSql, int tnOpen)
+        {
+            int lnDepth = 0;
+            int lnPos = tnOpen;
+            while (lnPos < tcSql.Length)
+            {
+                int lnEnd = SkipQuoted(tcSql, lnPos);
+                if (lnEnd > lnPos)
+                {
+                    lnPos = lnEnd;
+                    continue;
+                }
+                if (tcSql[lnPos] == '(')
+                {
+                    lnDepth++;
+                }
+                else if (tcSql[lnPos] == ')' && --lnDepth == 0)
+                {
+                    return lnPos;
+                }
+                lnPos++;
+            }
+            return -1;
+        }
+
+        // The end of a quoted string, quoted name or comment that starts at tnPos, else tnPos.
+        private static int SkipQuoted(string tcSql, int tnPos)
+        {
+            char lcChar = tcSql[tnPos];
+            char lcNext = tnPos + 1 < tcSql.Length ? tcSql[tnPos + 1] : '\0';
+            int lnEnd;
+            if (lcChar == '\'' || lcChar == '"')
+            {
+                lnEnd = tnPos + 1;
+                while (lnEnd < tcSql.Length)
+                {
+                    if (tcSql[lnEnd] == lcChar)
+                    {
+                        if (lnEnd + 1 < tcSql.Length && tcSql[lnEnd + 1] == lcChar)
+                        {
+                            lnEnd += 2;
+                            continue;
+                        }
+                        return lnEnd + 1;
+                    }
+                    lnEnd++;
+                }
+                return tcSql.Length;
+            }
+            if (lcChar == '-' && lcNext == '-')
+            {
+                lnEnd = tcSql.IndexOf('\n', tnPos);
+                return lnEnd < 0 ? tcSql.Length : lnEnd;
+            }
+            if (lcChar == '/' && lcNext == '*')
+            {
+                lnEnd = tcSql.IndexOf("*/", tnPos + 2, StringComparison.Ordinal);
+                return lnEnd < 0 ? tcSql.Length : lnEnd + 2;
+            }
+            return tnPos;
+        }
+
+        private static string NextToken(string tcSql, int tnPos)
+        {
+            while (tnPos < tcSql.Length && char.IsWhiteSpace(tcSql[tnPos]))
+            {
+                tnPos++;
+            }
+            if (tnPos >= tcSql.Length)
+            {
+                return string.Empty;
+            }
+            return IsWordStart(tcSql[tnPos]) ? tcSql.Substring(tnPos, WordEnd(tcSql, tnPos, false) - tnPos) : tcSql[tnPos].ToString();
+        }
+
+        private static string PreviousWord(string tcSql, int tnPos)
+        {
+            int lnEnd = tnPos;
+            while (lnEnd > 0 && char.IsWhiteSpace(tcSql[lnEnd - 1]))
+            {
+                lnEnd--;
+            }
+            int lnStart = lnEnd;
+            while (lnStart > 0 && IsWordChar(tcSql[lnStart - 1]))
+            {
+                lnStart--;
+            }
+            return tcSql.Substring(lnStart, lnEnd - lnStart);
+        }
+
+        private static int WordEnd(string tcSql, int tnPos, bool tlDotted)
+        {
+            while (tnPos < tcSql.Length && (IsWordChar(tcSql[tnPos]) || (tlDotted && tcSql[tnPos] == '.' && tnPos + 1 < tcSql.Length && IsWordStart(tcSql[tnPos + 1]))))
+            {
+                tnPos++;
+            }
+            return tnPos;
+        }
+
+        private static bool IsWordStart(char tcChar) => char.IsLetter(tcChar) || tcChar == '_';
+        private static bool IsWordChar(char tcChar) => char.IsLetterOrDigit(tcChar) || tcChar == '_' || tcChar == '$' || tcChar == '#';
+    }
+}
