@@ -4,6 +4,14 @@
 -- oracle schema before pg_catalog, so DATE is Oracle's date with its time of day.
 SET search_path = public, oracle, pg_catalog;
 
+-- Oracle's || treats NULL as an empty string; these come before pg_catalog's in the search path.
+CREATE FUNCTION ORA_CONCAT(text, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT concat($1, $2)';
+CREATE FUNCTION ORA_CONCAT(anynonarray, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT concat($1, $2)';
+CREATE FUNCTION ORA_CONCAT(text, anynonarray) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT concat($1, $2)';
+CREATE OPERATOR || (LEFTARG = text, RIGHTARG = text, FUNCTION = ORA_CONCAT);
+CREATE OPERATOR || (LEFTARG = anynonarray, RIGHTARG = text, FUNCTION = ORA_CONCAT);
+CREATE OPERATOR || (LEFTARG = text, RIGHTARG = anynonarray, FUNCTION = ORA_CONCAT);
+
 -- Ldcommon.ldclasslibrary: one row per exported file (setUserImportFilesstat).
 CREATE TABLE USERIMPORTFILESSTAT (
     FIRMNUMBER   VARCHAR(20),
