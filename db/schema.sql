@@ -53,3 +53,23 @@ CREATE TABLE EVTENEXUSER_FF2639 (
     VENDORNUMBER NUMERIC,
     ATTORNEYID   VARCHAR(50)
 );
+
+-- Shared functions of the back office, written from their call sites.
+-- FN_ADD_LEADING_CHAR(value, pad, width): the value as text, padded on the left with pad up to
+-- width characters; a longer value is kept whole.
+CREATE FUNCTION FN_ADD_LEADING_CHAR(tcValue text, tcPad text, tnWidth numeric) RETURNS text LANGUAGE sql IMMUTABLE
+    AS 'SELECT CASE WHEN length(tcValue) >= tnWidth THEN tcValue ELSE lpad(tcValue, tnWidth::int, tcPad) END';
+CREATE FUNCTION FN_ADD_LEADING_CHAR(tnValue numeric, tcPad text, tnWidth numeric) RETURNS text LANGUAGE sql IMMUTABLE
+    AS 'SELECT FN_ADD_LEADING_CHAR(tnValue::text, tcPad, tnWidth)';
+-- FN_TO_REAL_ZERO(number, width): the whole part of the number as text, with leading zeros up to width.
+CREATE FUNCTION FN_TO_REAL_ZERO(tnValue numeric, tnWidth numeric) RETURNS text LANGUAGE sql IMMUTABLE
+    AS 'SELECT FN_ADD_LEADING_CHAR(trunc(tnValue), ''0'', tnWidth)';
+
+-- CompanyMtfHaircut (clientdetail.21.cs)
+CREATE TABLE MTFINTEREST (
+    MTFINTERESTCODE_PK NUMERIC,
+    MTFINTERESTNAME    VARCHAR(100)
+);
+CREATE TABLE CONTROLBL (
+    CBLDTTRANDATE DATE
+);
