@@ -73,3 +73,32 @@ CREATE TABLE MTFINTEREST (
 CREATE TABLE CONTROLBL (
     CBLDTTRANDATE DATE
 );
+
+-- SGCM_VARCHAR.GETVALUE(fields, key): the value that follows key and '=' in a '|'-separated field
+-- string, e.g. GETVALUE('|#String#=CAN_ODINWEBID=W1|...', '|#String#=CAN_ODINWEBID') is 'W1'.
+CREATE SCHEMA SGCM_VARCHAR;
+CREATE FUNCTION SGCM_VARCHAR.GETVALUE(tcFields text, tcKey text) RETURNS text LANGUAGE sql IMMUTABLE
+    AS 'SELECT NULLIF(split_part(substr(tcFields, strpos(tcFields, tcKey || ''='') + length(tcKey) + 1), ''|'', 1), '''')
+        WHERE strpos(tcFields, tcKey || ''='') > 0';
+
+-- getOdinWebcontact (clientdetail.4.cs)
+CREATE TABLE CRM_ACCOUNTS (
+    ACCOUNTNUMBER VARCHAR(30),
+    FILENAME      VARCHAR(30),
+    FIRMNUMBER    VARCHAR(20),
+    ACCOUNTTYPE   VARCHAR(30),
+    U_FIELDNAME   VARCHAR(1000)
+);
+CREATE TABLE SGT_USER_ACCOUNT (
+    U_ACCOUNT     VARCHAR(30),
+    U_FILENAME    VARCHAR(30),
+    U_NAME        VARCHAR(100),
+    U_FIELDNAME   VARCHAR(1000),
+    U_CREATEDDATE DATE
+);
+CREATE TABLE SGT_LDCONFIGURATIONUSERCOLUMN (
+    U_FILENAME  VARCHAR(30),
+    U_GROUPNAME VARCHAR(30),
+    U_FIELDNAME VARCHAR(50),
+    U_SORTORDER NUMERIC
+);

@@ -4,7 +4,8 @@
 // server cannot be taught: bare SYSDATE and DBMS_RANDOM.VALUE, a derived table without an alias,
 // a database-link suffix (table@link), and :name placeholders, bound by name when BindByName is
 // set and by position otherwise, as ODP.NET binds them. Values go to the server untyped, so it
-// converts them where Oracle would; an empty string binds as NULL, as in Oracle.
+// converts them where Oracle would; an empty string binds as NULL, as in Oracle. Columns of
+// orafce's VARCHAR2 type, which Npgsql cannot read, are read as text.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -163,19 +164,54 @@ namespace Oracle.ManagedDataAccess.Client
 
         public int Fill(DataTable toDatatable)
         {
-            using (NpgsqlCommand loCommand = SelectCommand.CreateNpgsqlCommand())
-            using (NpgsqlDataAdapter loAdapter = new NpgsqlDataAdapter(loCommand))
-            {
-                return loAdapter.Fill(toDatatable);
-            }
+            return Fill(loAdapter => loAdapter.Fill(toDatatable));
         }
 
         public int Fill(DataSet toDataset)
         {
+            return Fill(loAdapter => loAdapter.Fill(toDataset));
+        }
+
+        private int Fill(Func<NpgsqlDataAdapter, int> toFill)
+        {
             using (NpgsqlCommand loCommand = SelectCommand.CreateNpgsqlCommand())
             using (NpgsqlDataAdapter loAdapter = new NpgsqlDataAdapter(loCommand))
             {
-                return loAdapter.Fill(toDataset);
+                if (loCommand.CommandText.IndexOf("VARCHAR2", StringComparison.OrdinalIgnoreCase) >= 0)
+                {
+                    ReadVarchar2AsText(loCommand);
+                }
+                return toFill(loAdapter);
+            }
+        }
+
+        // Npgsql cannot read orafce's VARCHAR2 type, which CAST(... AS VARCHAR2(n)) yields: a first
+        // look at the result's columns asks for those as text.
+        private static void ReadVarchar2AsText(NpgsqlCommand toCommand)
+        {
+            bool llOpened = toCommand.Connection.State != ConnectionState.Open;
+            if (llOpened)
+            {
+                toCommand.Connection.Open();
+            }
+            try
+            {
+                using (NpgsqlDataReader loReader = toCommand.ExecuteReader(CommandBehavior.SchemaOnly))
+                {
+                    bool[] laAstext = new bool[loReader.FieldCount];
+                    for (int lnIndex = 0; lnIndex < laAstext.Length; lnIndex++)
+                    {
+                        laAstext[lnIndex] = loReader.GetDataTypeName(lnIndex).EndsWith("varchar2", StringComparison.OrdinalIgnoreCase);
+                    }
+                    toCommand.UnknownResultTypeList = laAstext;
+                }
+            }
+            finally
+            {
+                if (llOpened)
+                {
+                    toCommand.Connection.Close();
+                }
             }
         }
 
