@@ -102,3 +102,27 @@ CREATE TABLE SGT_LDCONFIGURATIONUSERCOLUMN (
     U_FIELDNAME VARCHAR(50),
     U_SORTORDER NUMERIC
 );
+
+-- Oracle's LPAD takes a numeric pad, as in LPAD(x, 5, 0).
+CREATE FUNCTION LPAD(tcValue text, tnWidth integer, tnPad integer) RETURNS text LANGUAGE sql IMMUTABLE
+    AS 'SELECT lpad(tcValue, tnWidth, tnPad::text)';
+
+-- dealercreation (clientdetail.7.cs)
+CREATE TABLE COM_MESSAGES (
+    ASSOCIATEID     VARCHAR(30),
+    MSGC_ID         NUMERIC,
+    COM_MESSAGE     VARCHAR(1000),
+    PROC_META       VARCHAR(200),
+    ATTACH_META     VARCHAR(200),
+    PROCESSED       VARCHAR(10),
+    DOC             VARCHAR(200),
+    LOGO_ID         NUMERIC,
+    NUM_ID          NUMERIC,
+    SEQ_ID          NUMERIC,
+    PRIORITY        NUMERIC,
+    COM_ESAPPEXPORT DATE
+);
+CREATE TABLE FRM_COMP (
+    ASSOCIATEID VARCHAR(30),
+    FIRMNO      VARCHAR(20)
+);

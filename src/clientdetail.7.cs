@@ -69,11 +69,8 @@ namespace Veldevio
                 }
                 lcsqlcmd = string.Empty;
 
-                lcsqlcmd = lcsqlcmd + "SELECT WHO";
-                lcsqlcmd = lcsqlcmd + " FROM WHO ";
-            
-                loLdcommon.moDataadapter = new OracleDataAdapter(lcsqlcmd, loLdcommon.gcConn);
-                loLdcommon.moDataadapter.Fill(tblFilename);
+                tblFilename.Columns.Add("FileName", typeof(string));
+                tblFilename.Columns.Add("ExportFlag", typeof(int));
 
                 string lcFilter = string.IsNullOrEmpty(tcFirmfilter)
                     ? "FIRMNO = :firmno"
