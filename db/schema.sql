@@ -126,3 +126,23 @@ CREATE TABLE FRM_COMP (
     ASSOCIATEID VARCHAR(30),
     FIRMNO      VARCHAR(20)
 );
+
+-- Ftderivativesbanned (clientdetail.13.cs)
+CREATE TABLE SDC_SECURITIES (
+    CENTRALIZED_PROCESS    VARCHAR(10),
+    SYMBOL                 VARCHAR(20),
+    INSTRUMENT             VARCHAR(20),
+    CATEGORY               NUMERIC,
+    STATUS                 VARCHAR(20),
+    UPPER_PRICE_BAND       NUMERIC,
+    LOWER_PRICE_BAND       NUMERIC,
+    VOLUME_FREEZE_QUANTITY NUMERIC,
+    BASE_PRICE             NUMERIC,
+    INDEX_NAME             NUMERIC,
+    INST_DATE1             NUMERIC,
+    INST_DATE2             NUMERIC,
+    POSITION_DATE          NUMERIC,
+    PROSPECTURS_IND        NUMERIC,
+    COMPANY_NAME           VARCHAR(100),
+    INSTRUMENT_TYPE        VARCHAR(5)
+);

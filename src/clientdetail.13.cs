@@ -354,12 +354,9 @@ namespace Veldevio
                 lcBannedscrips = lcRequiredPath + @"\FOBANNEDSEC_" + Path.GetRandomFileName() + ".txt";
                 loFilewrite = new StreamWriter(lcBannedscrips);
                 dBannedPositionDate = tdTransactiondate.AddMonths(2);
-                // The date is rebuilt as the 20th of the month two months after the transaction
-                // date, by formatting "dd-MM-yyyy-MMM-20" and parsing only the leading
-                // "dd-MM-yyyy". For 15-01-2024 the result is 20-03-2024 only if ParseExact accepts
-                // the trailing text, so any change to the format string must keep both parts
-                // consistent.
-                dBannedPositionDate = DateTime.ParseExact(string.Format("{0}-{1}-20", dBannedPositionDate.ToString("dd-MM-yyyy"), dBannedPositionDate.ToString("MMM")), "dd-MM-yyyy", new System.Globalization.CultureInfo("en-US", true));
+                // The cut-off is the 20th of the month two months after the transaction date: for
+                // 15-01-2024 it is 20-03-2024.
+                dBannedPositionDate = new DateTime(dBannedPositionDate.Year, dBannedPositionDate.Month, 20);
                 for (var i = 0; i <= dtEnquiry.Rows.Count - 1; i++)
                 {
                     bool lllp = false;
@@ -452,10 +449,9 @@ namespace Veldevio
             }
             finally
             {
-                // The finally block runs on every return, including the early ones. If the exit
-                // comes before moDataadapter is assigned in this call, Dispose is called on
-                // whatever value it already held.
-                loLdcommon.moDataadapter.Dispose();
+                // The finally block runs on every return, including the early ones, when
+                // moDataadapter may not be assigned yet.
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
