@@ -369,7 +369,9 @@ namespace Veldevio
                 }
 
                 // Statistics for the new-clients file count every database row as the total and
-                // only the rows written here as new.
+                // only the rows written here as new. The file is closed first, so its length and
+                // write time are final.
+                bankfilenewclients.Close();
                 string lcErrormsg = loLdcommon.setUserImportFilesstat(DateTime.Now, "PPI", tcBankfilenewclients, "0", "0", 0, lnNumrecords, lnNewnum, new FileInfo(tcBankfilenewclients).Length, File.GetLastWriteTime(tcBankfilenewclients), 0, 0);
 
                 // Response entries that no database row matched are written to the modifications
@@ -476,7 +478,7 @@ namespace Veldevio
                 // This runs on every path that enters the try block, including its early returns.
                 // The caller's connection and adapter are always disposed and set to null, so a
                 // new connection is needed before the next call.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
