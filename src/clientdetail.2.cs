@@ -163,6 +163,7 @@ namespace Veldevio
                 tcSQLStatement = tcSQLStatement + " 	left outer join ftcoicker b on rtrim(ltrim(a.ticker)) = rtrim(ltrim(b.ticker)) ";
                 tcSQLStatement = tcSQLStatement + "where b.firmnumber = :firmnumber and ";                
                 tcSQLStatement = tcSQLStatement + "      a.costbasis > 0 ";
+                tcSQLStatement = tcSQLStatement + "group by a.client, a.ticker,b.coicker, a.dateacquired, a.costbasis, a.taxstatus ";
 
                 // UNION ALL keeps rows from the first block even when the second block returns the
                 // same values. The plain UNION further down removes duplicates across everything
@@ -228,8 +229,8 @@ namespace Veldevio
                 tcSQLStatement = tcSQLStatement + "      d.firmnumber = :firmnumber and ";
                 tcSQLStatement = tcSQLStatement + "      a.costbasis > 0 ";
 
-                // This group by belongs to the second DMP_CLIENT block only.
-                tcSQLStatement = tcSQLStatement + "group by a.client, a.ticker,b.coicker, a.dateacquired, a.costbasis, a.taxstatus ";
+                // Each DMP_CLIENT block aggregates with its own group by.
+                tcSQLStatement = tcSQLStatement + "group by c.coicker, a.ticker, d.coicker, a.dateacquired, a.costbasis, a.taxstatus ";
                 tcSQLStatement = tcSQLStatement + "union ";
                 tcSQLStatement = tcSQLStatement + "select distinct a.client, a.ticker, a.ticker as ftsymbol, a.dateacquired, a.dateacquired, a.costbasispershare, taxstatus, ";
                 tcSQLStatement = tcSQLStatement + "        to_number(0) as taxstatus1, ";
@@ -439,7 +440,7 @@ namespace Veldevio
             {
                 // Runs on every return path, including the early ones, so loLdcommon is left
                 // without a connection or adapter afterwards.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
