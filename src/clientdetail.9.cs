@@ -165,7 +165,7 @@ namespace Veldevio
                         }
                         else
                         {
-                            Criterion = "a.Branchid LIKE '" + loLdcommon.gcBranchcode + "'";
+                            Criterion = "a.Branchid LIKE '" + loLdcommon.gcBranchcode + "' And ";
                         }
                     }
                 }
@@ -186,7 +186,7 @@ namespace Veldevio
                                         LEFT OUTER JOIN
                                                   (SELECT     branchcode, REFCODE, No_Of_Mtgs, Last_Mtg, due,
                                                   max(cComm_id) cComm_id
-                                                    FROM          jobcard_for_Party where daterunning=Convert(Date,getdate(),108) 
+                                                    FROM          jobcard_for_Party where daterunning=TRUNC(SYSDATE) 
                                                     Group By branchcode, REFCODE, No_Of_Mtgs,Last_Mtg,due) i
                                         ON i.cComm_id = h.cComm_id ";
                 string lcRegionJoin = @" LEFT OUTER JOIN  vimst_refinst_x x On e.RegionId=x.RegionId 
@@ -196,7 +196,7 @@ namespace Veldevio
                 string lcVisitStart = @"b.refcode In (Select refcode From po_PartyVisitSeq v 
                                         Where v.Branchid=e.BranchId ";
                 string lcVisitEnd = ") ";
-                string lcJobcard = " And daterunning=Convert(Date,getdate(),108) ";
+                string lcJobcard = " And daterunning=TRUNC(SYSDATE) ";
                 string lcUnionColumns = @" '' cParty, 
                                 '' sepWiseCriteria,  
                                 '' Branchcode,
@@ -247,7 +247,7 @@ namespace Veldevio
                 lcsql += "  DueDays," + Environment.NewLine;
                 lcsql += "  cDue, " + Environment.NewLine;
                 lcsql += "  cTelephoneNo, " + Environment.NewLine;
-                lcsql += "  nPvisitseq, " + Environment.NewLine;
+                lcsql += "  pvisitseq nPvisitseq, " + Environment.NewLine;
                 lcsql += "  DWMY," + Environment.NewLine;
                 lcsql += "  cDwmyVisit," + Environment.NewLine;
                 lcsql += "  nDwmyVisit," + Environment.NewLine;
@@ -325,7 +325,7 @@ namespace Veldevio
                 if (tnIgnoreprovider == 0)
                     lcsql = lcsql + " And (Ignore=0 Or Softwareprovider=" + tnSoftwareprovider.ToString() + ")";
                 lcsql = lcsql + " And BranchCode In (Select BranchId From vimst_branch Where Firmnumber='" + loLdcommon.gcFirmnumber + "'";
-                lcsql = lcsql + ")) " + Criterion;
+                lcsql = lcsql + ")) ";
                 lcsql = lcsql + zoneRegionSQL + zoneSQL + regionSQL + branchSQL;
                 lcsql = lcsql + familySQL + dealerSQL + teamSQL + introducerSQL + relationSQL + subFamilySQL;
 
@@ -337,7 +337,7 @@ namespace Veldevio
                                 'Branch' persontype,
                                 y.refcodename ZONE,
                                 x.refcodename REGION,
-                                e.branchid+'-'+e.branchname FirmName, ";
+                                e.branchid||'-'||e.branchname FirmName, ";
                     lcsql += lcUnionColumns;
                     lcsql += @" '01' pvisitseq, 
                                 0 nDueDays, 
@@ -373,7 +373,7 @@ namespace Veldevio
                     if (tnIgnoreprovider == 0)
                         lcsql = lcsql + " And (Ignore Is Null Or Softwareprovider=" + tnSoftwareprovider.ToString() + ")";
                     lcsql = lcsql + " And BranchCode In (Select BranchId From vimst_branch Where Firmnumber='" + loLdcommon.gcFirmnumber + "'";
-                    lcsql = lcsql + " )) " + Criterion;
+                    lcsql = lcsql + " )) ";
                     lcsql += branchSQL;
 
                     // Family rows
@@ -418,7 +418,7 @@ namespace Veldevio
                     if (tnIgnoreprovider == 0)
                         lcsql = lcsql + " And (Ignore Is Null Or Softwareprovider=" + tnSoftwareprovider.ToString() + ")";
                     lcsql = lcsql + " And BranchCode In (Select BranchId From vimst_branch Where Firmnumber='" + loLdcommon.gcFirmnumber + "'";
-                    lcsql = lcsql + " )) " + Criterion;
+                    lcsql = lcsql + " )) ";
                     lcsql = lcsql + branchSQL + familySQL;
 
                     // Dealer rows
@@ -463,7 +463,7 @@ namespace Veldevio
                     if (tnIgnoreprovider == 0)
                         lcsql = lcsql + " And (Ignore Is Null Or Softwareprovider=" + tnSoftwareprovider.ToString() + ")";
                     lcsql = lcsql + " And BranchCode In (Select BranchId From vimst_branch Where Firmnumber='" + loLdcommon.gcFirmnumber + "'";
-                    lcsql = lcsql + " )) " + Criterion;
+                    lcsql = lcsql + " )) ";
                     lcsql = lcsql + branchSQL + dealerSQL;
 
                     // Zone rows
@@ -510,7 +510,7 @@ namespace Veldevio
                     if (tnIgnoreprovider == 0)
                         lcsql = lcsql + " And (Ignore Is Null Or Softwareprovider=" + tnSoftwareprovider.ToString() + ")";
                     lcsql = lcsql + " And BranchCode In (Select BranchId From vimst_branch Where Firmnumber='" + loLdcommon.gcFirmnumber + "'";
-                    lcsql = lcsql + " )) " + Criterion;
+                    lcsql = lcsql + " )) ";
                     lcsql = lcsql + zoneSQL + regionSQL + branchSQL;
 
                     // Region rows
@@ -556,7 +556,7 @@ namespace Veldevio
                     if (tnIgnoreprovider == 0)
                         lcsql = lcsql + " And (Ignore Is Null Or Softwareprovider=" + tnSoftwareprovider.ToString() + ")";
                     lcsql = lcsql + " And BranchCode In (Select BranchId From vimst_branch Where Firmnumber='" + loLdcommon.gcFirmnumber + "'";
-                    lcsql = lcsql + " )) " + Criterion;
+                    lcsql = lcsql + " )) ";
                     lcsql = lcsql + regionSQL + branchSQL;
 
                     // Sub family rows
@@ -602,7 +602,7 @@ namespace Veldevio
                     if (tnIgnoreprovider == 0)
                         lcsql = lcsql + " And (Ignore Is Null Or Softwareprovider=" + tnSoftwareprovider.ToString() + ")";
                     lcsql = lcsql + " And BranchCode In (Select BranchId From vimst_branch Where Firmnumber='" + loLdcommon.gcFirmnumber + "'";
-                    lcsql = lcsql + " )) " + Criterion;
+                    lcsql = lcsql + " )) ";
                     lcsql = lcsql + subFamilySQL + branchSQL;
                 }
                 lcsql += " )a ";
@@ -640,7 +640,7 @@ namespace Veldevio
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
