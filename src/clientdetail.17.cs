@@ -73,9 +73,9 @@ namespace Veldevio
 
                 if (tnTimeselection == 1)
                 {
-                    mcClientfilter += " and trim(to_char(FWTRANS.ccmonth, '99')) || '/' || trim(to_char(FWTRANS.ccyear,'9999'))>= '" + tdStartdate.ToString("MM/yyyy") + "'" + Environment.NewLine;
+                    mcClientfilter += " and trim(to_char(FWTRANS.ccyear,'9999')) || trim(to_char(FWTRANS.ccmonth, '09'))>= '" + tdStartdate.ToString("yyyyMM") + "'" + Environment.NewLine;
 
-                    mcClientfilter += " and trim(to_char(FWTRANS.ccmonth, '99')) || '/' || trim(to_char(FWTRANS.ccyear,'9999'))<= '" + tdEnddate.ToString("MM/yyyy") + "'" + Environment.NewLine;
+                    mcClientfilter += " and trim(to_char(FWTRANS.ccyear,'9999')) || trim(to_char(FWTRANS.ccmonth, '09'))<= '" + tdEnddate.ToString("yyyyMM") + "'" + Environment.NewLine;
                 }
 
                 string mcFirmnumberfilter = string.Empty;
@@ -83,14 +83,14 @@ namespace Veldevio
 
                 if (!(tcFirmfilter.Trim() == string.Empty))
                 {
-                    mcFirmnumberfilter_1 += " and fftotaccountnum in (" + tcFirmfilter.Replace("", "\'") + ") " + Environment.NewLine;
-                    mcFirmnumberfilter += " and mastaccounts.fftotaccountnum in (" + tcFirmfilter.Replace("", "\'") + ") " + Environment.NewLine;
+                    mcFirmnumberfilter_1 += " and fftotaccountnum in (" + tcFirmfilter.Replace("\"", "\'") + ") " + Environment.NewLine;
+                    mcFirmnumberfilter += " and mastaccounts.fftotaccountnum in (" + tcFirmfilter.Replace("\"", "\'") + ") " + Environment.NewLine;
                 }
 
                 string mcBranchfilter = string.Empty;
                 if (tcCtclBranchcode != string.Empty)
                 {
-                    mcBranchfilter += " and mastaccounts.ctaccountusercode in (" + tcCtclBranchcode.Replace("", "\'") + ") " + Environment.NewLine;
+                    mcBranchfilter += " and mastaccounts.ctaccountusercode in (" + tcCtclBranchcode.Replace("\"", "\'") + ") " + Environment.NewLine;
                 }
 
                 getUsertemplate_query += "with FTMASTSUM as (" + Environment.NewLine;
@@ -137,7 +137,7 @@ namespace Veldevio
                 }
                 else
                 {
-                    getUsertemplate_query += "    FROM mastrans WHERE mastrans.fftotaccountnum in (" + tcFirmfilter.Replace("", "\'") + ")" + Environment.NewLine;
+                    getUsertemplate_query += "    FROM mastrans WHERE mastrans.fftotaccountnum in (" + tcFirmfilter.Replace("\"", "\'") + ")" + Environment.NewLine;
                 }
                 getUsertemplate_query += "    AND mastrans.fctransdescription <> ' -*'" + Environment.NewLine;
                 getUsertemplate_query += "    AND mastrans.cctrancode not like '*V5%'" + Environment.NewLine;
@@ -209,7 +209,7 @@ namespace Veldevio
                 }
                 else
                 {
-                    getUsertemplate_query += "    where mastrans.fftotaccountnum in (" + tcFirmfilter.Replace("", "\'") + ") " + Environment.NewLine;
+                    getUsertemplate_query += "    where mastrans.fftotaccountnum in (" + tcFirmfilter.Replace("\"", "\'") + ") " + Environment.NewLine;
                 }
                 getUsertemplate_query += "))," + Environment.NewLine;
                 getUsertemplate_query += "ACCOUNTLIST as (select mastaccounts.fftotaccountnum, mastaccounts.flforeignsystemkey, mastaccounts.ldclientcode, mastaccounts.maccode, mastaccounts.ctaccountusercode from mastaccounts where 1 = 1" + Environment.NewLine;
@@ -239,7 +239,7 @@ namespace Veldevio
                 getUsertemplate_query += "    and mastaccounts.flforeignsystemkey is not null" + Environment.NewLine;
                 getUsertemplate_query += "    and FTMASTSUM.rn > 0" + Environment.NewLine + mcClientfilter;
                 getUsertemplate_query += "order by mastaccounts.ldclientcode," + Environment.NewLine;
-                getUsertemplate_query += "    mastaccounts.fftotaccountnum," + Environment.NewLine;
+                getUsertemplate_query += "    FTMASTSUM.fftotaccountnum," + Environment.NewLine;
                 getUsertemplate_query += "    FWCONTACT.FWCONTACT_CFORGNREFEREN," + Environment.NewLine;
                 getUsertemplate_query += "    FWMSTCHLD.FWMSTCHLD_CFORGNREFEREN," + Environment.NewLine;
                 getUsertemplate_query += "    FWMASTER.FWMASTER_CBROKACCT" + tctemplatetype + Environment.NewLine;
