@@ -127,19 +127,19 @@ namespace Veldevio
                 // hundredths of a percent.
                 if (tcOperation.Trim() == "UPDVARTOCURDETAILS")
                 {
-                    lcSql = "SELECT stbl_clientdtl.c_client_splnl, stbl_clientdtl.c_splnl_client,";
+                    lcSql = "SELECT stbl_clientdtl.c_client_splnl, stbl_clientdtl.c_splnl_client, stbl_clientdtl.n_int_percentage,";
                     lcSql += " sfrx_var.c_firmcode, trsmexp_var.c_client_code, trsmexp_var.fd_date,";
                     lcSql += " trsmexp_var.ft_time, trsmexp_var.fn_vat, trsmexp_var.fn_surchg, trsmexp_var.fn_cess";
 
                     lcSql += " FROM (select *";
                     lcSql +=   " from sfrx_firm@bofrmx_link";
-                    lcSql +=  " where sfrx_firm.c_firmnumb = :firmnumber ";
+                    lcSql +=  " where sfrx_firm.c_firmnumb = :firmnumber ) sfrx_var";
+
+                    lcSql +=   " LEFT OUTER JOIN trsmexp_var@bofrmx_link ON (sfrx_var.c_firmcode = trsmexp_var@bofrmx_link.c_firmcode";
                     // Only trsmexp_var rows on the latest d_date take part in this mode. The
                     // import mode has no such date filter and uses DISTINCT instead.
                     lcSql +=   " AND trsmexp_var@bofrmx_link.d_date = (SELECT MAX(trsmexp_var@bofrmx_link.d_date) "; 
-                    lcSql +=                                       " FROM trsmexp_var@bofrmx_link)) sfrx_var";
-
-                    lcSql +=   " LEFT OUTER JOIN trsmexp_var@bofrmx_link ON (sfrx_var.c_firmcode = trsmexp_var@bofrmx_link.c_firmcode)";
+                    lcSql +=                                       " FROM trsmexp_var@bofrmx_link))";
 
                     lcSql +=   " LEFT OUTER JOIN stbl_clientdtl@bofrmx_link  ON (trsmexp_var@bofrmx_link.c_client_code = stbl_clientdtl@bofrmx_link.c_client_code"; 
                     // Client details are joined only for rows with n_code 999. Clients without
@@ -177,11 +177,12 @@ namespace Veldevio
 
                     lcSql += " trsmexp_var.fd_date, trsmexp_var.ft_time, trsmexp_var.ft_etime,";
                     lcSql += " trsmexp_var.fc_curcode, trsmexp_var.fn_lieni, trsmexp_var.fn_uitv,";
-                    lcSql += " trsmexp_var.fn_vat, trsmexp_var.fn_surchg, trsmexp_var.fn_cess";
+                    lcSql += " trsmexp_var.fn_vat, trsmexp_var.fn_surchg, trsmexp_var.fn_cess,";
+                    lcSql += " CAST(NULL AS VARCHAR2(20)) AS c_client_splnl, CAST(NULL AS VARCHAR2(20)) AS c_splnl_client, CAST(NULL AS NUMERIC) AS n_var_percentage";
 
-                    // ROWNUM = 1 keeps this query to at most one row. It serves to give loDatavar
-                    // its columns, and the parsed file rows are then added to it.
-                    lcSql += " FROM trsmexp_var@bofrmx_link WHERE ROWNUM = 1";
+                    // WHERE 1 = 0 returns no rows. The query only gives loDatavar its columns,
+                    // and the parsed file rows are then added to it.
+                    lcSql += " FROM trsmexp_var@bofrmx_link WHERE 1 = 0";
 
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                     int liRecordcount_dfnd = loLdcommon.moDataadapter.Fill(loDatavar);
@@ -366,7 +367,7 @@ namespace Veldevio
 
                     while (liCount <= loDatavar.Rows.Count - 1)
                     {
-                        DataRow foundRow = loDatatable.Rows.Find(new object[] { loDatavar.Rows[liCount]["c_splnl_client"], loDatavar.Rows[liCount]["c_firmcode"] });
+                        DataRow foundRow = loDatatable.Rows.Find(new object[] { loDatavar.Rows[liCount]["c_client_splnl"], loDatavar.Rows[liCount]["c_splnl_client"] });
 
                         double dblCurrReceiveHold = 0;
                         if (foundRow != null)
@@ -430,7 +431,7 @@ namespace Veldevio
                 }
                 else
                 {
-                    lcSql = "SELECT DISTINCT stbl_clientdtl.c_client_splnl, stbl_clientdtl.c_splnl_client,";
+                    lcSql = "SELECT DISTINCT stbl_clientdtl.c_client_splnl, stbl_clientdtl.c_splnl_client, stbl_clientdtl.n_int_percentage,";
                     lcSql += " sfrx_var.c_firmcode, trsmexp_var.c_client_code, trsmexp_var.fd_date,";
                     lcSql += " trsmexp_var.ft_time, trsmexp_var.fn_vat, trsmexp_var.fn_surchg, trsmexp_var.fn_cess";
                     lcSql += " FROM (select *";
