@@ -437,3 +437,11 @@ CREATE TABLE STBL_CLIENTDTL (
     N_CODE           NUMERIC,
     N_INT_PERCENTAGE NUMERIC
 );
+
+-- Ftmtfposition (clientdetail.14.cs): the Developer rows it reads before its main query.
+CREATE TABLE DEVELOPER (
+    DEVCODE    VARCHAR(10),
+    ASSIGNDEV  VARCHAR(30),
+    CONSTANT   VARCHAR(30),
+    CONSTANTCD VARCHAR(30)
+);

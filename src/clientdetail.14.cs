@@ -301,7 +301,7 @@ namespace Veldevio
                 lcCommand += " AND NVL(CLIENTS.PROVLEDGER,'N') = 'Y' ";
                 lcCommand += " AND (Openp.cmdt) = (SELECT Max(CMDT) FROM OPENP OP2 WHERE OP2.source ='T' AND OP2.tradeatcode ='F' " +
                              " AND OP2.branchcd =Openp.branchcd AND OP2.cltcd=Openp.cltcd  AND OP2.prodcd = Openp.prodcd AND OP2.SETTNO = Openp.SETTNO AND OP2.SETTNOC =  Openp.SETTNOC " +
-                             " AND OP2.cmdt <to_date('" + tdTransactiondate.ToString("dd/MM/yyyy") + "','dd/MM/yyyy')))";
+                             " AND OP2.cmdt <to_date('" + tdTransactiondate.ToString("dd/MM/yyyy") + "','dd/MM/yyyy'))";
                 lcCommand += " GROUP  BY OPENP.OPENPRD,OPENP.PRODCD,PRODUCT.PRODCD , PRODUCT.TYPECODE,OPENP.SETTNO,OPENP.SETTNOC,OPENP.CLTCD,CLIENTS.BALNAME, CLIENTS.CLTCD , CLIENTS.SHORTNAME, OPENP.QNTY,OPENP.NETPRICE, ";
                 lcCommand += " OPENP.RATE, OPENP.BKBRK,PRODUCT.SCRIP_CD,PRODUCT.MULTIPLIER,OPENP.CMOPDT,OPENP.BRANCHCD,OPENP.TRADEQTY,OPENP.BROKCLOS,OPENP.BRKRATE01,OPENP.BKBR,OPENP.BKRATE,OPENP.BKRATE01 , ";
                 lcCommand += " OPENP.BRKRATE,BRANCH01.SUBHOCODE,CLIENTS.FAMILY,CLIENTS.CONTPERSON,BRANCH02.SUBHOCODE,BRANCH02.BRANCHCODE ,CLIENTS.INTRODUCEBY,CLIENTS.RELATIONSHIPMGR )";
@@ -579,12 +579,12 @@ namespace Veldevio
                             }
                             else
                             {
-                                loStreamwriter1.WriteLine("," + lnDealerlen.ToString() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["scrip_cd"]) + "," + lcClients.Trim() + "," + lcSubbranch.Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["cltcd"]).Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["SUBHOCDE"]).Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["qnty"]) + "," + System.Math.Round(System.Convert.ToDouble(loDatatable.Rows[lnI]["qnty"]) * lnMargin * lnExchangemargin / 100, 2).ToString() + "," + lcCharge);
+                                loStreamwriter1.WriteLine("," + lnDealerlen.ToString() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["scrip_cd"]) + "," + lcClients.Trim() + "," + lcSubbranch.Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["cltcd"]).Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["SUBHOCODE"]).Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["qnty"]) + "," + System.Math.Round(System.Convert.ToDouble(loDatatable.Rows[lnI]["qnty"]) * lnMargin * lnExchangemargin / 100, 2).ToString() + "," + lcCharge);
                                 lnSlaveclients++;
 
                                 if (tnIpaddress == 1)
                                 {
-                                    loStreamwriter3.WriteLine("," + lnDealerlen.ToString() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["scrip_cd"]) + "," + lcClients.Trim() + "," + lcSubbranch.Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["cltcd"]).Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["SUBHOCDE"]).Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["qnty"]) + "," + System.Math.Round(System.Convert.ToDouble(loDatatable.Rows[lnI]["qnty"]) * lnMargin * lnExchangemargin / 100, 2).ToString() + "," + lcCharge);
+                                    loStreamwriter3.WriteLine("," + lnDealerlen.ToString() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["scrip_cd"]) + "," + lcClients.Trim() + "," + lcSubbranch.Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["cltcd"]).Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["SUBHOCODE"]).Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["qnty"]) + "," + System.Math.Round(System.Convert.ToDouble(loDatatable.Rows[lnI]["qnty"]) * lnMargin * lnExchangemargin / 100, 2).ToString() + "," + lcCharge);
                                     lnClientsnew++;
                                 }
                             }
@@ -593,7 +593,7 @@ namespace Veldevio
                         {
                             // For other exchange operations the routing test is reversed: an empty
                             // value sends the row to the master file.
-                            if (string.IsNullOrEmpty(System.Convert.ToString(loDatatable.Rows[lnI]["SUBHOCDE"]).Trim()))
+                            if (string.IsNullOrEmpty(System.Convert.ToString(loDatatable.Rows[lnI]["SUBHOCODE"]).Trim()))
                             {
                                 loStreamwriter.WriteLine("," + lnMasterlen.ToString() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["scrip_cd"]) + "," + lcClients.Trim() + "," + lcSubbranch.Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["cltcd"]).Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["introduceby"]).Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["relationshipmgr"]) + "," + System.Convert.ToString(loDatatable.Rows[lnI]["qnty"]) + "," + System.Math.Round(System.Convert.ToDouble(loDatatable.Rows[lnI]["qnty"]) * lnMargin * lnExchangemargin / 100, 2).ToString() + "," + lcCharge);
                                 lnMasterclients++;
@@ -606,12 +606,12 @@ namespace Veldevio
                             }
                             else
                             {
-                                loStreamwriter1.WriteLine("," + lnDealerlen.ToString() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["scrip_cd"]) + "," + lcClients.Trim() + "," + lcSubbranch.Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["cltcd"]).Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["SUBHOCDE"]).Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["qnty"]) + "," + System.Math.Round(System.Convert.ToDouble(loDatatable.Rows[lnI]["qnty"]) * lnMargin * lnExchangemargin / 100, 2).ToString() + "," + lcCharge);
+                                loStreamwriter1.WriteLine("," + lnDealerlen.ToString() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["scrip_cd"]) + "," + lcClients.Trim() + "," + lcSubbranch.Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["cltcd"]).Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["SUBHOCODE"]).Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["qnty"]) + "," + System.Math.Round(System.Convert.ToDouble(loDatatable.Rows[lnI]["qnty"]) * lnMargin * lnExchangemargin / 100, 2).ToString() + "," + lcCharge);
                                 lnSlaveclients++;
 
                                 if (tnIpaddress == 1)
                                 {
-                                    loStreamwriter3.WriteLine("," + lnDealerlen.ToString() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["scrip_cd"]) + "," + lcClients.Trim() + "," + lcSubbranch.Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["cltcd"]).Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["SUBHOCDE"]).Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["qnty"]) + "," + System.Math.Round(System.Convert.ToDouble(loDatatable.Rows[lnI]["qnty"]) * lnMargin * lnExchangemargin / 100, 2).ToString() + "," + lcCharge);
+                                    loStreamwriter3.WriteLine("," + lnDealerlen.ToString() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["scrip_cd"]) + "," + lcClients.Trim() + "," + lcSubbranch.Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["cltcd"]).Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["SUBHOCODE"]).Trim() + "," + System.Convert.ToString(loDatatable.Rows[lnI]["qnty"]) + "," + System.Math.Round(System.Convert.ToDouble(loDatatable.Rows[lnI]["qnty"]) * lnMargin * lnExchangemargin / 100, 2).ToString() + "," + lcCharge);
                                     lnClientsnew++;
                                 }
                             }
