@@ -137,7 +137,7 @@ namespace Veldevio
                     lcSqlcmd += " a.ctcllink,a.lasttagdate,a.cspclasst1,";
                     lcSqlcmd += " a.cspclasst2,a.ctimezone,a.explanatn,a.ooaddress,a.nooaddress,";
                     lcSqlcmd += " a.cpostingmethod,a.cDayorNight,a.ceincard,a.NCID,to_char(a.dchecked) as dchecked,a.cface,";
-                    lcSqlcmd += " a.ccertificate,a.cscan,a.cScansend,a.cemail,a.cmail,a.chold,";
+                    lcSqlcmd += " a.ccertificate,a.cscan,a.cemail,a.cmail,a.chold,";
                     lcSqlcmd += " a.cspretax,a.cspaftax,to_char(a.dinrATE)dinrATE,to_char(a.dexRATE) as dexrate,a.caccttype,a.cfscpid,a.cfscpid as cfscpidcc,";
                     // This is a placeholder so the column count matches the later branches that
                     // fill userdefEncode.
@@ -235,7 +235,7 @@ namespace Veldevio
                     // The same user-defined column number as the client branch, read from clmast
                     // for each linked contact.
                     lcSqlcmd = lcSqlcmd + " a.userdef" + tnUserdefinedforQvl.ToString().Trim() + " ,b.ccomment,b.ctype,";
-                    lcSqlcmd += " '' ccomment1,b.contact,b.contactnick,'' ccategory,to_char(b.dupdate),b.cofficelinks1," +
+                    lcSqlcmd += " '' ccomment1,'' cstatus,b.contact,b.contactnick,'' ccategory,to_char(b.dupdate),b.cofficelinks1," +
                                 " '' setuptype,'' elecbank,'' renewdate," +
                                 " '' remsgacct,'' remsgattn,'' billingcode,'' invoiceto,'' invoicecontact,'' invoicehold," +
                                 " '' invoicefreeze,'' suspended,'' rate,'' cftlid,'' linkaccount,'' linknick,'INR' ccurrcode,'' cgroupname,'' cbranch,'' brand,'' statement,'' privilege,a.quotesend quotesend,'' molargetyp,a.sourcecode,b.contact contacttitle,b.contact contacttitle2,b.chlName chldename,b.chlName chldetitle,b.cContact fullname2,b.chldenick chldenick ,b.cofficelinks1 ctclBranch,'' ctclcode," +
@@ -322,7 +322,7 @@ namespace Veldevio
                     // Staff branch from coauthor1, for entities of type 'o'. cclienttype is the
                     // literal 'Staff'.
                     lcSqlcmd = lcSqlcmd + " union all select b.adatatype,b.countrycode,b.ccode cTcode,c.entitynum ctcodeact,b.cttle,b.caddress,b.caddress1," +
-                                        "b.caddress2 cAddress3,b.ccity,b.cstate,b.cpostalcode,b.ctelephone,b.cfax,b.email,b.cftlapp1,'' userdef,'' ccomment,'' ctype,''," +
+                                        "b.caddress2 cAddress3,b.ccity,b.cstate,b.cpostalcode,b.ctelephone,b.cfax,b.email,b.cftlapp1,'' userdef,'' ccomment,'' ctype,'','' cstatus," +
                                         "b.ccontact,b.ccontactnick,b.ccategory,to_char(b.dcdate),b.cOfficelinks1,'' setuptype,'' elecbank,'' renewdate,'' remsgacct,'' remsgattn,'' billingcode," +
                                         "'' invoiceto,'' invoicecontact,'' invoicehold,'' invoicefreeze,'' suspended,'' rate,'' cftlid,'' linkaccount,'' linknick,b.ccurrcode ccurrcode,'' cgroupname,'' cbranch,'' brand,'' statement,'' privilege,'' quotesend,'' molargetyp,'' sourcecode,b.ccontact contacttitle1,'' contacttitle2," +
                                         "'' chldename,'' chldetitle,b.ccontact fullname2,'' chldenick,a.ctclBranch ctclBranch,'' ctclcode,'' ctcllink,'' lasttagdate,'' cspclasst1,'' cspclasst2,'' ctimezone,'' explanatn,'' ooaddress," +
