@@ -14,7 +14,8 @@ if [ ! -f /usr/share/postgresql/15/extension/orafce.control ]; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq postgresql-15 postgresql-15-orafce
 fi
 pg_lsclusters -h | grep -q '^15 *main' || pg_createcluster 15 main
-pg_ctlcluster 15 main status >/dev/null 2>&1 || pg_ctlcluster 15 main start
+# A running server is restarted, so that it runs the binaries that are installed now.
+if pg_ctlcluster 15 main status >/dev/null 2>&1; then pg_ctlcluster 15 main restart; else pg_ctlcluster 15 main start; fi
 
 psql_admin() { su postgres -c "psql -v ON_ERROR_STOP=1 -qAt $*"; }
 [ "$(psql_admin "-c \"SELECT 1 FROM pg_roles WHERE rolname = '$user'\"")" = 1 ] ||
