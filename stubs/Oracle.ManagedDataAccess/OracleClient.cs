@@ -71,14 +71,7 @@ namespace Oracle.ManagedDataAccess.Client
             Value = toValue;
         }
 
-        public OracleParameter(string tcName, OracleDbType tnType)
-        {
-            ParameterName = tcName;
-            OracleDbType = tnType;
-        }
-
         public string ParameterName { get; set; }
-        public OracleDbType OracleDbType { get; set; }
         public object Value { get; set; }
     }
 
@@ -91,11 +84,10 @@ namespace Oracle.ManagedDataAccess.Client
             return loParameter;
         }
 
+        // Every value goes to the server untyped, so the type is not kept.
         public OracleParameter Add(string tcName, OracleDbType tnType)
         {
-            OracleParameter loParameter = new OracleParameter(tcName, tnType);
-            Add(loParameter);
-            return loParameter;
+            return Add(tcName, (object)null);
         }
 
         internal OracleParameter Find(string tcName)
@@ -104,7 +96,7 @@ namespace Oracle.ManagedDataAccess.Client
         }
     }
 
-    public sealed class OracleCommand : IDisposable
+    public sealed class OracleCommand
     {
         public OracleCommand(string tcCommandtext, OracleConnection toConnection)
         {
@@ -123,10 +115,6 @@ namespace Oracle.ManagedDataAccess.Client
             {
                 return loCommand.ExecuteNonQuery();
             }
-        }
-
-        public void Dispose()
-        {
         }
 
         internal NpgsqlCommand CreateNpgsqlCommand()
@@ -217,7 +205,6 @@ namespace Oracle.ManagedDataAccess.Client
 
         public void Dispose()
         {
-            SelectCommand?.Dispose();
         }
     }
 
