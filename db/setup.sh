@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Sets up the Oracle stand-in: PostgreSQL 15 with orafce. Idempotent: installs orafce when missing,
-# starts the cluster, creates the role, creates the database afresh, sets search_path (orafce's
+# starts or restarts the cluster, creates the role, creates the database afresh, sets search_path (orafce's
 # oracle schema first) and DateStyle (day first, as the code writes dates), and loads db/schema.sql.
 # The names can be changed through VELDEVIO_DB_USER, VELDEVIO_DB_PASSWORD and VELDEVIO_DB_NAME.
 set -euo pipefail
