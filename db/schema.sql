@@ -4,13 +4,22 @@
 -- oracle schema before pg_catalog, so DATE is Oracle's date with its time of day.
 SET search_path = public, oracle, pg_catalog;
 
--- Oracle's || treats NULL as an empty string; these come before pg_catalog's in the search path.
+-- Oracle's || treats NULL as an empty string and writes a DATE in the session's date format,
+-- DD-MM-YYYY; these come before pg_catalog's in the search path.
+CREATE FUNCTION ORA_TEXT(anynonarray) RETURNS text LANGUAGE sql IMMUTABLE AS
+    $$SELECT CASE WHEN pg_typeof($1) IN ('oracle.date'::regtype, 'timestamp'::regtype, 'pg_catalog.date'::regtype) THEN to_char($1::text::timestamp, 'DD-MM-YYYY') ELSE $1::text END$$;
 CREATE FUNCTION ORA_CONCAT(text, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT concat($1, $2)';
-CREATE FUNCTION ORA_CONCAT(anynonarray, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT concat($1, $2)';
-CREATE FUNCTION ORA_CONCAT(text, anynonarray) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT concat($1, $2)';
+CREATE FUNCTION ORA_CONCAT(anynonarray, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT concat(ORA_TEXT($1), $2)';
+CREATE FUNCTION ORA_CONCAT(text, anynonarray) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT concat($1, ORA_TEXT($2))';
 CREATE OPERATOR || (LEFTARG = text, RIGHTARG = text, FUNCTION = ORA_CONCAT);
 CREATE OPERATOR || (LEFTARG = anynonarray, RIGHTARG = text, FUNCTION = ORA_CONCAT);
 CREATE OPERATOR || (LEFTARG = text, RIGHTARG = anynonarray, FUNCTION = ORA_CONCAT);
+
+-- Oracle's YYYY takes four digits even where the text runs on into the time ('03-06-202410:00:00'
+-- for 'dd-MM-yyyy hh:mi:ss'); PostgreSQL's does so only when no blank follows YYYY in the mask.
+-- orafce's TO_DATE(text, text) calls this one.
+CREATE FUNCTION TO_TIMESTAMP(text, text) RETURNS timestamptz LANGUAGE sql STABLE AS
+    $$SELECT pg_catalog.to_timestamp($1, regexp_replace($2, '(yyyy)\s+', '\1', 'i'))$$;
 
 -- Ldcommon.ldclasslibrary: one row per exported file (setUserImportFilesstat).
 CREATE TABLE USERIMPORTFILESSTAT (

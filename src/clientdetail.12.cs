@@ -209,10 +209,14 @@ namespace Veldevio
                 lcSql = lcSql + "WHERE " + lcFirmcondition;
                 lcSql += " AND mclientmaster.countryct='IN'";
                 lcSql = lcSql + " AND rownocolumn = 1" + tcTimecondition;
+                if (tnEntireclients == 0)
+                    lcSql += " AND mclientmaster.clientcode = :clientcode";
                 lcSql += ") clientdetail";
                 lcSql += " order by firmcode, clientcode, accountholder, acflag";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
+                if (tnEntireclients == 0)
+                    loLdcommon.moDataadapter.SelectCommand.Parameters.Add("clientcode", tcClientcode);
 
                 loLdcommon.moDataadapter.Fill(odtclientdetail);
 

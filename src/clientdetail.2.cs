@@ -108,7 +108,7 @@ namespace Veldevio
                 tcSQLStatement = tcSQLStatement + "select distinct a.client, ";
                 tcSQLStatement = tcSQLStatement + "                   a.ticker, ";
                 tcSQLStatement = tcSQLStatement + "                   nvl(b.coicker,A.TICKER) as ftsymbol, ";
-                tcSQLStatement = tcSQLStatement + "                   a.dateacquired, ";
+                tcSQLStatement = tcSQLStatement + "                   a.dateacquired as dateacquired1, ";
                 tcSQLStatement = tcSQLStatement + "                   (case ";
                 // The date 1900-01-01 stands for "no acquisition date" and is returned as null.
                 // Because of this, the DATEACQUIRED column holds the cleaned value.

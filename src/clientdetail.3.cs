@@ -432,8 +432,7 @@ namespace Veldevio
                 else
                 {
                     lcSql = "SELECT DISTINCT stbl_clientdtl.c_client_splnl, stbl_clientdtl.c_splnl_client, stbl_clientdtl.n_int_percentage,";
-                    lcSql += " sfrx_var.c_firmcode, trsmexp_var.c_client_code, trsmexp_var.fd_date,";
-                    lcSql += " trsmexp_var.ft_time, trsmexp_var.fn_vat, trsmexp_var.fn_surchg, trsmexp_var.fn_cess";
+                    lcSql += " sfrx_var.c_firmcode, trsmexp_var.c_client_code";
                     lcSql += " FROM (select *";
                     lcSql += " from sfrx_firm@bofrmx_link";
                     lcSql += " where sfrx_firm.c_firmnumb = :firmnumber )sfrx_var";

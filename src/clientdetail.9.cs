@@ -252,7 +252,7 @@ namespace Veldevio
                 lcsql += "  cDwmyVisit," + Environment.NewLine;
                 lcsql += "  nDwmyVisit," + Environment.NewLine;
                 lcsql += "  branchcode," + Environment.NewLine;
-                lcsql += "  item family," + Environment.NewLine;
+                lcsql += "  family," + Environment.NewLine;
                 lcsql += "  subfamily," + Environment.NewLine;
                 lcsql += "  dealer," + Environment.NewLine;
                 lcsql += "  teamname," + Environment.NewLine;

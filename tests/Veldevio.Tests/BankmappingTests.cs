@@ -23,11 +23,11 @@ namespace Veldevio.Tests
                 + " (6, 'F01', 'C1', 'J', 'Second', 'Holder', '', TO_DATE('04-06-2024', 'DD-MM-YYYY'), 'u', '10:00:00', 'A', 'N')");
         }
 
-        private static DataTable Map(Ldcommon.ldclasslibrary toSession, string tcFolder, string tcResponsefile, out DataTable toFiles)
+        private static DataTable Map(Ldcommon.ldclasslibrary toSession, string tcFolder, string tcResponsefile, out DataTable toFiles, int tnEntireclients = 1, string tcClientcode = "", int tnOnlymodified = 0)
         {
             using (clientdetail loClientdetail = new clientdetail())
             {
-                return loClientdetail.Bankmapping(1, "", tcFolder, "BANK.csv", toSession, out toFiles, "", tcResponsefile, 0, new DateTime(2024, 6, 1), new DateTime(2024, 6, 30), 0, 0);
+                return loClientdetail.Bankmapping(tnEntireclients, tcClientcode, tcFolder, "BANK.csv", toSession, out toFiles, "", tcResponsefile, 0, new DateTime(2024, 6, 1), tnOnlymodified == 1 ? DateTime.Today : new DateTime(2024, 6, 30), tnOnlymodified, 0);
             }
         }
 
@@ -61,6 +61,27 @@ namespace Veldevio.Tests
             }, File.ReadAllLines(laFiles[0]));
             Assert.Equal("F01,05-06-2024 00:00:00,C9,P,Nine,Nueve,,999,9,B,M", File.ReadAllLines(laFiles[1]).Last());
             Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM USERIMPORTFILESSTAT WHERE FILETYPE = 'PPI' AND FILEROWS = 2 AND FILESIZE > 100")));
+        }
+
+        [Fact]
+        public void OneClientAndOnlyModifiedNarrowTheRows()
+        {
+            CultureInfo loCulture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-IN");
+            Db.Run("INSERT INTO PLGBL.MCLIENTADD VALUES (7, 'F01', 'C2', 'P', 'Now', 'Ahora', '', 'IN', TRUNC(SYSDATE()), 'u', '10:00:00', 'A')");
+            string lcFolder = Db.Folder();
+            string lcResponse = Path.Combine(lcFolder, "response.csv");
+            File.WriteAllText(lcResponse, "");
+            Ldcommon.ldclasslibrary loSession = Db.Session("F01");
+            DataTable loOneclient = Map(loSession, lcFolder, lcResponse, out DataTable loFiles, 0, "C2");
+            Ldcommon.ldclasslibrary loModifiedsession = Db.Session("F01");
+            DataTable loModified = Map(loModifiedsession, lcFolder, lcResponse, out loFiles, tnOnlymodified: 1);
+            Thread.CurrentThread.CurrentCulture = loCulture;
+
+            Assert.True(loOneclient != null, loSession.gcErrormessage);
+            Assert.Equal(new[] { "C2" }, loOneclient.Rows.Cast<DataRow>().Select(r => r["clientcode"].ToString()).Distinct());
+            Assert.True(loModified != null, loModifiedsession.gcErrormessage);
+            Assert.Equal(new[] { "7" }, loModified.Rows.Cast<DataRow>().Select(r => r["idrowid"].ToString()));
         }
 
         [Fact]

@@ -40,8 +40,8 @@ namespace Veldevio.Tests
 
             Assert.True(loResult != null, loSession.gcErrormessage);
             Assert.Equal("Records Found: 2", loSession.gcErrormessage);
-            Assert.Equal(new[] { "Acme|B1|3|R-One|West|Maharashtra", "Bolt|B2|4|R-One|West|Maharashtra" },
-                loResult.Rows.Cast<DataRow>().Select(r => string.Join("|", r["cName"], r["branch"], r["nPvisitseq"], r["region"], r["zone"], r["district"])));
+            Assert.Equal(new[] { "Acme|B1|3|R-One|West|Maharashtra|IT", "Bolt|B2|4|R-One|West|Maharashtra|IT" },
+                loResult.Rows.Cast<DataRow>().Select(r => string.Join("|", r["cName"], r["branch"], r["nPvisitseq"], r["region"], r["zone"], r["district"], r["family"])));
         }
 
         [Fact]

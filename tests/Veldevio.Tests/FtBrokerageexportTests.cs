@@ -39,7 +39,7 @@ namespace Veldevio.Tests
             Assert.Equal(new[]
             {
                 "CT\tAC9\t2\tAC9\t\t0\t0\t\t\t\t\t",
-                "CT\tCL1\t1\tXYZ\t" + Convert.ToString(new DateTime(1900, 1, 1)) + "\t\t\t\t\t0\t0\t",
+                "CT\tCL1\t1\tXYZ\t\t\t\t\t\t0\t0\t",
                 "CT\tCL1\t1\tXYZ\t" + Convert.ToString(new DateTime(2024, 5, 1)) + "\t\t\t\t\t\t\t"
             }, File.ReadAllLines(Path.Combine(lcFolder, "POS.txt")).OrderBy(l => l, StringComparer.Ordinal));
             string[] laMaster = File.ReadAllLines(Path.Combine(lcFolder, "MASTER.txt"));

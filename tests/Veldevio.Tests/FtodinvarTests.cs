@@ -13,7 +13,7 @@ namespace Veldevio.Tests
                 "INSERT INTO SFRX_FIRM VALUES ('F1', 'FC1'), ('F2', 'FC2')",
                 "INSERT INTO TRSMEXP_VAR (C_FIRMCODE, C_CLIENT_CODE, D_DATE, FD_DATE, FT_TIME, FN_VAT, FN_SURCHG, FN_CESS) VALUES"
                 + " ('FC1', 'CC1', TO_DATE('03-06-2024', 'DD-MM-YYYY'), 20240603, 930, 1, 0, 0), ('FC1', 'CC2', TO_DATE('03-06-2024', 'DD-MM-YYYY'), 20240603, 930, 1, 0, 0),"
-                + " ('FC1', 'CC3', TO_DATE('01-06-2024', 'DD-MM-YYYY'), 20240601, 930, 1, 0, 0)",
+                + " ('FC1', 'CC3', TO_DATE('01-06-2024', 'DD-MM-YYYY'), 20240601, 930, 1, 0, 0), ('FC1', 'CC1', TO_DATE('01-06-2024', 'DD-MM-YYYY'), 20240601, 1000, 2, 0, 0)",
                 "INSERT INTO STBL_CLIENTDTL VALUES ('100101', 'SP1', 'CC1', 999, 12), ('100102', 'SP2', 'CC2', 999, 30), ('100103', 'SP3', 'CC3', 999, 5)");
         }
 
