@@ -2,16 +2,17 @@
 // Veldevio and Ldcommon call. It hands on to Npgsql: a PostgreSQL 15 server with orafce stands in
 // for the Oracle server (db/setup.sh). The command bridges what PostgreSQL cannot take and the
 // server cannot be taught: bare SYSDATE and DBMS_RANDOM.VALUE, a derived table without an alias,
-// a database-link suffix (table@link), and :name placeholders, bound by name when BindByName is
-// set and by position otherwise, as ODP.NET binds them. Values go to the server untyped, so it
-// converts them where Oracle would; an empty string binds as NULL, as in Oracle. Columns of
-// orafce's VARCHAR2 type, which Npgsql cannot read, are read as text.
+// a database-link suffix (table@link), the (+) outer-join mark, and :name placeholders, bound by
+// name when BindByName is set and by position otherwise, as ODP.NET binds them. Values go to the
+// server untyped, so it converts them where Oracle would; an empty string binds as NULL, as in
+// Oracle. Columns of orafce's VARCHAR2 type, which Npgsql cannot read, are read as text.
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Globalization;
 using System.Text;
+using System.Text.RegularExpressions;
 using Npgsql;
 using NpgsqlTypes;
 
@@ -240,8 +241,9 @@ namespace Oracle.ManagedDataAccess.Client
 
         /// <summary>
         /// Rewrites placeholders to $1..$n (their names, in order of occurrence, go to taNames),
-        /// bare SYSDATE and DBMS_RANDOM.VALUE to calls, drops a database-link suffix and gives a
-        /// derived table without an alias one. Quoted text and comments are left as they are.
+        /// bare SYSDATE and DBMS_RANDOM.VALUE to calls, drops a database-link suffix, gives a derived
+        /// table without an alias one and turns (+) marks into LEFT JOINs. Quoted text and comments
+        /// are left as they are.
         /// </summary>
         internal static string Translate(string tcSql, List<string> taNames)
         {
@@ -290,7 +292,213 @@ namespace Oracle.ManagedDataAccess.Client
                     lnPos++;
                 }
             }
-            return AliasDerivedTables(loOut.ToString());
+            return OuterJoins(AliasDerivedTables(loOut.ToString()));
+        }
+
+        /// <summary>
+        /// Oracle's (+) outer-join mark. Per query block (the innermost parenthesised SELECT around
+        /// the mark, or the whole text) and per UNION branch, the comma-joined FROM list becomes a
+        /// CROSS JOIN of the unmarked tables, followed by LEFT JOIN table ON its marked conditions,
+        /// which leave the WHERE clause. A branch in another form is left as it is.
+        /// </summary>
+        private static string OuterJoins(string tcSql)
+        {
+            int lnFrom = 0;
+            int lnMark;
+            while ((lnMark = FindMark(tcSql, lnFrom)) >= 0)
+            {
+                int lnStart = 0;
+                int lnEnd = tcSql.Length;
+                Stack<int> laOpen = new Stack<int>();
+                for (int lnPos = 0; lnPos < lnMark; lnPos++)
+                {
+                    int lnSkip = SkipQuoted(tcSql, lnPos);
+                    if (lnSkip > lnPos)
+                    {
+                        lnPos = lnSkip - 1;
+                    }
+                    else if (tcSql[lnPos] == '(')
+                    {
+                        laOpen.Push(lnPos);
+                    }
+                    else if (tcSql[lnPos] == ')' && laOpen.Count > 0)
+                    {
+                        laOpen.Pop();
+                    }
+                }
+                foreach (int lnOpen in laOpen)
+                {
+                    if (NextToken(tcSql, lnOpen + 1).Equals("SELECT", StringComparison.OrdinalIgnoreCase))
+                    {
+                        lnStart = lnOpen + 1;
+                        lnEnd = MatchingParenthesis(tcSql, lnOpen);
+                        break;
+                    }
+                }
+                foreach (KeyValuePair<int, string> loToken in TopLevelTokens(tcSql, lnStart, lnEnd))
+                {
+                    bool llSetoperator = loToken.Value.Equals("UNION", StringComparison.OrdinalIgnoreCase) || loToken.Value.Equals("INTERSECT", StringComparison.OrdinalIgnoreCase)
+                        || loToken.Value.Equals("MINUS", StringComparison.OrdinalIgnoreCase) || loToken.Value.Equals("EXCEPT", StringComparison.OrdinalIgnoreCase);
+                    if (llSetoperator && loToken.Key < lnMark)
+                    {
+                        lnStart = loToken.Key + loToken.Value.Length;
+                    }
+                    else if (llSetoperator)
+                    {
+                        lnEnd = loToken.Key;
+                        break;
+                    }
+                }
+                string lcBranch = tcSql.Substring(lnStart, lnEnd - lnStart);
+                string lcJoined = JoinBranch(lcBranch);
+                tcSql = tcSql.Substring(0, lnStart) + lcJoined + tcSql.Substring(lnEnd);
+                lnFrom = lcJoined == lcBranch ? lnMark + 3 : lnStart;
+            }
+            return tcSql;
+        }
+
+        private static string JoinBranch(string tcBranch)
+        {
+            List<KeyValuePair<int, string>> laTokens = TopLevelTokens(tcBranch, 0, tcBranch.Length);
+            int lnFromtoken = laTokens.FindIndex(loToken => loToken.Value.Equals("FROM", StringComparison.OrdinalIgnoreCase));
+            int lnWheretoken = laTokens.FindIndex(loToken => loToken.Value.Equals("WHERE", StringComparison.OrdinalIgnoreCase));
+            if (lnFromtoken < 0 || lnWheretoken < lnFromtoken)
+            {
+                return tcBranch;
+            }
+            int lnWhereend = tcBranch.Length;
+            List<string> laTables = new List<string>();
+            List<string> laConditions = new List<string>();
+            int lnPartstart = laTokens[lnFromtoken].Key + 4;
+            bool llBetween = false;
+            for (int lnToken = lnFromtoken + 1; lnToken < laTokens.Count; lnToken++)
+            {
+                string lcToken = laTokens[lnToken].Value.ToUpperInvariant();
+                int lnPos = laTokens[lnToken].Key;
+                if (lnToken < lnWheretoken && lcToken == ",")
+                {
+                    laTables.Add(tcBranch.Substring(lnPartstart, lnPos - lnPartstart).Trim());
+                    lnPartstart = lnPos + 1;
+                }
+                else if (lnToken == lnWheretoken)
+                {
+                    laTables.Add(tcBranch.Substring(lnPartstart, lnPos - lnPartstart).Trim());
+                    lnPartstart = lnPos + 5;
+                }
+                else if (lnToken > lnWheretoken && (lcToken == "GROUP" || lcToken == "ORDER" || lcToken == "HAVING" || lcToken == "CONNECT" || lcToken == "START"))
+                {
+                    lnWhereend = lnPos;
+                    break;
+                }
+                else if (lnToken > lnWheretoken && lcToken == "AND" && !llBetween)
+                {
+                    laConditions.Add(tcBranch.Substring(lnPartstart, lnPos - lnPartstart).Trim());
+                    lnPartstart = lnPos + 3;
+                }
+                llBetween = lcToken == "BETWEEN" || (llBetween && lcToken != "AND");
+            }
+            laConditions.Add(tcBranch.Substring(lnPartstart, lnWhereend - lnPartstart).Trim());
+
+            // Each marked condition goes to the ON clause of the table whose column carries the mark.
+            Dictionary<string, List<string>> laJoins = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+            List<string> laWhere = new List<string>();
+            foreach (string lcCondition in laConditions)
+            {
+                int lnMark = FindMark(lcCondition, 0);
+                if (lnMark < 0)
+                {
+                    laWhere.Add(lcCondition);
+                    continue;
+                }
+                Match loColumn = Regex.Match(lcCondition.Substring(0, lnMark), @"(\w+)\s*\.\s*[\w$#]+\s*$");
+                if (!loColumn.Success)
+                {
+                    return tcBranch;
+                }
+                string lcUnmarked = lcCondition;
+                for (int lnAt = lnMark; lnAt >= 0; lnAt = FindMark(lcUnmarked, lnAt))
+                {
+                    lcUnmarked = lcUnmarked.Remove(lnAt, 3);
+                }
+                if (!laJoins.ContainsKey(loColumn.Groups[1].Value))
+                {
+                    laJoins[loColumn.Groups[1].Value] = new List<string>();
+                }
+                laJoins[loColumn.Groups[1].Value].Add(lcUnmarked);
+            }
+            List<string> laCrossed = new List<string>();
+            StringBuilder loJoined = new StringBuilder();
+            foreach (string lcTable in laTables)
+            {
+                string lcAlias = Regex.Match(lcTable, @"[\w$#]+$").Value;
+                if (laJoins.TryGetValue(lcAlias, out List<string> laOn))
+                {
+                    loJoined.Append(" LEFT JOIN ").Append(lcTable).Append(" ON ").Append(string.Join(" AND ", laOn));
+                    laJoins.Remove(lcAlias);
+                }
+                else
+                {
+                    laCrossed.Add(lcTable);
+                }
+            }
+            if (laJoins.Count > 0 || laCrossed.Count == 0)
+            {
+                return tcBranch;
+            }
+            return tcBranch.Substring(0, laTokens[lnFromtoken].Key) + "FROM " + string.Join(" CROSS JOIN ", laCrossed) + loJoined
+                + (laWhere.Count > 0 ? " WHERE " + string.Join(" AND ", laWhere) : string.Empty) + " " + tcBranch.Substring(lnWhereend);
+        }
+
+        // The first (+) at or after tnFrom outside quoted text and comments, else -1.
+        private static int FindMark(string tcSql, int tnFrom)
+        {
+            for (int lnPos = tnFrom; lnPos < tcSql.Length; lnPos++)
+            {
+                int lnSkip = SkipQuoted(tcSql, lnPos);
+                if (lnSkip > lnPos)
+                {
+                    lnPos = lnSkip - 1;
+                }
+                else if (string.CompareOrdinal(tcSql, lnPos, "(+)", 0, 3) == 0)
+                {
+                    return lnPos;
+                }
+            }
+            return -1;
+        }
+
+        // The words and commas of tcSql between tnStart and tnEnd that stand outside parentheses.
+        private static List<KeyValuePair<int, string>> TopLevelTokens(string tcSql, int tnStart, int tnEnd)
+        {
+            List<KeyValuePair<int, string>> laTokens = new List<KeyValuePair<int, string>>();
+            int lnDepth = 0;
+            for (int lnPos = tnStart; lnPos < tnEnd; lnPos++)
+            {
+                char lcChar = tcSql[lnPos];
+                int lnSkip = SkipQuoted(tcSql, lnPos);
+                if (lnSkip > lnPos)
+                {
+                    lnPos = lnSkip - 1;
+                }
+                else if (lcChar == '(' || lcChar == ')')
+                {
+                    lnDepth += lcChar == '(' ? 1 : -1;
+                }
+                else if (lnDepth == 0 && lcChar == ',')
+                {
+                    laTokens.Add(new KeyValuePair<int, string>(lnPos, ","));
+                }
+                else if (IsWordStart(lcChar) && (lnPos == 0 || !IsWordChar(tcSql[lnPos - 1])))
+                {
+                    int lnWordend = WordEnd(tcSql, lnPos, false);
+                    if (lnDepth == 0)
+                    {
+                        laTokens.Add(new KeyValuePair<int, string>(lnPos, tcSql.Substring(lnPos, lnWordend - lnPos)));
+                    }
+                    lnPos = lnWordend - 1;
+                }
+            }
+            return laTokens;
         }
 
         private static string AliasDerivedTables(string tcSql)
