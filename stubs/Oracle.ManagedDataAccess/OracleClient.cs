@@ -221,6 +221,12 @@ namespace Oracle.ManagedDataAccess.Client
             "INNER", "LEFT", "RIGHT", "FULL", "CROSS", "JOIN", "FETCH", "ON"
         };
 
+        // Words that join one query branch to the next.
+        private static readonly HashSet<string> maSetoperators = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "UNION", "INTERSECT", "MINUS", "EXCEPT"
+        };
+
         internal static object ToText(object toValue)
         {
             switch (toValue)
@@ -337,13 +343,15 @@ namespace Oracle.ManagedDataAccess.Client
                 }
                 foreach (KeyValuePair<int, string> loToken in TopLevelTokens(tcSql, lnStart, lnEnd))
                 {
-                    bool llSetoperator = loToken.Value.Equals("UNION", StringComparison.OrdinalIgnoreCase) || loToken.Value.Equals("INTERSECT", StringComparison.OrdinalIgnoreCase)
-                        || loToken.Value.Equals("MINUS", StringComparison.OrdinalIgnoreCase) || loToken.Value.Equals("EXCEPT", StringComparison.OrdinalIgnoreCase);
-                    if (llSetoperator && loToken.Key < lnMark)
+                    if (!maSetoperators.Contains(loToken.Value))
+                    {
+                        continue;
+                    }
+                    if (loToken.Key < lnMark)
                     {
                         lnStart = loToken.Key + loToken.Value.Length;
                     }
-                    else if (llSetoperator)
+                    else
                     {
                         lnEnd = loToken.Key;
                         break;
@@ -369,31 +377,22 @@ namespace Oracle.ManagedDataAccess.Client
             int lnWhereend = tcBranch.Length;
             List<string> laTables = new List<string>();
             List<string> laConditions = new List<string>();
-            int lnPartstart = laTokens[lnFromtoken].Key + 4;
+            int lnPartstart = laTokens[lnFromtoken].Key + "FROM".Length;
             bool llBetween = false;
             for (int lnToken = lnFromtoken + 1; lnToken < laTokens.Count; lnToken++)
             {
                 string lcToken = laTokens[lnToken].Value.ToUpperInvariant();
                 int lnPos = laTokens[lnToken].Key;
-                if (lnToken < lnWheretoken && lcToken == ",")
-                {
-                    laTables.Add(tcBranch.Substring(lnPartstart, lnPos - lnPartstart).Trim());
-                    lnPartstart = lnPos + 1;
-                }
-                else if (lnToken == lnWheretoken)
-                {
-                    laTables.Add(tcBranch.Substring(lnPartstart, lnPos - lnPartstart).Trim());
-                    lnPartstart = lnPos + 5;
-                }
-                else if (lnToken > lnWheretoken && (lcToken == "GROUP" || lcToken == "ORDER" || lcToken == "HAVING" || lcToken == "CONNECT" || lcToken == "START"))
+                if (lnToken > lnWheretoken && (lcToken == "GROUP" || lcToken == "ORDER" || lcToken == "HAVING" || lcToken == "CONNECT" || lcToken == "START"))
                 {
                     lnWhereend = lnPos;
                     break;
                 }
-                else if (lnToken > lnWheretoken && lcToken == "AND" && !llBetween)
+                // A comma ends a table, WHERE ends the last table, and AND ends a condition.
+                if ((lnToken < lnWheretoken && lcToken == ",") || lnToken == lnWheretoken || (lnToken > lnWheretoken && lcToken == "AND" && !llBetween))
                 {
-                    laConditions.Add(tcBranch.Substring(lnPartstart, lnPos - lnPartstart).Trim());
-                    lnPartstart = lnPos + 3;
+                    (lnToken <= lnWheretoken ? laTables : laConditions).Add(tcBranch.Substring(lnPartstart, lnPos - lnPartstart).Trim());
+                    lnPartstart = lnPos + lcToken.Length;
                 }
                 llBetween = lcToken == "BETWEEN" || (llBetween && lcToken != "AND");
             }
