@@ -142,11 +142,11 @@ namespace Veldevio
                 {
                     if (tcExchangeOperation.Trim() == "GETPAYOUT")
                     {
-                        writer.WriteLine("INSERT INTO MTFCOMPANYMTFHAIRCUT (MTFINTERESTCODE_FK,SECURITITYCODE,INSBLCODERR,INSBLBARCODE,INSBLCUSTCODE,INSBLLSTNAME,INSBLIDNumber,INSBLNRIC,INSBLPassportno,StayPositionCutOff) VALUES ('" + Convert.ToString(dataTable.Rows[i]["CPCODE"]).Trim() + "','" + Convert.ToString(dataTable.Rows[i]["INSCODE"]).Trim() + "','" + Convert.ToString(dataTable.Rows[i]["CUSTOMERCODE"]).Trim() + "','" + Convert.ToString(dataTable.Rows[i]["CUSTOMERNAME"]) + @"','000000000000','','','','','N');");
+                        writer.WriteLine("INSERT INTO MTFCOMPANYMTFHAIRCUT (MTFINTERESTCODE_FK,SECURITITYCODE,INSBLCODERR,INSBLBARCODE,INSBLCUSTCODE,INSBLLSTNAME,INSBLIDNumber,INSBLNRIC,INSBLPassportno,StayPositionCutOff) VALUES ('" + Convert.ToString(dataTable.Rows[i]["CPCODE"]).Trim() + "','" + Convert.ToString(dataTable.Rows[i]["INSCODE"]).Trim() + "','" + Convert.ToString(dataTable.Rows[i]["CUSTOMERCODE"]).Trim() + "','" + Convert.ToString(dataTable.Rows[i]["CUSTOMERNAME"]).Replace("'", "''") + @"','000000000000','','','','','N');");
                     }
                     if (tcExchangeOperation.Trim() == "GETPAYOUT")
                     {
-                        writer2.WriteLine("INSERT INTO MTFCOMPANYMTFHAIRCUTDETAIL (MTFINTERESTCODE_FK,SECURITITYCODE,INSBLCODERR,INSBLBARCODE,INSBLCUSTCODE,INSBLLSTNAME,INSBLIDNumber,INSBLNRIC,INSBLPassportno,StayPositionCutOff,SecInstrName,SecQCMarkingRateBL,SecIsinSharelotType) VALUES ('" + Convert.ToString(dataTable.Rows[i]["CPCODE"]).Trim() + "','" + Convert.ToString(dataTable.Rows[i]["INSCODE"]).Trim() + "','" + Convert.ToString(dataTable.Rows[i]["CUSTOMERCODE"]).Trim() + "','" + Convert.ToString(dataTable.Rows[i]["CUSTOMERNAME"]) + @"','000000000000','','','','','N','',0,'');");
+                        writer2.WriteLine("INSERT INTO MTFCOMPANYMTFHAIRCUTDETAIL (MTFINTERESTCODE_FK,SECURITITYCODE,INSBLCODERR,INSBLBARCODE,INSBLCUSTCODE,INSBLLSTNAME,INSBLIDNumber,INSBLNRIC,INSBLPassportno,StayPositionCutOff,SecInstrName,SecQCMarkingRateBL,SecIsinSharelotType) VALUES ('" + Convert.ToString(dataTable.Rows[i]["CPCODE"]).Trim() + "','" + Convert.ToString(dataTable.Rows[i]["INSCODE"]).Trim() + "','" + Convert.ToString(dataTable.Rows[i]["CUSTOMERCODE"]).Trim() + "','" + Convert.ToString(dataTable.Rows[i]["CUSTOMERNAME"]).Replace("'", "''") + @"','000000000000','','','','','N','',0,'');");
                     }
                     numberofrowsexported++;
                 }
@@ -190,9 +190,9 @@ namespace Veldevio
                     Match match2 = Regex.Match(exception3.StackTrace, "line \\d+");
                     if (match2.Index > 0)
                     {
-                        // The line number is parsed from the text after the first "line" in the
-                        // stack trace. It stays 0 when no match is found.
-                        lnError = Convert.ToInt32(exception3.StackTrace.Substring(exception3.StackTrace.IndexOf("line", 0) + 6));
+                        // The line number is the number in the first "line N" of the stack trace.
+                        // It stays 0 when no match is found.
+                        lnError = Convert.ToInt32(match2.Value.Substring(5));
                     }
                 }
                 loLdcommon.gcErrormessage = "Error = " + exception3.Message + Environment.NewLine + "Sub Routine=" + MethodBase.GetCurrentMethod().Name + ",Error Line No :" + lnError.ToString();

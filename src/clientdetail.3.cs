@@ -141,10 +141,9 @@ namespace Veldevio
                     lcSql +=   " AND trsmexp_var@bofrmx_link.d_date = (SELECT MAX(trsmexp_var@bofrmx_link.d_date) "; 
                     lcSql +=                                       " FROM trsmexp_var@bofrmx_link))";
 
-                    lcSql +=   " LEFT OUTER JOIN stbl_clientdtl@bofrmx_link  ON (trsmexp_var@bofrmx_link.c_client_code = stbl_clientdtl@bofrmx_link.c_client_code"; 
+                    lcSql +=   " INNER JOIN stbl_clientdtl@bofrmx_link  ON (trsmexp_var@bofrmx_link.c_client_code = stbl_clientdtl@bofrmx_link.c_client_code"; 
                     // Client details are joined only for rows with n_code 999. Clients without
-                    // such a row still come back, with null client columns, because of the outer
-                    // join.
+                    // such a row are left out, since a null key cannot be looked up.
                     lcSql +=                  " AND stbl_clientdtl@bofrmx_link.n_code = 999)";
 
                     OracleCommand loCommand = new OracleCommand(lcSql, loLdcommon.gcConn);
@@ -339,10 +338,10 @@ namespace Veldevio
                     catch (System.Exception lc_Exception)
                     {
                         int liLine = 0;
-                        if (System.Text.RegularExpressions.Regex.IsMatch(lc_Exception.StackTrace, "line"))
+                        if (System.Text.RegularExpressions.Regex.IsMatch(lc_Exception.StackTrace, @"line (\d+)"))
                         {
-                            if (System.Text.RegularExpressions.Regex.Match(lc_Exception.StackTrace, "line").Index > 0)
-                                liLine = Convert.ToInt32(lc_Exception.StackTrace.Substring((lc_Exception.StackTrace.IndexOf("line", 0)) + 6));
+                            if (System.Text.RegularExpressions.Regex.Match(lc_Exception.StackTrace, @"line (\d+)").Index > 0)
+                                liLine = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(lc_Exception.StackTrace, @"line (\d+)").Groups[1].Value);
                         }
 
                         loLdcommon.gcErrormessage = "Error - Primary key duplicate. clientdetail.ftodnvar";
@@ -438,7 +437,7 @@ namespace Veldevio
                     lcSql += " where sfrx_firm.c_firmnumb = :firmnumber )sfrx_var";
                     lcSql += " LEFT OUTER JOIN trsmexp_var@bofrmx_link ON (sfrx_var.c_firmcode = trsmexp_var@bofrmx_link.c_firmcode)";
 
-                    lcSql +=   " LEFT OUTER JOIN stbl_clientdtl@bofrmx_link  ON (trsmexp_var@bofrmx_link.c_client_code = stbl_clientdtl@bofrmx_link.c_client_code"; 
+                    lcSql +=   " INNER JOIN stbl_clientdtl@bofrmx_link  ON (trsmexp_var@bofrmx_link.c_client_code = stbl_clientdtl@bofrmx_link.c_client_code"; 
                     lcSql +=                  " AND stbl_clientdtl@bofrmx_link.n_code = 999)";
 
                     OracleCommand loCommand = new OracleCommand(lcSql, loLdcommon.gcConn);
@@ -508,15 +507,15 @@ namespace Veldevio
                     try
                     {
                         //for improving fetching efficiency
-                        loDatatable.PrimaryKey = new DataColumn[] { loDatatable.Columns["c_client_splnl"] };
+                        loDatatable.PrimaryKey = new DataColumn[] { loDatatable.Columns["c_splnl_client"] };
                     }
                     catch (System.Exception lc_Exception)
                     {
                         int liLine = 0;
-                        if (System.Text.RegularExpressions.Regex.IsMatch(lc_Exception.StackTrace, "line"))
+                        if (System.Text.RegularExpressions.Regex.IsMatch(lc_Exception.StackTrace, @"line (\d+)"))
                         {
-                            if (System.Text.RegularExpressions.Regex.Match(lc_Exception.StackTrace, "line").Index > 0)
-                                liLine = Convert.ToInt32(lc_Exception.StackTrace.Substring((lc_Exception.StackTrace.IndexOf("line", 0)) + 6));
+                            if (System.Text.RegularExpressions.Regex.Match(lc_Exception.StackTrace, @"line (\d+)").Index > 0)
+                                liLine = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(lc_Exception.StackTrace, @"line (\d+)").Groups[1].Value);
                         }
 
                         loLdcommon.gcErrormessage = "Error - Primary key duplicate. clientdetail.ftodnvar";
@@ -631,10 +630,10 @@ namespace Veldevio
                 // unparsable percentages in the lookup loops. The output file may already exist
                 // with some lines written.
                 int liLine = 0;
-                if (System.Text.RegularExpressions.Regex.IsMatch(lc_Exception.StackTrace, "line"))
+                if (System.Text.RegularExpressions.Regex.IsMatch(lc_Exception.StackTrace, @"line (\d+)"))
                 {
-                    if (System.Text.RegularExpressions.Regex.Match(lc_Exception.StackTrace, "line").Index > 0)
-                        liLine = Convert.ToInt32(lc_Exception.StackTrace.Substring((lc_Exception.StackTrace.IndexOf("line", 0)) + 6));
+                    if (System.Text.RegularExpressions.Regex.Match(lc_Exception.StackTrace, @"line (\d+)").Index > 0)
+                        liLine = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(lc_Exception.StackTrace, @"line (\d+)").Groups[1].Value);
                 }
 
                 // The message includes the method name and the line number read from the stack

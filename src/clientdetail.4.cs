@@ -133,6 +133,7 @@ namespace Veldevio
                 sqlString = sqlString + ",SYSDATE Date_Of_Birth";
                 sqlString = sqlString + " FROM DUAL";
                 sqlString = sqlString + " WHERE 1 = 0";
+                loLdcommon.moDataadapter.Dispose();
                 loLdcommon.moDataadapter = new OracleDataAdapter(sqlString, loLdcommon.gcConn);
                 dtRetrunvalue = loLdcommon.moDataadapter.Fill(dtWCCons); //To Fill the Table
 
@@ -212,7 +213,7 @@ namespace Veldevio
                         // The number after ":line " at the end of the stack trace is parsed so the
                         // log can report where the error happened; without debug symbols no line
                         // number is present, so it stays zero.
-                        linenumber = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(":line ", 0) + 6));
+                        linenumber = Convert.ToInt32(Regex.Match(e.StackTrace, @":line (\d+)$").Groups[1].Value);
                     }
                 }
                 loLdcommon.gcErrormessage = "The error message reported back from the database was : " + e.Message + System.Environment.NewLine + "It is in Function Name: " +System.Reflection.MethodBase.GetCurrentMethod().Name+ " Linenumber :" +linenumber.ToString()+ " with Account Number" +lccontactfileaccountnumber;

@@ -84,11 +84,12 @@ namespace Veldevio
                 lcSql +=lcfirmClause;
 
                 // Only 0 applies the last-login range. Any other value returns all dates. Both
-                // bounds are inclusive and compared at day precision.
+                // days are inclusive: the range runs from the start day's midnight to the
+                // midnight after the end day.
                 if (tnEntiredate == 0)
                 {
-                    lcSql += "AND W.LASTLOGIN >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yy") + "', 'DD-MON-YY') ";
-                    lcSql += "AND W.LASTLOGIN <= TO_DATE('" + tdEnddate.ToString("dd-MMM-yy") + "', 'DD-MON-YY') ";
+                    lcSql += "AND W.LASTLOGIN >= :startdate ";
+                    lcSql += "AND W.LASTLOGIN < :enddate ";
                 }
 
                 lcSql +=" ORDER BY W.FIRMNUMBER, U.FULLNAME,";
@@ -103,6 +104,11 @@ namespace Veldevio
                 if (!string.IsNullOrWhiteSpace(tcFirmnumber))
                 {
                     loCommand.Parameters.Add(new OracleParameter("firmnumber", tcFirmnumber));
+                }
+                if (tnEntiredate == 0)
+                {
+                    loCommand.Parameters.Add(new OracleParameter("startdate", tdStartdate.Date));
+                    loCommand.Parameters.Add(new OracleParameter("enddate", tdEnddate.Date.AddDays(1)));
                 }
                 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
                 
@@ -133,11 +139,11 @@ namespace Veldevio
             {
                 int lnLineNumber = 0;
 
-                if (Regex.IsMatch(loEx.StackTrace, @"line"))
+                if (Regex.IsMatch(loEx.StackTrace, @"line (\d+)"))
                 {
-                    if (Regex.Match(loEx.StackTrace, @"line").Index > 0)
+                    if (Regex.Match(loEx.StackTrace, @"line (\d+)").Index > 0)
                     {
-                        lnLineNumber = Convert.ToInt32(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf("line", 0) + 6));
+                        lnLineNumber = Convert.ToInt32(Regex.Match(loEx.StackTrace, @"line (\d+)").Groups[1].Value);
                     }
                 }
                 // Message shape is "Error:", the exception message, then the method name and the

@@ -10,7 +10,7 @@ namespace Veldevio.Tests
         public CompanyMtfHaircutTests()
         {
             Db.Run("DELETE FROM MTFINTEREST", "DELETE FROM CONTROLBL", "DELETE FROM USERIMPORTFILESSTAT",
-                "INSERT INTO MTFINTEREST VALUES (7, 'Margin seven'), (12, 'Margin twelve')",
+                "INSERT INTO MTFINTEREST VALUES (7, 'Margin seven'), (12, 'O''Neil twelve')",
                 "INSERT INTO CONTROLBL VALUES (TO_DATE('03-06-2024', 'DD-MM-YYYY')), (TO_DATE('01-01-2014', 'DD-MM-YYYY'))");
         }
 
@@ -34,9 +34,11 @@ namespace Veldevio.Tests
             Assert.Matches("^DSE[0-9]{6}$", loResult.Rows[0]["REQUESTKEY"].ToString());
             string[] laMaster = File.ReadAllLines(Path.Combine(lcFolder, "DocMstMTFCompanyMTFHaircut.xml"));
             Assert.Contains("VALUES ('INS0057','I007005','7','Margin seven','000000000000','','','','','N');", laMaster[0] + laMaster[1]);
+            Assert.Contains("'12','O''Neil twelve','000000000000'", laMaster[0] + laMaster[1]);
             string[] laDetail = File.ReadAllLines(Path.Combine(lcFolder, "DocMstMTFCompanyMTFHaircutDetail.xml"));
             Assert.Equal(2, laDetail.Length);
             Assert.EndsWith("'N','',0,'');", laDetail[1]);
+            Assert.Contains("'12','O''Neil twelve','000000000000'", laDetail[0] + laDetail[1]);
             Assert.EndsWith("DocMstMTFCompanyMTFHaircutDetail.xml", lcDetail);
             Assert.Equal(2L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM USERIMPORTFILESSTAT WHERE FILEROWS = 2 AND FILESIZE > 0 AND FILETYPE LIKE 'Export%GETPAYOUT'")));
         }

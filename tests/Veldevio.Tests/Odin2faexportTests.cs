@@ -41,6 +41,10 @@ namespace Veldevio.Tests
         {
             Assert.Equal(new[] { "Bea" }, Export(Db.Session(), "F2", 1).Rows.Cast<DataRow>().Select(r => r["FULLNAME"]));
             Assert.Equal(new[] { "Adam", "Zoe" }, Export(Db.Session(), "", 0).Rows.Cast<DataRow>().Select(r => r["FULLNAME"]));
+
+            // A login late on the range's last day is inside the range.
+            Db.Run("UPDATE FIRMSETTINGSRETURN SET LASTLOGIN = TO_DATE('30-06-2024 18:00', 'DD-MM-YYYY HH24:MI') WHERE FIRMNUMBER = 'F2'");
+            Assert.Equal(new[] { "Adam", "Zoe", "Bea" }, Export(Db.Session(), "", 0).Rows.Cast<DataRow>().Select(r => r["FULLNAME"]));
         }
 
         [Fact]
