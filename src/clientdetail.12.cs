@@ -124,8 +124,8 @@ namespace Veldevio
                 // Select Accounts based on Time Period
                 if (tnTimeselection == 1)
                 {
-                    tcTimecondition = tcTimecondition + " and mclientmaster.newac_dt>= '" + tdStartdate.ToString("d") + "'";
-                    tcTimecondition = tcTimecondition + " and mclientmaster.newac_dt<= '" + tdEnddate.ToString("d") + "'";
+                    tcTimecondition = tcTimecondition + " and mclientmaster.newac_dt>= :startdate";
+                    tcTimecondition = tcTimecondition + " and mclientmaster.newac_dt<= :enddate";
                 }
                 
                 lcSql = string.Empty;
@@ -140,8 +140,8 @@ namespace Veldevio
                 {
                     lcSql = lcSql + "firmcode IN ('" + tcFirmfilter.Replace("'", "''").Replace(",", "','") + "')";
                 }
-                lcSql = lcSql + " AND mod_date>= '" + tdStartdate.ToString("d") + "'";
-                lcSql = lcSql + " AND mod_date<= '" + tdEnddate.ToString("d") + "'";
+                lcSql = lcSql + " AND mod_date>= :startdate";
+                lcSql = lcSql + " AND mod_date<= :enddate";
                 // The flag is turned into text and a "0" is added, so 0 gives "(00 = 0 OR ...)",
                 // which is always true. A flag of 1 gives "(10 = 0 OR ...)", so only rows changed
                 // after the last day of the previous month pass.
@@ -160,8 +160,8 @@ namespace Veldevio
                 {
                     lcSql = lcSql + "firmcode IN ('" + tcFirmfilter.Replace("'", "''").Replace(",", "','") + "')";
                 }
-                lcSql = lcSql + " AND mod_date>= '" + tdStartdate.ToString("d") + "'";
-                lcSql = lcSql + " AND mod_date<= '" + tdEnddate.ToString("d") + "'";
+                lcSql = lcSql + " AND mod_date>= :startdate";
+                lcSql = lcSql + " AND mod_date<= :enddate";
                 lcSql = lcSql + " AND (" + tnOnlymodified.ToString() + "0";
                 lcSql += " = 0 OR to_date(mod_date || mod_time,'dd-MM-yyyy hh:mi:ss')>last_day(add_months(sysdate, -1)))) ";
                 lcSql += "SELECT clientdetail.* FROM (";
@@ -173,6 +173,7 @@ namespace Veldevio
                 lcSql += "clientadd.firmcode = mclientmaster.firmcode AND ";
                 lcSql += "clientadd.clientcode = mclientmaster.clientcode ";
                 lcSql += "WHERE mclientmaster.countryct='IN' ";
+                lcSql += tcTimecondition;
 
                 if (tnEntireclients == 0)
                 {
@@ -215,6 +216,10 @@ namespace Veldevio
                 lcSql += " order by firmcode, clientcode, accountholder, acflag";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
+                // The dates appear in both halves, so they are bound by name, as calendar dates.
+                loLdcommon.moDataadapter.SelectCommand.BindByName = true;
+                loLdcommon.moDataadapter.SelectCommand.Parameters.Add("startdate", tdStartdate.Date);
+                loLdcommon.moDataadapter.SelectCommand.Parameters.Add("enddate", tdEnddate.Date);
                 if (tnEntireclients == 0)
                     loLdcommon.moDataadapter.SelectCommand.Parameters.Add("clientcode", tcClientcode);
 
@@ -434,14 +439,14 @@ namespace Veldevio
             {
                 int lnLineno = 0;
 
-                // This takes the text after "line" in the stack trace and reads it as the number
+                // This takes the number after the first "line " in the stack trace as the number
                 // reported in the error message. It stays 0 when the trace has no line
                 // information.
-                if ((System.Text.RegularExpressions.Regex.IsMatch(exc.StackTrace, "line")))
+                if ((System.Text.RegularExpressions.Regex.IsMatch(exc.StackTrace, @"line (\d+)")))
                 {
-                    if ((System.Text.RegularExpressions.Regex.Match(exc.StackTrace, "line").Index > 0))
+                    if ((System.Text.RegularExpressions.Regex.Match(exc.StackTrace, @"line (\d+)").Index > 0))
                     {
-                        lnLineno = Convert.ToInt32(exc.StackTrace.Substring(exc.StackTrace.IndexOf("line", 0) + 6));
+                        lnLineno = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(exc.StackTrace, @"line (\d+)").Groups[1].Value);
                     }
                 }
 

@@ -142,10 +142,10 @@ namespace Veldevio
                 lcSql = lcSql + "where INSTRUMENT_TYPE <> '13' ";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
-                // The query fills the table with both the column layout and the current database
-                // rows. Rows from the market file are appended after them, so the returned table
-                // holds both.
+                // The query gives the table its column layout. Its database rows are cleared, so
+                // the returned table holds only the rows from the market file.
                 var liFilldetails = loLdcommon.moDataadapter.Fill(dtEnquiry);
+                dtEnquiry.Rows.Clear();
 
                 sr = null;
                 sr = File.OpenText(lcSourceDir);
@@ -315,9 +315,10 @@ namespace Veldevio
                 lcSql = lcSql + "FROM SDC_SECURITIES ";
                 lcSql = lcSql + "where INSTRUMENT_TYPE <> '13' ";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
-                // The table is filled from SDC_SECURITIES only to get the SYMBOL column schema and
-                // the rows already present. File rows are then added on top of those rows.
+                // The table is filled from SDC_SECURITIES only to get the SYMBOL column schema.
+                // Its rows are cleared, so only the ban file's symbols count as banned.
                 var liFill = loLdcommon.moDataadapter.Fill(dtbanseries);
+                dtbanseries.Rows.Clear();
 
                 sr = File.OpenText(lcBannedpathfile);
                 String strtitle = sr.ReadLine();
@@ -342,8 +343,8 @@ namespace Veldevio
                     dtbanseries.Rows.Add(drToInsert);
                 }
                 sr.Close();
-                // The key is set after loading, so a duplicate symbol in the ban file or in the
-                // query result throws here and ends in the catch block. The key makes Rows.Find
+                // The key is set after loading, so a duplicate symbol in the ban file throws here
+                // and ends in the catch block. The key makes Rows.Find
                 // usable below.
                 dtbanseries.PrimaryKey = new DataColumn[] { dtbanseries.Columns["SYMBOL"] };
 
@@ -381,8 +382,8 @@ namespace Veldevio
 
                 if (loFilewrite != null)
                     loFilewrite.Close();
-                // The statistics record uses the full table row count, which includes database
-                // rows, as the input count, and the number of lines written as the output count.
+                // The statistics record uses the market file's row count as the input count, and
+                // the number of lines written as the output count.
                 // It is recorded only after the writer is closed, so the file length and write
                 // time are final.
                 loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Banned Securities", lcBannedscrips, "", "", 0, dtent, WriteCount, new FileInfo(lcBannedscrips).Length, File.GetLastWriteTime(lcBannedscrips), 0, 0);
@@ -425,15 +426,14 @@ namespace Veldevio
             catch (Exception loException)
             {
                 var liSecondpart = 0;
-                // This takes the number after "line" in the last stack frame as the line number
-                // for the message. Convert.ToInt32 can throw here if the text after the offset is
-                // not a bare number.
+                // This takes the number that ends the stack trace, after "line" in the last stack
+                // frame, as the line number for the message.
                 if (Regex.IsMatch(loException.StackTrace, @"\d+$"))
                 {
                     Match match = Regex.Match(loException.StackTrace, @"\d+$");
                     if (match.Index > 0)
                     {
-                        liSecondpart = Convert.ToInt32(loException.StackTrace.Substring(loException.StackTrace.IndexOf("line", 0) + 6));
+                        liSecondpart = Convert.ToInt32(match.Value);
                     }
                 }
                 loLdcommon.gcErrormessage = Lorrivik.MessageManager.GetSysMessage(27780) + loException.Message + Environment.NewLine + Lorrivik.MessageManager.GetSysMessage(27827) + System.Reflection.MethodBase.GetCurrentMethod().Name + Lorrivik.MessageManager.GetSysMessage(27846) + "" + liSecondpart.ToString();

@@ -23,11 +23,11 @@ namespace Veldevio.Tests
                 + " (6, 'F01', 'C1', 'J', 'Second', 'Holder', '', TO_DATE('04-06-2024', 'DD-MM-YYYY'), 'u', '10:00:00', 'A', 'N')");
         }
 
-        private static DataTable Map(Ldcommon.ldclasslibrary toSession, string tcFolder, string tcResponsefile, out DataTable toFiles, int tnEntireclients = 1, string tcClientcode = "", int tnOnlymodified = 0)
+        private static DataTable Map(Ldcommon.ldclasslibrary toSession, string tcFolder, string tcResponsefile, out DataTable toFiles, int tnEntireclients = 1, string tcClientcode = "", int tnOnlymodified = 0, int tnTimeselection = 0)
         {
             using (clientdetail loClientdetail = new clientdetail())
             {
-                return loClientdetail.Bankmapping(tnEntireclients, tcClientcode, tcFolder, "BANK.csv", toSession, out toFiles, "", tcResponsefile, 0, new DateTime(2024, 6, 1), tnOnlymodified == 1 ? DateTime.Today : new DateTime(2024, 6, 30), tnOnlymodified, 0);
+                return loClientdetail.Bankmapping(tnEntireclients, tcClientcode, tcFolder, "BANK.csv", toSession, out toFiles, "", tcResponsefile, 0, new DateTime(2024, 6, 1), tnOnlymodified == 1 ? DateTime.Today : new DateTime(2024, 6, 30), tnOnlymodified, tnTimeselection);
             }
         }
 
@@ -82,6 +82,25 @@ namespace Veldevio.Tests
             Assert.Equal(new[] { "C2" }, loOneclient.Rows.Cast<DataRow>().Select(r => r["clientcode"].ToString()).Distinct());
             Assert.True(loModified != null, loModifiedsession.gcErrormessage);
             Assert.Equal(new[] { "7" }, loModified.Rows.Cast<DataRow>().Select(r => r["idrowid"].ToString()));
+        }
+
+        [Fact]
+        public void TimePeriodNarrowsBothHalvesInAMonthFirstCulture()
+        {
+            // Only C1 opened its account in the period; the caller's culture writes dates month first.
+            CultureInfo loCulture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            Db.Run("UPDATE PLGBL.MCLIENTMASTER SET NEWAC_DT = TO_DATE('15-06-2024', 'DD-MM-YYYY') WHERE CLIENTCODE = 'C1'",
+                "UPDATE PLGBL.MCLIENTMASTER SET NEWAC_DT = TO_DATE('15-06-2023', 'DD-MM-YYYY') WHERE CLIENTCODE = 'C2'");
+            string lcFolder = Db.Folder();
+            string lcResponse = Path.Combine(lcFolder, "response.csv");
+            File.WriteAllText(lcResponse, "");
+            Ldcommon.ldclasslibrary loSession = Db.Session("F01");
+            DataTable loResult = Map(loSession, lcFolder, lcResponse, out DataTable loFiles, tnTimeselection: 1);
+            Thread.CurrentThread.CurrentCulture = loCulture;
+
+            Assert.True(loResult != null, loSession.gcErrormessage);
+            Assert.Equal(new[] { "1", "5" }, loResult.Rows.Cast<DataRow>().Select(r => r["idrowid"].ToString()).OrderBy(i => i));
         }
 
         [Fact]

@@ -12,7 +12,8 @@ namespace Veldevio.Tests
         public FtderivativesbannedTests()
         {
             Db.Run("DELETE FROM SDC_SECURITIES", "DELETE FROM USERIMPORTFILESSTAT",
-                "INSERT INTO SDC_SECURITIES VALUES ('N', 'DBSYM', '25-JAN-2024', 0, 'SUSPENDED', 1, 1, 1, 1, 1, 1, 1, 1, 1, 'Db Co', '1'),"
+                // Securities already stored are neither returned nor banned: only the files count.
+                "INSERT INTO SDC_SECURITIES VALUES ('N', 'EARLY', '25-JAN-2024', 0, 'SUSPENDED', 1, 1, 1, 1, 1, 1, 1, 1, 1, 'Db Co', '1'),"
                 + " ('N', 'SKIPPED', '25-JAN-2024', 0, 'ACTIVE', 1, 1, 1, 1, 1, 1, 1, 1, 1, 'Type 13', '13')");
         }
 
@@ -42,12 +43,12 @@ namespace Veldevio.Tests
 
             Assert.True(loResult != null, loSession.gcErrormessage);
             Assert.Equal("27773", loSession.gcErrormessage);
-            Assert.Equal(4, loResult.Rows.Count);
+            Assert.Equal(3, loResult.Rows.Count);
             Assert.StartsWith("FOBANNEDSEC_", Path.GetFileName(lcBanned.Replace('\\', '/')));
-            Assert.Equal(new[] { "U,FUFUT,N,DBSYM,25-JAN-24,,SUSPENDED,,", "U,FUTIDX,N,LATE,28-MAR-24,1,,,", "U,FUFUT,N,BANNED,25-JAN-24,,,," },
+            Assert.Equal(new[] { "U,FUTIDX,N,LATE,28-MAR-24,1,,,", "U,FUFUT,N,BANNED,25-JAN-24,,,," },
                 File.ReadAllLines(lcBanned.Replace('\\', '/')));
-            Assert.Equal("D,FUTIDX,N,LATE,28-MAR-24,1,,,", File.ReadAllLines(lcUnbanned.Replace('\\', '/'))[1]);
-            Assert.Equal(2L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM USERIMPORTFILESSTAT WHERE FILEROWS = 3 AND SOURCEROWS = 4")));
+            Assert.Equal("D,FUTIDX,N,LATE,28-MAR-24,1,,,", File.ReadAllLines(lcUnbanned.Replace('\\', '/'))[0]);
+            Assert.Equal(2L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM USERIMPORTFILESSTAT WHERE FILEROWS = 2 AND SOURCEROWS = 3")));
         }
 
         [Fact]
