@@ -67,10 +67,10 @@ namespace Veldevio
                     lcSqlcommand = lcSqlcommand + " from Client_id a";
                     lcSqlcommand = lcSqlcommand + " INNER JOIN Client_id b";
                     lcSqlcommand = lcSqlcommand + " ON b.firm_id=:firmnumber";
-                    // The same date text format as the main range filter. The modified timestamp
-                    // is truncated to the day before the comparison.
-                    lcSqlcommand = lcSqlcommand + " AND trunc( b.tsmodified) BETWEEN TO_DATE ('" + tdStartdate.ToString("dd-MMM-yyyy HH:mm:ss") + "','DD-MON-YYYY HH24:MI:SS')";
-                    lcSqlcommand = lcSqlcommand + "        AND TO_DATE ('" + tdEnddate.ToString("dd-MMM-yyyy HH:mm:ss") + "','DD-MON-YYYY HH24:MI:SS')";
+                    // The same bound dates as the main range filter. The modified timestamp is
+                    // truncated to the day before the comparison.
+                    lcSqlcommand = lcSqlcommand + " AND trunc( b.tsmodified) BETWEEN :startdate";
+                    lcSqlcommand = lcSqlcommand + "        AND :enddate";
                     lcSqlcommand = lcSqlcommand + " AND b.acctref = 'PRINAC'";
                     lcSqlcommand = lcSqlcommand + " AND b.firmnumber=a.firmnumber";
                     lcSqlcommand = lcSqlcommand + " AND b.client_no=a.client_no";
@@ -160,12 +160,12 @@ namespace Veldevio
                 lcSqlcommand = lcSqlcommand + " ,0 AS tr_ntransactions_num";
                 lcSqlcommand = lcSqlcommand + " ,'N' AS ll_lskip_client_date_prc";  
                
-                lcSqlcommand = lcSqlcommand + " ,'' ::char(1) AS ar_iapproved_referred";
-                lcSqlcommand = lcSqlcommand + " ,'' ::char(2) AS kc_ckyc_code";
+                lcSqlcommand = lcSqlcommand + " ,CAST('' AS CHAR(1)) AS ar_iapproved_referred";
+                lcSqlcommand = lcSqlcommand + " ,CAST('' AS CHAR(2)) AS kc_ckyc_code";
                 lcSqlcommand = lcSqlcommand + " ,'N' AS uc_lumrn";
-                lcSqlcommand = lcSqlcommand + " ,NULL::DATE AS km_dkyc_modified";
-                lcSqlcommand = lcSqlcommand + " ,'' ::char(1) AS kf_ikyc_fatcactive";
-                lcSqlcommand = lcSqlcommand + " ,'' ::char(30) AS ru_ccurrent_user";
+                lcSqlcommand = lcSqlcommand + " ,CAST(NULL AS DATE) AS km_dkyc_modified";
+                lcSqlcommand = lcSqlcommand + " ,CAST('' AS CHAR(1)) AS kf_ikyc_fatcactive";
+                lcSqlcommand = lcSqlcommand + " ,CAST('' AS CHAR(30)) AS ru_ccurrent_user";
                 lcSqlcommand = lcSqlcommand + " ,'N' AS rt_agree_risk_rating";
                 // Version "170" adds aa_lassumed_standing between rt_agree_risk_rating and
                 // dj_tax_fn_required. Column order is the export layout, so insertions must keep
@@ -189,17 +189,17 @@ namespace Veldevio
                     lcSqlcommand = lcSqlcommand + " ," + ((tnConverttoonline == 1 && tcVersioncontrol == "170") ? "'Y' AS cc_ciol_config" : "'N' AS cc_ciol_config");
                     // Every version other than "170" gets these trailing columns after
                     // cc_ciol_config, so its rows are wider than the "170" layout.
-                    lcSqlcommand = lcSqlcommand + " ,NULL::DATE AS tx_ddeclaration_dt";
+                    lcSqlcommand = lcSqlcommand + " ,CAST(NULL AS DATE) AS tx_ddeclaration_dt";
                     lcSqlcommand = lcSqlcommand + " ,'' AS mm_contact_number";
                     lcSqlcommand = lcSqlcommand + " ,'' AS ce_client_email";
                     lcSqlcommand = lcSqlcommand + " ,'N' AS ob_onrewa_brok_client";
                     lcSqlcommand = lcSqlcommand + " ,'' AS cr_client_rel";
                     lcSqlcommand = lcSqlcommand + " ,'' AS br_branch_code";
-                    lcSqlcommand = lcSqlcommand + " ,NULL::DATE AS cs_ts_created";
+                    lcSqlcommand = lcSqlcommand + " ,CAST(NULL AS DATE) AS cs_ts_created";
                     lcSqlcommand = lcSqlcommand + " ,'' AS cf_created_gate";
                     lcSqlcommand = lcSqlcommand + " ,'<company-key>' AS ck_compazy_key";
                     lcSqlcommand = lcSqlcommand + " ,'' AS cs_created_by";
-                    lcSqlcommand = lcSqlcommand + " ,NULL::DATE AS ms_ts_modified";
+                    lcSqlcommand = lcSqlcommand + " ,CAST(NULL AS DATE) AS ms_ts_modified";
                     lcSqlcommand = lcSqlcommand + " ,'' AS mf_modifyby_gate";
                     lcSqlcommand = lcSqlcommand + " ,'' AS ms_modifyby_user";
                 }
@@ -224,12 +224,11 @@ namespace Veldevio
                 lcSqlcommand = lcSqlcommand + " AND (a.firm_id=:firmnumber)";
                 if (tnEntiredate == 0 && tnOnlymodified == 0)
                 {
-                    // Dates are embedded as text in a format that pairs with the TO_DATE mask. For
-                    // example, 5 March 2024 09:30 becomes '05-Mar-2024 09:30:00', and the month
-                    // abbreviation follows the current culture. The added date is truncated to the
-                    // day, so the end date's time part decides whether that last day is included.
-                    lcSqlcommand = lcSqlcommand + " AND DATE_TRUNC('DAY'," + "addedodate" + ") BETWEEN TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy HH:mm:ss") + "','DD-MON-YYYY HH24:MI:SS')";
-                    lcSqlcommand = lcSqlcommand + "  AND TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy HH:mm:ss") + "','DD-MON-YYYY HH24:MI:SS')";
+                    // The dates are bound with their time part, whatever the culture. The added
+                    // date is truncated to the day, so the end date's time part decides whether
+                    // that last day is included.
+                    lcSqlcommand = lcSqlcommand + " AND TRUNC(" + "addedodate" + ") BETWEEN :startdate";
+                    lcSqlcommand = lcSqlcommand + "  AND :enddate";
                 }
                 lcSqlcommand = lcSqlcommand + " ";
               
@@ -240,10 +239,12 @@ namespace Veldevio
                 loDataadapter.SelectCommand.BindByName = true;
                 loDataadapter.SelectCommand.Parameters.Add("firmnumber", loLdcommon.gcFirmnumber);
                 loDataadapter.SelectCommand.Parameters.Add("firmfilter", tcFirmfilter);
-                if (tnOnlymodified == 1)
+                if (tnOnlymodified == 1 || tnEntiredate == 0)
                 {
-                    // :enddate appears only in the modified-only text, so it is bound only in that
-                    // case, keeping the parameter list matched to the placeholders.
+                    // :startdate and :enddate appear only in the modified-only text or the date
+                    // range, so they are bound only then, keeping the parameter list matched to
+                    // the placeholders.
+                    loDataadapter.SelectCommand.Parameters.Add("startdate", tdStartdate);
                     loDataadapter.SelectCommand.Parameters.Add("enddate", tdEnddate);
                 }
                 // The adapter is stored on loLdcommon so the finally block can dispose it on every

@@ -113,7 +113,9 @@ namespace Veldevio
 
                 //*************************
 
-                lcString = "select indus_type from accpac_ptc23_sys.swfirm";
+                // This query returns no rows. It only gives tblFilename its FILEPATH and Result
+                // columns, before the file paths are added.
+                lcString = "SELECT CAST(NULL AS VARCHAR2(500)) AS FILEPATH, 0 AS Result FROM dual WHERE 1 = 0";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcString, loLdcommon.gcConn);
 
                 int _ = loLdcommon.moDataadapter.Fill(tblFilename);
@@ -132,7 +134,7 @@ namespace Veldevio
                     lcString = lcString + ",a.effdate as contract_end_date \n  ,'" + tdEnddate.ToString("dd-MMM-yyyy") + "' ";
                 }
 
-                lcString = lcString + "," + lcFirmfilter.Replace("\'", "_");
+                lcString = lcString + ",'" + lcFirmfilter.Replace("\'", "_") + "'";
                
                 lcString += ",indus.name as industry_type ";
                 lcString += ",'' as organisation_type ";
@@ -179,10 +181,10 @@ namespace Veldevio
                 lcString += "\n ON (firm.firmno = e.firmno)";
                 lcString += "\n left JOIN accpac_ldg51_sys.swsubentity AS sub";
                 lcString += "\n ON sub.subentkey = e.clientkey";
-                lcString += "\n left JOIN (SELECT subentkey,firmno,tabkey,(CASE WHEN offtype = '2' AND tabkey > 0 AND (MAX(torderdate) <= CURRENT_DATE) THEN 'Online'  WHEN offtype = '2' AND tabkey = 0 AND (start > CURRENT_DATE OR MAX(torderdate) > CURRENT_DATE) THEN 'Offline'   WHEN (offtype = '1' AND torderdate <= CURRENT_DATE) THEN 'Online' ELSE 'Offline' END) Status,(CASE WHEN COALESCE(COUNT(toutlookkey),0) = 0 THEN 0 ELSE 1 END) TrialSubs,MIN(cast((COALESCE(EFTlogoutDate,NULL)) as timestamp with time zone)) As MinLogoutDate,  MAX( cast((COALESCE(EFTlogoutDate,NULL)) as timestamp with time zone)) As MaxLogoutDate FROM accpac_ldg51_sys.swtrialoutlook GROUP BY subentkey ,firmno ,tabkey,offtype ,start)g ON (g.subentkey = e.clientkey AND g.firmno = e.firmno)";
+                lcString += "\n left JOIN (SELECT subentkey,firmno,tabkey,(CASE WHEN offtype = '2' AND tabkey > 0 AND (MAX(torderdate) <= CURRENT_DATE) THEN 'Online'  WHEN offtype = '2' AND tabkey = 0 AND (start > CURRENT_DATE OR MAX(torderdate) > CURRENT_DATE) THEN 'Offline'   WHEN (offtype = '1' AND torderdate <= CURRENT_DATE) THEN 'Online' ELSE 'Offline' END) Status,(CASE WHEN COALESCE(COUNT(toutlookkey),0) = 0 THEN 0 ELSE 1 END) TrialSubs,MIN(cast((COALESCE(EFTlogoutDate,NULL)) as timestamp with time zone)) As MinLogoutDate,  MAX( cast((COALESCE(EFTlogoutDate,NULL)) as timestamp with time zone)) As MaxLogoutDate FROM accpac_ldg51_sys.swtrialoutlook GROUP BY subentkey ,firmno ,tabkey,offtype ,start)trial ON (trial.subentkey = e.clientkey AND trial.firmno = e.firmno)";
                 lcString += "\n left join accpac_ldg51_sys.swclient as i on a.subentkey = i.clientkey";
-                lcString += "\n left join (select * from accpac_ldg51_sys.swclientoffcont where principal = 1 and inactive = 0) n on i.clientkey = n.subentkey";
-                lcString += "\n left join accpac_ldg51_sys.swcontact as j on n.contkey = j.contkey";
+                lcString += "\n left join (select * from accpac_ldg51_sys.swclientoffcont where principal = 1 and inactive = 0) offcont on i.clientkey = offcont.subentkey";
+                lcString += "\n left join accpac_ldg51_sys.swcontact as j on offcont.contkey = j.contkey";
                 lcString += "\n left join accpac_ldg51_sys.swmobunitcomm as k on j.contkey = k.subentkey";
                 lcString += "\n left join accpac_ldg51_sys.swsubentcomm as m on e.clientkey = m.subentkey";
 
@@ -212,7 +214,7 @@ namespace Veldevio
                     return loClientdetail;
                 }
                 //***** csv ***** -- Client Details
-                lcFullfilename = lcFilepath + @"clientdetail." + loLdcommon.gcFirmnumber.Substring(0, 3) + "." + DateTime.Now.ToString("yyyyMMdd") + @"." + tcFilename + @"03.00.0000" + ".csv";
+                lcFullfilename = Path.Combine(lcFilepath, @"clientdetail." + loLdcommon.gcFirmnumber.Substring(0, 3) + "." + DateTime.Now.ToString("yyyyMMdd") + @"." + tcFilename + @"03.00.0000" + ".csv");
                 loStreamwriter = new StreamWriter(lcFullfilename);
                 liRowtotal = loDatatable.Rows.Count;
                 liRowcount = 0;
@@ -223,7 +225,7 @@ namespace Veldevio
 
                 for (int lnRowCount = 0; lnRowCount <= loDatatable.Rows.Count - 1; lnRowCount++)
                 {
-                    loStreamwriter.WriteLine("\""+ loDatatable.Rows[lnRowCount]["client_id"].ToString().Trim() + "\"" + loDatatable.Rows[lnRowCount]["userdefinedfields"].ToString().Trim());
+                    loStreamwriter.WriteLine("\""+ loDatatable.Rows[lnRowCount]["client_id"].ToString().Trim() + "\",\"" + loDatatable.Rows[lnRowCount]["userdefinedfields"].ToString().Trim() + "\"");
                     liRowcount = liRowcount + 1;
                 }
        
@@ -233,7 +235,7 @@ namespace Veldevio
                 if (loStreamwriter != null) loStreamwriter.Close();
 
                 // Client Details with names
-                lcFullfilename = lcFilepath + @"clientdetailudf." + loLdcommon.gcFirmnumber.Substring(0, 3) + "." + DateTime.Now.ToString("yyyyMMdd") + @"." + tcFilename + @"02.11.0000" + ".csv";
+                lcFullfilename = Path.Combine(lcFilepath, @"clientdetailudf." + loLdcommon.gcFirmnumber.Substring(0, 3) + "." + DateTime.Now.ToString("yyyyMMdd") + @"." + tcFilename + @"02.11.0000" + ".csv");
                 loStreamwriter = new StreamWriter(lcFullfilename);
                 liRowtotal = loDatatable.Rows.Count;
                 liRowcount = 0;
@@ -244,7 +246,7 @@ namespace Veldevio
 
                 for (int lnRowCount = 0; lnRowCount <= loDatatable.Rows.Count - 1; lnRowCount++)
                 {
-                    loStreamwriter.WriteLine("\"" + loDatatable.Rows[lnRowCount]["userdefinedfields"].ToString().Trim() + "\"" + loDatatable.Rows[lnRowCount]["client_id"].ToString().Trim() + "\"" + loDatatable.Rows[lnRowCount]["client_name"].ToString().Trim() + "\"");
+                    loStreamwriter.WriteLine("\"" + loDatatable.Rows[lnRowCount]["userdefinedfields"].ToString().Trim() + "\",\"" + loDatatable.Rows[lnRowCount]["client_id"].ToString().Trim() + "\",\"" + loDatatable.Rows[lnRowCount]["client_name"].ToString().Trim() + "\"");
                     
 
                     liRowcount = liRowcount + 1;
@@ -256,7 +258,7 @@ namespace Veldevio
                 if (loStreamwriter != null) loStreamwriter.Close();
 
                 // Client Details with contacts
-                lcFullfilename = lcFilepath + @"clientdetailcontact." + loLdcommon.gcFirmnumber.Substring(0, 3) + "." + DateTime.Now.ToString("yyyyMMdd") + @"." + tcFilename + @"02.11.0000" + ".csv";
+                lcFullfilename = Path.Combine(lcFilepath, @"clientdetailcontact." + loLdcommon.gcFirmnumber.Substring(0, 3) + "." + DateTime.Now.ToString("yyyyMMdd") + @"." + tcFilename + @"02.11.0000" + ".csv");
                 loStreamwriter = new StreamWriter(lcFullfilename);
                 liRowtotal = loDatatable.Rows.Count;
                 liRowcount = 0;
@@ -279,9 +281,9 @@ namespace Veldevio
                 if (loStreamwriter != null) loStreamwriter.Close();
 
                 // Client Details with user defined fields
-                lcFullfilename = lcFilepath + @"clientdetailfield." + loLdcommon.gcFirmnumber.Substring(0, 3) + "." + DateTime.Now.ToString("yyyyMMdd") + @"." + tcFilename + @"02.09.0000" + ".csv";
+                lcFullfilename = Path.Combine(lcFilepath, @"clientdetailfield." + loLdcommon.gcFirmnumber.Substring(0, 3) + "." + DateTime.Now.ToString("yyyyMMdd") + @"." + tcFilename + @"02.09.0000" + ".csv");
                 loStreamwriter = new StreamWriter(lcFullfilename);
-                loStreamwriter.WriteLine("client_id");
+                loStreamwriter.WriteLine("userdefinedfields,company_name");
                 liRowtotal = loDatatable.Rows.Count;
                 liRowcount = 0;
                 dr = tblFilename.NewRow();
@@ -291,7 +293,7 @@ namespace Veldevio
 
                 for (int lnRowCount = 0; lnRowCount <= loDatatable.Rows.Count - 1; lnRowCount++)
                 {
-                    loStreamwriter.WriteLine(loDatatable.Rows[lnRowCount]["userdefinedfields"].ToString().Trim() + "\"" + loDatatable.Rows[lnRowCount]["company_name"].ToString().Trim());
+                    loStreamwriter.WriteLine("\"" + loDatatable.Rows[lnRowCount]["userdefinedfields"].ToString().Trim() + "\",\"" + loDatatable.Rows[lnRowCount]["company_name"].ToString().Trim() + "\"");
 
 
                     liRowcount = liRowcount + 1;
@@ -304,7 +306,7 @@ namespace Veldevio
                 if (loStreamwriter != null) loStreamwriter.Close();
 
                 // Client Details with client keys
-                lcFullfilename = lcFilepath + @"clientdetailkey." + loLdcommon.gcFirmnumber.Substring(0, 3) + "." + DateTime.Now.ToString("yyyyMMdd") + @"." + tcFilename + @"02.09.0000" + ".csv";
+                lcFullfilename = Path.Combine(lcFilepath, @"clientdetailkey." + loLdcommon.gcFirmnumber.Substring(0, 3) + "." + DateTime.Now.ToString("yyyyMMdd") + @"." + tcFilename + @"02.09.0000" + ".csv");
                 loStreamwriter = new StreamWriter(lcFullfilename);
                 loStreamwriter.WriteLine("userdefinedfields,client_id");
                 liRowtotal = loDatatable.Rows.Count;
@@ -316,8 +318,7 @@ namespace Veldevio
 
                 for (int lnRowCount = 0; lnRowCount <= loDatatable.Rows.Count - 1; lnRowCount++)
                 {
-                    loStreamwriter.WriteLine(loDatatable.Rows[lnRowCount]["userdefinedfields"].ToString().Trim() + "\"" + loDatatable.Rows[lnRowCount]["client_id"].ToString().Trim() + "\",");
-                    loStreamwriter.WriteLine(loDatatable.Rows[lnRowCount]["userdefinedfields"].ToString().Trim() + "\"" + loDatatable.Rows[lnRowCount]["client_id"].ToString().Trim() + "\"");
+                    loStreamwriter.WriteLine("\"" + loDatatable.Rows[lnRowCount]["userdefinedfields"].ToString().Trim() + "\",\"" + loDatatable.Rows[lnRowCount]["client_id"].ToString().Trim() + "\"");
 
                     liRowcount = liRowcount + 1;
                 }
@@ -342,11 +343,11 @@ namespace Veldevio
             {
                 Int32 lnLinenumber = 0;
 
-                if (System.Text.RegularExpressions.Regex.IsMatch(Ex.StackTrace, @"_LINEERR:"))
+                if (System.Text.RegularExpressions.Regex.IsMatch(Ex.StackTrace, @"_LINEERR:(\d+)"))
                 {
-                    if (System.Text.RegularExpressions.Regex.Match(Ex.StackTrace, @"_LINEERR:").Index > 0)
+                    if (System.Text.RegularExpressions.Regex.Match(Ex.StackTrace, @"_LINEERR:(\d+)").Index > 0)
                     {
-                        lnLinenumber = Convert.ToInt32(Ex.StackTrace.Substring(Ex.StackTrace.IndexOf("_LINEERR:", 0) + 6));
+                        lnLinenumber = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(Ex.StackTrace, @"_LINEERR:(\d+)").Groups[1].Value);
                     }
                 }
 

@@ -106,7 +106,7 @@ namespace Veldevio
                     }
                     else
                     {
-                        lcFieldname += "SELECT 'GCZONE'  AS CFIELDNAME FROM DUAL;";
+                        lcFieldname += "SELECT 'GCZONE'  AS CFIELDNAME FROM DUAL";
                         lcZoneFilterhoSQL += "  	UNION  	SELECT 'COM_ZONE'  AS CFIELDNAME FROM DUAL";
                         lcZoneFilterhoSQL += "  	UNION  	SELECT 'DEALER_ZONE'  AS CFIELDNAME FROM DUAL";
                         lcRegionFilterSQL = "SELECT CODE FROM FIELDLABEL_T WHERE CFIELDNAME = 'IPOBUSIREGN' AND" + tcRegionfilter.Replace("|", "CCODE") + "ORDER BY CCODE;";
@@ -208,12 +208,21 @@ namespace Veldevio
                 lcSqlStatement += " FROM FIELDLABEL_T ZZZ";
                 lcSqlStatement += " LEFT JOIN (SELECT CSITE_ID, CBRANCH_ID FROM COMPANY_T WHERE CSITE_ID = CBRANCH_ID) XXX";
                 lcSqlStatement += " ON LTRIM(RTRIM(ZZZ.CCODE)) <> LTRIM(RTRIM(XXX.CSITE_ID))";
-                lcSqlStatement = lcSqlStatement + " AND ZZZ.CFIELDNAME IN (" + lcFieldname;
-                lcSqlStatement += ")";
+                // With neither a zone nor a region filter there is no field name to join on.
+                if (lcFieldname != string.Empty)
+                {
+                    lcSqlStatement = lcSqlStatement + " AND ZZZ.CFIELDNAME IN (" + lcFieldname;
+                    lcSqlStatement += ")";
+                }
                 lcSqlStatement += " LEFT JOIN BRANCH_T B ON LTRIM(XXX.CSITE_ID) = LTRIM(B.CBRANCHCODE)";
                 lcSqlStatement = lcSqlStatement + " WHERE ZZZ.CFIRMNUMBER IN (SELECT '" + SqlLiteral(loLdcommon.gcFirmnumber) + "' AS CODE FROM DUAL";
-                lcSqlStatement = lcSqlStatement + ") AND XXX.CSITE_ID IN (" + lcSubBranchSQL;
-                lcSqlStatement += ")";
+                lcSqlStatement = lcSqlStatement + ")";
+                // A user with no sub-branch list is not narrowed to sites.
+                if (lcSubBranchSQL != string.Empty)
+                {
+                    lcSqlStatement = lcSqlStatement + " AND XXX.CSITE_ID IN (" + lcSubBranchSQL;
+                    lcSqlStatement += ")";
+                }
                 lcSqlStatement += " AND ZZZ.CFIELDNAME IN (SELECT CFIELDNAME FROM FIELDLABEL_T";
                 lcSqlStatement = lcSqlStatement + " WHERE NSOFTWAREPROVIDER = " + tnSoftwareprovider.ToString() + " ";
                 lcSqlStatement = lcSqlStatement + " AND NSOFTWAREPROVIDER = " + tnSoftwareprovider.ToString() + " " + lcPeriodicity + ")";

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
@@ -53,6 +54,8 @@ namespace Veldevio
                 //Initalization of Variables/objects
                 gcdset = new DataTable();
                 curDatatable = new DataTable();
+                // The filter lists are bound, one parameter per code.
+                List<OracleParameter> loParameters = new List<OracleParameter>();
                 cWHERESUBFAMILY = string.Empty;
                 cWHEREFAMILY = string.Empty;
                 cWHEREBRANCH = string.Empty;
@@ -81,33 +84,33 @@ namespace Veldevio
 
                 //Family
                 if (tnEntireFamily == 0)
-                    cWHEREFAMILY = " AND familycode IN (" + Sqlquote(tcFamilyfilter).Replace(";", "','") + ") ";
+                    cWHEREFAMILY = " AND familycode IN (" + AddListParameters(tcFamilyfilter.Replace(";", "|"), "family", loParameters) + ") ";
 
                 //Dealer
                 if (tnEntiredealer == 0)
-                    cWHEREDEALER = " AND dealercode IN (" + Sqlquote(tcDealerfilter).Replace(";", "','") + ") ";
+                    cWHEREDEALER = " AND dealercode IN (" + AddListParameters(tcDealerfilter.Replace(";", "|"), "dealer", loParameters) + ") ";
 
                 //TeamLeader
                 if (tnEntireteam == 0)
-                    cWHERETEAM = " AND teamleadercode IN (" + Sqlquote(tcTeamfilter).Replace(";", "','") + ") ";
+                    cWHERETEAM = " AND teamleadercode IN (" + AddListParameters(tcTeamfilter.Replace(";", "|"), "team", loParameters) + ") ";
 
                 //Introducer
                 if (tnEntireintroducer == 0)
-                    cWHEREINTRODUCER = " AND introducercode IN (" + Sqlquote(tcIntrofilter).Replace(";", "','") + ") ";
+                    cWHEREINTRODUCER = " AND introducercode IN (" + AddListParameters(tcIntrofilter.Replace(";", "|"), "introducer", loParameters) + ") ";
 
                 //Relationship
                 if (tnEntireRelationship == 0)
-                    cWHERERELATIONSHIP = " AND relationshipcode IN (" + Sqlquote(tcRelationfilter).Replace(";", "','") + ") ";
+                    cWHERERELATIONSHIP = " AND relationshipcode IN (" + AddListParameters(tcRelationfilter.Replace(";", "|"), "relationship", loParameters) + ") ";
 
                 if (tnEntiresubfamily == 0)
-                    cWHERESUBFAMILY = " AND csubfamilycode IN (" + Sqlquote(tcSubfamilyfilter).Replace(";", "','") + ") ";
+                    cWHERESUBFAMILY = " AND csubfamilycode IN (" + AddListParameters(tcSubfamilyfilter.Replace(";", "|"), "subfamily", loParameters) + ") ";
 
                 //24-AUG-2022 24-AUG-2022 for similar like function
                 if (!string.IsNullOrEmpty(tcPeriodicityfilter))
                 {
                     // Unlike the other filters, the periodicity filter is applied whenever the
                     // string is non-empty, not through an "entire" flag.
-                    cWHEREPERIODICITY = " AND PERIODICITYCODE  IN (" + Sqlquote(tcPeriodicityfilter).Replace(";", "','") + ")) ";
+                    cWHEREPERIODICITY = " AND PERIODICITYCODE  IN (" + AddListParameters(tcPeriodicityfilter.Replace(";", "|"), "periodicity", loParameters) + ") ";
                 }
 
                 //Zone
@@ -120,7 +123,7 @@ namespace Veldevio
                     cWherehierarchy += " SELECT BRANCH_CODE FROM SYS_PARENT_BRANCH_MASTER WHERE";
 
                     // Zone Level
-                    cWHEREZONE = " AND zonecode IN (" + Sqlquote(tcZonefilter).Replace(";", "','") + ") ";
+                    cWHEREZONE = " AND zonecode IN (" + AddListParameters(tcZonefilter.Replace(";", "|"), "zone", loParameters) + ") ";
                 }
 
                 // Region level
@@ -129,19 +132,19 @@ namespace Veldevio
                     // The region filter is placed differently depending on whether the zone filter
                     // already opened the hierarchy subquery.
                     if(tnEntireZone==0)
-                        cWHEREREGION = " AND regioncode IN (" + Sqlquote(tcRegionfilter).Replace(";", "','") + ") ";
+                        cWHEREREGION = " AND regioncode IN (" + AddListParameters(tcRegionfilter.Replace(";", "|"), "region", loParameters) + ") ";
                     else
                     {
                         cWherehierarchy += " AND companycode IN (";
                         cWherehierarchy += " SELECT DISTINCT ZONECOLL FROM SACCDEF WHERE";
-                        cWHEREREGION = " AND regioncode IN (" + Sqlquote(tcRegionfilter).Replace(";", "','") + ") ";
+                        cWHEREREGION = " AND regioncode IN (" + AddListParameters(tcRegionfilter.Replace(";", "|"), "region", loParameters) + ") ";
                     }
                 }
 
 
                 //Branch
                 if (tnEntirebranch == 0)
-                    cWHEREBRANCH = cWHEREBRANCH + " AND branchcode IN (" + Sqlquote(tcBranchfilter).Replace(";", "','") + ") ";
+                    cWHEREBRANCH = cWHEREBRANCH + " AND branchcode IN (" + AddListParameters(tcBranchfilter.Replace(";", "|"), "branch", loParameters) + ") ";
 
                 //16-May-2022 Filter the export based on role
                 cLwhere = string.Empty;
@@ -229,7 +232,7 @@ namespace Veldevio
                         }
                         else
                         {
-                            cLwhere = " AND branchcode IN( '" + Sqlquote(loLdcommon.gcBranchcode) + "'";
+                            cLwhere = " AND branchcode IN( '" + Sqlquote(loLdcommon.gcBranchcode) + "')";
                         }
                     }
                 }
@@ -256,6 +259,11 @@ namespace Veldevio
                       
                 //Fills the returned data to General dataset
                 loLdcommon.moDataadapter = new OracleDataAdapter(cSQL, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.SelectCommand.BindByName = true;
+                foreach (OracleParameter loParameter in loParameters)
+                {
+                    loLdcommon.moDataadapter.SelectCommand.Parameters.Add(loParameter);
+                }
                 int setcount = loLdcommon.moDataadapter.Fill(gcdset);
 
                 // On no rows, only gcErrormessage tells the caller why null came back. Both the
@@ -345,11 +353,11 @@ namespace Veldevio
                 Int64 ErrLein = 0;
                 // Reads the number that follows "line" in the stack trace into the error message.
                 // It stays 0 when the trace carries no line information.
-                if (Regex.IsMatch(loEx.StackTrace, "line"))
+                if (Regex.IsMatch(loEx.StackTrace, @"line (\d+)"))
                 {
-                    if (Regex.Match(loEx.StackTrace, "line").Index > 0)
+                    if (Regex.Match(loEx.StackTrace, @"line (\d+)").Index > 0)
                     {
-                        ErrLein = Convert.ToInt32(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf("line", 0) + 6));
+                        ErrLein = Convert.ToInt32(Regex.Match(loEx.StackTrace, @"line (\d+)").Groups[1].Value);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error : " + loEx.Message + Environment.NewLine + "Function : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " and the error Line is : " + ErrLein.ToString();

@@ -680,11 +680,11 @@ namespace Veldevio
             {
                 int lnLineNumber = 0;
                 // lnLineNumber stays 0 when the stack trace carries no ":line" marker.
-                if (System.Text.RegularExpressions.Regex.IsMatch(oException.StackTrace, "[:][L][i][n][e][ ][a-zA-Z0-9]+"))
+                if (System.Text.RegularExpressions.Regex.IsMatch(oException.StackTrace, "[:][L][i][n][e][ ]([0-9]+)"))
                 {
-                    if (System.Text.RegularExpressions.Regex.Match(oException.StackTrace, @"[:][L][i][n][e][ ][a-zA-Z0-9]+").Index > 0)
+                    if (System.Text.RegularExpressions.Regex.Match(oException.StackTrace, @"[:][L][i][n][e][ ]([0-9]+)").Index > 0)
                     {
-                        lnLineNumber = Convert.ToInt32(oException.StackTrace.Substring(oException.StackTrace.IndexOf("line", 0) + 6));
+                        lnLineNumber = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(oException.StackTrace, @"[:][L][i][n][e][ ]([0-9]+)").Groups[1].Value);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error creating records for the date : " + oException.Message + System.Environment.NewLine + " at " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Linenumber" + lnLineNumber.ToString();

@@ -276,7 +276,7 @@ namespace Veldevio
                 {
                     if (Regex.Match(ex.StackTrace, @":line (\d+)$").Index > 0)
                     {
-                        line = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        line = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line (\d+)$").Groups[1].Value);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error: " + ex.Message + Environment.NewLine + "Method: " + MethodBase.GetCurrentMethod().Name + " line : " + line.ToString();

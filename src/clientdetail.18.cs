@@ -86,14 +86,12 @@ namespace Veldevio
                     {
                         lcFilter = lcFilter + " and ctclcode<>'" + lnQvl.ToString() + "' ";
                     }
-                    // Dates are written as text literals, for example 5 March 2024 becomes
-                    // '05-Mar-2024'. The month abbreviation comes from the current culture, and
-                    // Oracle converts the text using the session date settings. Like the rest of
+                    // The dates are bound as calendar days, whatever the culture. Like the rest of
                     // lcFilter, this reaches only the contacts branch.
                     if (tnTimeselection == 1)
                     {
-                        lcFilter = lcFilter + "  and dlastactivitydate >= '" + tdStartdate.ToString("dd-MMM-yyyy") + "' ";
-                        lcFilter = lcFilter + "  and dlastactivitydate <= '" + tdEnddate.ToString("dd-MMM-yyyy") + "' ";
+                        lcFilter = lcFilter + "  and dlastactivitydate >= :pStartdate ";
+                        lcFilter = lcFilter + "  and dlastactivitydate <= :pEnddate ";
                     }
 
                     string lcFirmfilter = string.Empty;
@@ -484,6 +482,11 @@ namespace Veldevio
                     {
                         loCommand.Parameters.Add("pClientcode", OracleDbType.Varchar2).Value = tcClientcode.Trim();
                     }
+                    if (tnTimeselection == 1)
+                    {
+                        loCommand.Parameters.Add(new OracleParameter("pStartdate", tdStartdate.Date));
+                        loCommand.Parameters.Add(new OracleParameter("pEnddate", tdEnddate.Date));
+                    }
                     // This condition matches the qualifier branch, which adds :pFirmfilter
                     // whenever firm filtering is off.
                     if (tnIgnoreFirmnumber != 0)
@@ -535,11 +538,11 @@ namespace Veldevio
                 // This takes the number after the first ":line " in the stack trace. For example,
                 // "...clientdetail.cs:line 406" gives 406. If no line information is present, the
                 // number stays 0.
-                if (Regex.IsMatch(ex.StackTrace, @":line "))
+                if (Regex.IsMatch(ex.StackTrace, @":line (\d+)"))
                 {
-                    if (Regex.Match(ex.StackTrace, @":line ").Index > 0)
+                    if (Regex.Match(ex.StackTrace, @":line (\d+)").Index > 0)
                     {
-                        lnLineNumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        lnLineNumber = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error : " + ex.Message + Environment.NewLine + " Calling method : " + MethodBase.GetCurrentMethod().Name + " Line Number : " + lnLineNumber;

@@ -251,7 +251,7 @@ namespace Veldevio
                 if (Regex.IsMatch(lo_Err.StackTrace, Strings.cefacc22d6b4f97f3e9b910add22e9b3f(27337)))
                 {
                     if (Regex.Match(lo_Err.StackTrace, Strings.cefacc22d6b4f97f3e9b910add22e9b3f(27337)).Index > 0)
-                        i = Convert.ToInt32(lo_Err.StackTrace.Substring(lo_Err.StackTrace.IndexOf(Strings.cefacc22d6b4f97f3e9b910add22e9b3f(27348),0)+6));
+                        int.TryParse(Regex.Match(lo_Err.StackTrace.Substring(lo_Err.StackTrace.IndexOf(Strings.cefacc22d6b4f97f3e9b910add22e9b3f(27348),0)+6), @"^\d+").Value, out i);
                 }
                 loLdcommon.gcErrormessage = Strings.cefacc22d6b4f97f3e9b910add22e9b3f(27780) + lo_Err.Message + Environment.NewLine + Strings.cefacc22d6b4f97f3e9b910add22e9b3f(27827) + MethodBase.GetCurrentMethod().Name + Strings.cefacc22d6b4f97f3e9b910add22e9b3f(27846) + i.ToString();
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, lo_Err.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, Strings.cefacc22d6b4f97f3e9b910add22e9b3f(27454),lcSQLString);

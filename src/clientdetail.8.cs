@@ -746,12 +746,10 @@ namespace Veldevio
 
                 // lcTemp holds the grouping value of the file currently open. The first file is
                 // opened before the loop so that row 0 never triggers a group change.
-                lcTemp = System.Convert.ToString(dt.Rows[0][NullToConstant(133574)]);
+                lcTemp = System.Convert.ToString(dt.Rows[0][NullToConstant(133574)]).Trim();
                 // File name pattern: folder + constant + trimmed group value + constant +
-                // tcFilename. The group value is trimmed here but compared untrimmed at line 714.
-                // Two values that differ only by surrounding spaces therefore start separate
-                // groups but map to the same file name, and the later StreamWriter overwrites the
-                // earlier file.
+                // tcFilename. The group value is compared trimmed too, so values that differ only
+                // by surrounding spaces share one group and one file.
                 filename = filepath + NullToConstant(234721) + System.Convert.ToString(dt.Rows[0][NullToConstant(133574)]).Trim() + NullToConstant(133603) + tcFilename;
                 // new StreamWriter(path) overwrites any existing file with that name, so a rerun
                 // for the same folder replaces earlier output.
@@ -771,7 +769,7 @@ namespace Veldevio
                 {
                     // A change in the grouping value closes the current file, logs it, and opens
                     // the next one.
-                    if (lcTemp != System.Convert.ToString(dt.Rows[iLoop][NullToConstant(133574)]))
+                    if (lcTemp != System.Convert.ToString(dt.Rows[iLoop][NullToConstant(133574)]).Trim())
                     {
                         if (sw != null)
                         {
@@ -779,7 +777,7 @@ namespace Veldevio
                             // FileInfo.Length and the last write time reflect the flushed file.
                             sw.Close();
                         }
-                        lcTemp = System.Convert.ToString(dt.Rows[iLoop][NullToConstant(133574)]);
+                        lcTemp = System.Convert.ToString(dt.Rows[iLoop][NullToConstant(133574)]).Trim();
                         // This logs the file just closed. It must run before filename is
                         // reassigned on the next line, or the entry would describe the new,
                         // still-empty file.
@@ -824,13 +822,13 @@ namespace Veldevio
             catch (Exception eErr)
             {
                 // liErrorloc stays 0 when the stack trace has no marker or the marker is found at
-                // index 0. Otherwise the text 6 characters past the marker is converted to an int.
+                // index 0. Otherwise the number that starts 6 characters past the marker is read.
                 int liErrorloc = 0;
                 if (System.Text.RegularExpressions.Regex.IsMatch(eErr.StackTrace, NullToConstant(27337)))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(eErr.StackTrace, NullToConstant(27337)).Index > 0)
                     {
-                        liErrorloc = System.Convert.ToInt32(eErr.StackTrace.Substring(eErr.StackTrace.IndexOf(NullToConstant(27348), 0) + 6));
+                        System.Int32.TryParse(System.Text.RegularExpressions.Regex.Match(eErr.StackTrace.Substring(eErr.StackTrace.IndexOf(NullToConstant(27348), 0) + 6), @"^\d+").Value, out liErrorloc);
                     }
                 }
                 // The message combines the exception text, this method's name and the parsed

@@ -86,9 +86,7 @@ namespace Veldevio
                 if (tnEntirebranch == 0)
                     branchSQL = branchSQL + " And e.BranchId in(Select BranchId From vimst_branch Where (" + tcBranchfilter.Replace("stritem", "branchid") + "))";
 
-                string lcFrequency = " And v.Dwmy In (Select Dwmy From po_PartyVisitSeq Where Type='D' And Dwmy='"
-                                         +
-                                         tcPeriodicity.Replace("stritem", "dwmy") + "'";
+                string lcFrequency = " And v.Dwmy In (Select Dwmy From po_PartyVisitSeq Where Type='D' And Dwmy=:periodicity";
                 string Criterion = string.Empty;
                 DataTable loDatatable;
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "H")
@@ -612,6 +610,9 @@ namespace Veldevio
                     lcsql += " Order By cName ";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcsql, loLdcommon.gcConn);
+                // The periodicity appears once in every part, so it is bound by name.
+                loLdcommon.moDataadapter.SelectCommand.BindByName = true;
+                loLdcommon.moDataadapter.SelectCommand.Parameters.Add("periodicity", tcPeriodicity.Replace("stritem", "dwmy"));
                 loDatatable = new DataTable();
                 loLdcommon.moDataadapter.Fill(loDatatable);
                 loLdcommon.gcErrormessage = "Records Found: " + loDatatable.Rows.Count.ToString();
@@ -628,7 +629,7 @@ namespace Veldevio
                 if (Regex.IsMatch(ex.StackTrace, @":line \d"))
                 {
                     if (Regex.Match(ex.StackTrace, @":line \d").Index > 0)
-                        liLineNumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(@":line ", 0) + 6));
+                        liLineNumber = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value);
                 }
                 loLdcommon.gcErrormessage = "Error Found: " + ex.Message + Environment.NewLine + "Method Name: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line Number : " + liLineNumber.ToString();
                 loLdcommon.WriteToErrorLog("FTI", ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcsql);

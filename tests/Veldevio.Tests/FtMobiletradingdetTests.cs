@@ -1,6 +1,8 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace Veldevio.Tests
@@ -40,6 +42,14 @@ namespace Veldevio.Tests
             Assert.Equal(91, loResult.Columns.Count);
             Assert.Equal(new[] { "C1", "C2", "C3" }, loResult.Rows.Cast<DataRow>().Select(r => r["cl_cclient_no"].ToString()).OrderBy(c => c));
             Assert.Equal("N", loResult.Rows[0]["cc_ciol_config"]);
+
+            // A caller whose culture names the months otherwise gets the same range.
+            CultureInfo loCulture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
+            loSession = Db.Session();
+            loResult = Details(loSession, 0, "170");
+            Thread.CurrentThread.CurrentCulture = loCulture;
+            Assert.Equal("Importing tax Details=1", loSession.gcErrormessage);
         }
 
         [Fact]
