@@ -91,7 +91,7 @@ namespace Veldevio
                     strQuery += "    Where Trunc(a.modified_date) Between To_Date('" + tdStartdate.ToString("yyyy-MM-dd") + "','yyyy-mm-dd') AND To_Date('" + tdEnddate.ToString("yyyy-MM-dd") + "','yyyy-mm-dd')";
                     strQuery += lcFirmlist1 + lcClientlist;
                     strQuery += " )";
-                    strQuery += " Select count(*) over() as total_count ,* ";
+                    strQuery += " Select count(*) over() as total_count ,Q.* ";
                     strQuery += " From";
                     strQuery += " (";
                     strQuery += "    Select B.cFirmnr as firm_id, B.cClient As client_id, nvl(B.cPostbox,B.cStreet) as c_street_postbox, B.cCity As c_city_town, B.cZipcode As c_post_code, NVL(CI.name,'BEL') As c_country, c.new_fax_no, c.new_telephone_no, c.new_cell_no, c.new_email, CI.com_email_extract_flag, c.all_fields_updated_flag, c.last_updated_date, 'UPDATED' As MODIFIED_TABLE,  C.MODIFIED_DATE As LAST_MODIFIED_DATE";
@@ -328,13 +328,13 @@ namespace Veldevio
                     strQuery += "    )d";
                     strQuery += "    On d.firm_id = B.cFirmnr And d.client_id = B.cClient";
                     strQuery += "    Where all_fields_updated_flag > 0 and ((last_updated_date is not null and last_modified_date >DECODE(last_updated_date,null,NULL,TO_DATE(last_updated_date, 'dd/mm/yyyy hh24:mi:ss'))) Or (last_updated_date is null ))";
-                    strQuery += " )";
+                    strQuery += " ) Q";
                     strQuery += " UNION";
                 }
                 // Every branch carries its own count(*) over(). total_count is therefore the row
                 // count of that branch, not of the whole result. Because these rows sit under
                 // UNION, two rows that differ only in total_count are not merged.
-                strQuery += " Select count(*) over() as total_count ,* ";
+                strQuery += " Select count(*) over() as total_count ,Q.* ";
                 strQuery += " From";
                 // This select lists thirteen columns, while the change branches above list fifteen
                 // in a different order. UNION pairs columns by position, not by name.
@@ -357,10 +357,10 @@ namespace Veldevio
                 strQuery += "      Group By CI.ccountry, C.name, C.language";
                 strQuery += "      )CI";
                 strQuery += "      On CI.name = B.cCountry";
-                strQuery += ")";
+                strQuery += ") Q";
 
                 strQuery += " Union";
-                strQuery += " Select count(*) over() as total_count ,* ";
+                strQuery += " Select count(*) over() as total_count ,Q.* ";
                 strQuery += " From";
                 strQuery += " (";
                 strQuery += "SELECT distinct EAD.cFirmnr as firm_id, EAD.Client AS client_id, nvl(EAD.cPostbox,EAD.cStreet) as c_street_postbox, EAD.cCity As c_city_town, EAD.cZipcode As c_post_code, NVL(CI.NAME,'BEL') As c_country, NULL As NEW_FAX_NO, NULL As NEW_TELEPHONE_NO, NULL As NEW_CELL_NO, L.cadress As new_email, CI.COM_EMAIL_EXTRACT_FLAG FROM UKFINON.RSBACCOUNTS EAD inner join rsanschrift L on EAD.cadressnr = L.cnr";
@@ -375,21 +375,21 @@ namespace Veldevio
                 strQuery += "  )CI";
                 strQuery += "  On CI.name = EAD.cCountry";
                 strQuery += "  WHERE EAD.cDebIt = 'SPAN' AND EAD.NSTATE = 9 AND CLIENT in (SELECT cClient FROM rsAmClient WHERE NSTATE = 0 AND cLangue = 'EN') AND Kante = 'ED' AND cadress NOT LIKE '%@bank.example%' AND L.CFLAG NOT Like '%N%' AND NSPERRE IN('N','A') and (lcvekmut <> 0 or dedatumstand <> '07/09/2010') ";
-                strQuery += " )";
+                strQuery += " ) Q";
                 // UNION ALL keeps duplicate rows between the e-mail branch and what precedes it.
                 // The plain UNIONs elsewhere remove them.
                 strQuery += " Union All";
-                strQuery += " Select count(*) over() as total_count ,* ";
+                strQuery += " Select count(*) over() as total_count ,Q.* ";
                 strQuery += " From";
                 strQuery += " (";
                 // This e-mail branch excludes clients that have any non-'ALL' change in
                 // rsclient_changes, or that are marked 'ALL' in eit_client_master. Here client_id
                 // and client_code both hold the client number.
                 strQuery += "     SELECT distinct Client as client_id, Client AS client_code, L.cadress AS c_email, 'EMAIL' AS EXTRACT_TYPE, 'MRL' AS MODIFIED_TABLE from UKFINON.RSBACCOUNTS B inner join rsanschrift L on B.cadressnr = L.cnr WHERE B.cDebIt = 'SPAN' AND B.NSTATE = 9 AND CLIENT in (SELECT cClient FROM rsAmClient WHERE NSTATE = 0 AND cLangue = 'EN') AND Kante = 'ED' AND cadress NOT LIKE '%@bank.example%' AND L.CFLAG NOT Like '%N%' AND NSPERRE IN('N','A') and (lcvekmut <> 0 or dedatumstand <> '07/09/2010') and Client not in(Select client_no From rsclient_changes Where upper(modified_table) <> 'ALL'  ) and Client not in(Select Distinct client_id From eit_client_master Where upper(modified_table) = 'ALL'  )";
-                strQuery += " ) Where 1=1 ";
+                strQuery += " ) Q Where 1=1 ";
 
                 strQuery += " Union";
-                strQuery += " Select count(*) over() as total_count ,* ";
+                strQuery += " Select count(*) over() as total_count ,Q.* ";
                 strQuery += " From";
                 strQuery += " (";
                 // Spaces are stripped from the mobile number, which is returned in the c_email
@@ -398,7 +398,7 @@ namespace Veldevio
                 strQuery += " SELECT distinct EAD.cFirmnr As client_id, EAD.Client AS client_code, REPLACE(EAD.cMobile,' ','') AS c_email, 'SMS' AS EXTRACT_TYPE, 'MRL' AS MODIFIED_TABLE from UKFINON.RSBACCOUNTS EAD inner join rsanschrift L on EAD.cadressnr = L.cnr";
                 strQuery += "  WHERE EAD.cDebIt = 'SPAN' AND EAD.NSTATE = 9 AND CLIENT in (SELECT cClient FROM rsAmClient WHERE NSTATE = 0 AND cLangue = 'EN') AND Kante = 'ED' AND cadress NOT LIKE '%@bank.example%' AND L.CFLAG NOT Like '%N%' AND NSPERRE IN('N','A') and (lcvekmut <> 0 or dedatumstand <> '07/09/2010') AND EAD.cMobile Is Not Null AND(EAD.cMobile Like '+32%' Or EAD.cMobile Like '0%') and Client not in(Select client_no From rsclient_changes Where upper(modified_table) <> 'ALL' ) and Client not in(Select Distinct client_id From eit_client_master Where upper(modified_table) = 'ALL' ) ";
 
-                strQuery += " ) Where 1=1 ";
+                strQuery += " ) Q Where 1=1 ";
                 // The firm, time and client filters are appended after the last "Where 1=1", at
                 // the very end of the statement. Every placeholder they introduce must have a
                 // matching entry in loParameters.
