@@ -139,13 +139,12 @@ namespace Veldevio
                 lcSql = lcSql + ", PROSPECTURS_IND ";
                 lcSql = lcSql + ", COMPANY_NAME ";
                 lcSql = lcSql + "FROM SDC_SECURITIES ";
-                lcSql = lcSql + "where INSTRUMENT_TYPE <> '13' ";
+                lcSql = lcSql + "where INSTRUMENT_TYPE <> '13' AND 1 = 0 ";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
-                // The query gives the table its column layout. Its database rows are cleared, so
-                // the returned table holds only the rows from the market file.
+                // The query returns no rows: it only gives the table its column layout, so the
+                // returned table holds only the rows from the market file.
                 var liFilldetails = loLdcommon.moDataadapter.Fill(dtEnquiry);
-                dtEnquiry.Rows.Clear();
 
                 sr = null;
                 sr = File.OpenText(lcSourceDir);
@@ -313,12 +312,11 @@ namespace Veldevio
                 lcSql = "SELECT ";
                 lcSql = lcSql + "SYMBOL ";
                 lcSql = lcSql + "FROM SDC_SECURITIES ";
-                lcSql = lcSql + "where INSTRUMENT_TYPE <> '13' ";
+                lcSql = lcSql + "where INSTRUMENT_TYPE <> '13' AND 1 = 0 ";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
-                // The table is filled from SDC_SECURITIES only to get the SYMBOL column schema.
-                // Its rows are cleared, so only the ban file's symbols count as banned.
+                // The query returns no rows: it only gives the table its SYMBOL column, so only
+                // the ban file's symbols count as banned.
                 var liFill = loLdcommon.moDataadapter.Fill(dtbanseries);
-                dtbanseries.Rows.Clear();
 
                 sr = File.OpenText(lcBannedpathfile);
                 String strtitle = sr.ReadLine();
