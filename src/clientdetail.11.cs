@@ -84,33 +84,33 @@ namespace Veldevio
 
                 //Family
                 if (tnEntireFamily == 0)
-                    cWHEREFAMILY = " AND familycode IN (" + AddListParameters(tcFamilyfilter.Replace(";", "|"), "family", loParameters) + ") ";
+                    cWHEREFAMILY = " AND familycode IN (" + AddListParameters(tcFamilyfilter, "family", loParameters, ';') + ") ";
 
                 //Dealer
                 if (tnEntiredealer == 0)
-                    cWHEREDEALER = " AND dealercode IN (" + AddListParameters(tcDealerfilter.Replace(";", "|"), "dealer", loParameters) + ") ";
+                    cWHEREDEALER = " AND dealercode IN (" + AddListParameters(tcDealerfilter, "dealer", loParameters, ';') + ") ";
 
                 //TeamLeader
                 if (tnEntireteam == 0)
-                    cWHERETEAM = " AND teamleadercode IN (" + AddListParameters(tcTeamfilter.Replace(";", "|"), "team", loParameters) + ") ";
+                    cWHERETEAM = " AND teamleadercode IN (" + AddListParameters(tcTeamfilter, "team", loParameters, ';') + ") ";
 
                 //Introducer
                 if (tnEntireintroducer == 0)
-                    cWHEREINTRODUCER = " AND introducercode IN (" + AddListParameters(tcIntrofilter.Replace(";", "|"), "introducer", loParameters) + ") ";
+                    cWHEREINTRODUCER = " AND introducercode IN (" + AddListParameters(tcIntrofilter, "introducer", loParameters, ';') + ") ";
 
                 //Relationship
                 if (tnEntireRelationship == 0)
-                    cWHERERELATIONSHIP = " AND relationshipcode IN (" + AddListParameters(tcRelationfilter.Replace(";", "|"), "relationship", loParameters) + ") ";
+                    cWHERERELATIONSHIP = " AND relationshipcode IN (" + AddListParameters(tcRelationfilter, "relationship", loParameters, ';') + ") ";
 
                 if (tnEntiresubfamily == 0)
-                    cWHERESUBFAMILY = " AND csubfamilycode IN (" + AddListParameters(tcSubfamilyfilter.Replace(";", "|"), "subfamily", loParameters) + ") ";
+                    cWHERESUBFAMILY = " AND csubfamilycode IN (" + AddListParameters(tcSubfamilyfilter, "subfamily", loParameters, ';') + ") ";
 
                 //24-AUG-2022 24-AUG-2022 for similar like function
                 if (!string.IsNullOrEmpty(tcPeriodicityfilter))
                 {
                     // Unlike the other filters, the periodicity filter is applied whenever the
                     // string is non-empty, not through an "entire" flag.
-                    cWHEREPERIODICITY = " AND PERIODICITYCODE  IN (" + AddListParameters(tcPeriodicityfilter.Replace(";", "|"), "periodicity", loParameters) + ") ";
+                    cWHEREPERIODICITY = " AND PERIODICITYCODE  IN (" + AddListParameters(tcPeriodicityfilter, "periodicity", loParameters, ';') + ") ";
                 }
 
                 //Zone
@@ -123,7 +123,7 @@ namespace Veldevio
                     cWherehierarchy += " SELECT BRANCH_CODE FROM SYS_PARENT_BRANCH_MASTER WHERE";
 
                     // Zone Level
-                    cWHEREZONE = " AND zonecode IN (" + AddListParameters(tcZonefilter.Replace(";", "|"), "zone", loParameters) + ") ";
+                    cWHEREZONE = " AND zonecode IN (" + AddListParameters(tcZonefilter, "zone", loParameters, ';') + ") ";
                 }
 
                 // Region level
@@ -132,19 +132,19 @@ namespace Veldevio
                     // The region filter is placed differently depending on whether the zone filter
                     // already opened the hierarchy subquery.
                     if(tnEntireZone==0)
-                        cWHEREREGION = " AND regioncode IN (" + AddListParameters(tcRegionfilter.Replace(";", "|"), "region", loParameters) + ") ";
+                        cWHEREREGION = " AND regioncode IN (" + AddListParameters(tcRegionfilter, "region", loParameters, ';') + ") ";
                     else
                     {
                         cWherehierarchy += " AND companycode IN (";
                         cWherehierarchy += " SELECT DISTINCT ZONECOLL FROM SACCDEF WHERE";
-                        cWHEREREGION = " AND regioncode IN (" + AddListParameters(tcRegionfilter.Replace(";", "|"), "region", loParameters) + ") ";
+                        cWHEREREGION = " AND regioncode IN (" + AddListParameters(tcRegionfilter, "region", loParameters, ';') + ") ";
                     }
                 }
 
 
                 //Branch
                 if (tnEntirebranch == 0)
-                    cWHEREBRANCH = cWHEREBRANCH + " AND branchcode IN (" + AddListParameters(tcBranchfilter.Replace(";", "|"), "branch", loParameters) + ") ";
+                    cWHEREBRANCH = cWHEREBRANCH + " AND branchcode IN (" + AddListParameters(tcBranchfilter, "branch", loParameters, ';') + ") ";
 
                 //16-May-2022 Filter the export based on role
                 cLwhere = string.Empty;

@@ -460,14 +460,14 @@ namespace Veldevio
         }
 
         /// <summary>
-        /// This splits tcValues on '|' and adds one parameter per piece, named prefix plus index,
-        /// such as client0 and client1. It returns the comma-joined placeholders. Empty pieces are
-        /// kept: "A||B" gives three parameters, with the middle one empty. Each list needs its own
-        /// prefix so that names do not collide.
+        /// This splits tcValues on tcSeparator ('|' unless given) and adds one parameter per
+        /// piece, named prefix plus index, such as client0 and client1. It returns the
+        /// comma-joined placeholders. Empty pieces are kept: "A||B" gives three parameters, with
+        /// the middle one empty. Each list needs its own prefix so that names do not collide.
         /// </summary>
-        private static string AddListParameters(string tcValues, string tcPrefix, List<OracleParameter> toParameters)
+        private static string AddListParameters(string tcValues, string tcPrefix, List<OracleParameter> toParameters, char tcSeparator = '|')
         {
-            string[] laValues = tcValues.Split('|');
+            string[] laValues = tcValues.Split(tcSeparator);
             string[] laNames = new string[laValues.Length];
             for (int lnIndex = 0; lnIndex < laValues.Length; lnIndex++)
             {
