@@ -48,7 +48,7 @@ CREATE TABLE SETUPPARAMETERS (
     PARAMETERVALUE VARCHAR(500)
 );
 
--- getOdin2faexport (clientdetail.5.cs)
+-- getOdin2faexport
 CREATE TABLE FIRMSETTINGSRETURN (
     FIRMNUMBER VARCHAR(20),
     BLOCKED    CHAR(1),
@@ -74,7 +74,7 @@ CREATE FUNCTION FN_ADD_LEADING_CHAR(tnValue numeric, tcPad text, tnWidth numeric
 CREATE FUNCTION FN_TO_REAL_ZERO(tnValue numeric, tnWidth numeric) RETURNS text LANGUAGE sql IMMUTABLE
     AS 'SELECT FN_ADD_LEADING_CHAR(trunc(tnValue), ''0'', tnWidth)';
 
--- CompanyMtfHaircut (clientdetail.21.cs)
+-- CompanyMtfHaircut
 CREATE TABLE MTFINTEREST (
     MTFINTERESTCODE_PK NUMERIC,
     MTFINTERESTNAME    VARCHAR(100)
@@ -90,7 +90,7 @@ CREATE FUNCTION SGCM_VARCHAR.GETVALUE(tcFields text, tcKey text) RETURNS text LA
     AS 'SELECT NULLIF(split_part(substr(tcFields, strpos(tcFields, tcKey || ''='') + length(tcKey) + 1), ''|'', 1), '''')
         WHERE strpos(tcFields, tcKey || ''='') > 0';
 
--- getOdinWebcontact (clientdetail.4.cs)
+-- getOdinWebcontact
 CREATE TABLE CRM_ACCOUNTS (
     ACCOUNTNUMBER VARCHAR(30),
     FILENAME      VARCHAR(30),
@@ -116,7 +116,7 @@ CREATE TABLE SGT_LDCONFIGURATIONUSERCOLUMN (
 CREATE FUNCTION LPAD(tcValue text, tnWidth integer, tnPad integer) RETURNS text LANGUAGE sql IMMUTABLE
     AS 'SELECT lpad(tcValue, tnWidth, tnPad::text)';
 
--- dealercreation (clientdetail.7.cs)
+-- dealercreation
 CREATE TABLE COM_MESSAGES (
     ASSOCIATEID     VARCHAR(30),
     MSGC_ID         NUMERIC,
@@ -136,7 +136,7 @@ CREATE TABLE FRM_COMP (
     FIRMNO      VARCHAR(20)
 );
 
--- Ftderivativesbanned (clientdetail.13.cs)
+-- Ftderivativesbanned
 CREATE TABLE SDC_SECURITIES (
     CENTRALIZED_PROCESS    VARCHAR(10),
     SYMBOL                 VARCHAR(20),
@@ -156,7 +156,7 @@ CREATE TABLE SDC_SECURITIES (
     INSTRUMENT_TYPE        VARCHAR(5)
 );
 
--- Bankmapping (clientdetail.12.cs)
+-- Bankmapping
 CREATE SCHEMA PLGBL;
 CREATE TABLE PLGBL.MCLIENTADD (
     IDROWID       NUMERIC,
@@ -198,7 +198,7 @@ CREATE TABLE PLGBL.MCLIENTMASTER (
     NEWAC_DT    DATE
 );
 
--- ftBrokerageexport (clientdetail.2.cs)
+-- ftBrokerageexport
 CREATE TABLE DMP_CLIENT (
     CLIENT       VARCHAR(30),
     TICKER       VARCHAR(30),
@@ -231,7 +231,7 @@ CREATE TABLE FTCOSTBASIS (
     COSTBASISTYPE     NUMERIC
 );
 
--- getFtMobiletradingdet (Clientdetail.15.cs), default mode
+-- getFtMobiletradingdet, default mode
 CREATE TABLE CLIENTEXTRACT_ID (
     FIRMNUMBER  VARCHAR(20),
     CLIENT_NO   VARCHAR(30),
@@ -248,7 +248,7 @@ CREATE TABLE FT_FIRMONLINECLIENT (
     CLIENTCODE VARCHAR(30)
 );
 
--- Frontendlimit (clientdetail.9.cs)
+-- Frontendlimit
 CREATE TABLE PO_PARTY (
     DO_PARTY           VARCHAR(30),
     PERSONTYPE         VARCHAR(5),
@@ -345,7 +345,7 @@ CREATE TABLE VICHR_ITEM_CLASSIFICATION (
     TYPEID VARCHAR(3)
 );
 
--- getUsertemplate (clientdetail.17.cs)
+-- getUsertemplate
 CREATE TABLE MASTACCOUNTS (
     FFTOTACCOUNTNUM         NUMERIC,
     FCCLOSEDATE             DATE,
@@ -415,7 +415,7 @@ CREATE TABLE MASTSEC2 (
     FCSECURITYDESCRIPTION2 VARCHAR(100)
 );
 
--- Ftodinvar (clientdetail.3.cs); the code reads these over the database link @bofrmx_link.
+-- Ftodinvar; the code reads these over the database link @bofrmx_link.
 CREATE TABLE SFRX_FIRM (
     C_FIRMNUMB VARCHAR(20),
     C_FIRMCODE VARCHAR(20)
@@ -447,7 +447,7 @@ CREATE TABLE STBL_CLIENTDTL (
     N_INT_PERCENTAGE NUMERIC
 );
 
--- Ftmtfposition (clientdetail.14.cs): the Developer rows it reads before its main query.
+-- Ftmtfposition: the Developer rows it reads before its main query.
 CREATE TABLE DEVELOPER (
     DEVCODE    VARCHAR(10),
     ASSIGNDEV  VARCHAR(30),
@@ -455,7 +455,7 @@ CREATE TABLE DEVELOPER (
     CONSTANTCD VARCHAR(30)
 );
 
--- getQvltemplate (clientdetail.18.cs), with what orafce lacks for its query: TO_CHAR of text, and
+-- getQvltemplate, with what orafce lacks for its query: TO_CHAR of text, and
 -- DECODE with untyped arguments, where '' is NULL and NULL matches NULL as in Oracle.
 CREATE FUNCTION TO_CHAR(text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1';
 CREATE FUNCTION DECODE(text, text, text, text) RETURNS text LANGUAGE sql IMMUTABLE AS
