@@ -381,7 +381,7 @@ namespace Veldevio
                 // only the rows written here as new. The file is closed first, so its length and
                 // write time are final.
                 bankfilenewclients.Close();
-                string lcErrormsg = loLdcommon.setUserImportFilesstat(DateTime.Now, "PPI", tcBankfilenewclients, "0", "0", 0, lnNumrecords, lnNewnum, new FileInfo(tcBankfilenewclients).Length, File.GetLastWriteTime(tcBankfilenewclients), 0, 0);
+                loLdcommon.setUserImportFilesstat(DateTime.Now, "PPI", tcBankfilenewclients, "0", "0", 0, lnNumrecords, lnNewnum, new FileInfo(tcBankfilenewclients).Length, File.GetLastWriteTime(tcBankfilenewclients), 0, 0);
 
                 // Response entries that no database row matched are written to the modifications
                 // file with a trailing "M".
@@ -403,7 +403,7 @@ namespace Veldevio
                     bankfilemod.Close();
                 }
 
-                lcErrormsg = loLdcommon.setUserImportFilesstat(DateTime.Now, "PPIMOD", tcBankfilemod, "0", "0", 0, lnNumrecords, lnModnum, new FileInfo(tcBankfilemod).Length, File.GetLastWriteTime(tcBankfilemod), 0, 0);
+                loLdcommon.setUserImportFilesstat(DateTime.Now, "PPIMOD", tcBankfilemod, "0", "0", 0, lnNumrecords, lnModnum, new FileInfo(tcBankfilemod).Length, File.GetLastWriteTime(tcBankfilemod), 0, 0);
 
                 // This message reports all database rows read, not only those written to the
                 // new-clients file.

@@ -257,7 +257,7 @@ namespace Veldevio
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
                 DataTable MyDataTable = new DataTable();
-                int rowcount = loLdcommon.moDataadapter.Fill(MyDataTable);
+                loLdcommon.moDataadapter.Fill(MyDataTable);
                 loLdcommon.gcErrormessage = "Rows Processed : " + MyDataTable.Rows.Count.ToString();
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {

@@ -264,7 +264,7 @@ namespace Veldevio
                 {
                     loLdcommon.moDataadapter.SelectCommand.Parameters.Add(loParameter);
                 }
-                int setcount = loLdcommon.moDataadapter.Fill(gcdset);
+                loLdcommon.moDataadapter.Fill(gcdset);
 
                 // On no rows, only gcErrormessage tells the caller why null came back. Both the
                 // error case and the success case leave the message in that same field.
@@ -288,7 +288,7 @@ namespace Veldevio
                 loLdcommon.moDataadapter = new OracleDataAdapter(cSQL, loLdcommon.gcConn);
                 // The connection is closed right after the second fill, because everything after
                 // this point works only on the in-memory tables.
-                int setcounts = loLdcommon.moDataadapter.Fill(curDatatable);
+                loLdcommon.moDataadapter.Fill(curDatatable);
                 loLdcommon.gcErrormessage = "TOTAL ROWS FOUND  :" + gcdset.Rows.Count;
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();

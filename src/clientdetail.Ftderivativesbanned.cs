@@ -95,7 +95,7 @@ namespace Veldevio
                 {
                     try
                     {
-                        System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(lcRequiredPath);
+                        System.IO.Directory.CreateDirectory(lcRequiredPath);
                     }
                     catch (Exception loException)
                     {
@@ -144,7 +144,7 @@ namespace Veldevio
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 // The query returns no rows: it only gives the table its column layout, so the
                 // returned table holds only the rows from the market file.
-                var liFilldetails = loLdcommon.moDataadapter.Fill(dtEnquiry);
+                loLdcommon.moDataadapter.Fill(dtEnquiry);
 
                 sr = null;
                 sr = File.OpenText(lcSourceDir);
@@ -316,7 +316,7 @@ namespace Veldevio
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 // The query returns no rows: it only gives the table its SYMBOL column, so only
                 // the ban file's symbols count as banned.
-                var liFill = loLdcommon.moDataadapter.Fill(dtbanseries);
+                loLdcommon.moDataadapter.Fill(dtbanseries);
 
                 sr = File.OpenText(lcBannedpathfile);
                 String strtitle = sr.ReadLine();
@@ -411,7 +411,7 @@ namespace Veldevio
 
                 if (loFilewrite != null)
                     loFilewrite.Close();
-                var lluniquevalue = loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Unbanned Securities", lcUnbannedscrips, "", "", 0, dtent, WriteCount, new FileInfo(lcUnbannedscrips).Length, File.GetLastWriteTime(lcUnbannedscrips), 0, 0);
+                loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Unbanned Securities", lcUnbannedscrips, "", "", 0, dtent, WriteCount, new FileInfo(lcUnbannedscrips).Length, File.GetLastWriteTime(lcUnbannedscrips), 0, 0);
                 tcBannedscrips = lcBannedscrips;
                 tcUnbannedscrips= lcUnbannedscrips;
                 loLdcommon.gcErrormessage = Lorrivik.MessageManager.GetSysMessage(27773);

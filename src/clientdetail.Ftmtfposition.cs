@@ -92,7 +92,7 @@ namespace Veldevio
                 {
                     try
                     {
-                        DirectoryInfo oDirectoryinfo = Directory.CreateDirectory(lcFilepath);
+                        Directory.CreateDirectory(lcFilepath);
                     }
                     catch (Exception oException)
                     {
@@ -319,7 +319,7 @@ namespace Veldevio
                 loOraclecommand.Parameters.Add("exchcd", Oracle.ManagedDataAccess.Client.OracleDbType.Char).Value = tcExchangecode ?? string.Empty;
                 loOraclecommand.Parameters.Add("firmno", Oracle.ManagedDataAccess.Client.OracleDbType.Char).Value = loLdcommon.gcFirmnumber ?? string.Empty;
                 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(loOraclecommand);
-                int lnRows = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
 
                 // With no rows, no file is written, both tables are disposed, and the message
                 // names the date.
@@ -371,7 +371,7 @@ namespace Veldevio
                             // flushed and FileInfo reports its final length. lnreccount is the
                             // total row count for the whole export, while lnCounter counts only
                             // the lines in this file and is reset for the next one.
-                            string lcResult34 = loLdcommon.setUserImportFilesstat(System.DateTime.Now, "FT", lcSession.Trim(), "", "", 0, lnreccount, lnCounter, new System.IO.FileInfo(lcSession).Length, System.IO.File.GetLastWriteTime(lcSession), 0, 0.00);
+                            loLdcommon.setUserImportFilesstat(System.DateTime.Now, "FT", lcSession.Trim(), "", "", 0, lnreccount, lnCounter, new System.IO.FileInfo(lcSession).Length, System.IO.File.GetLastWriteTime(lcSession), 0, 0.00);
                             lnCounter = 0;
                         }
 
@@ -414,7 +414,7 @@ namespace Veldevio
                 if (loStreamwriter != null)
                 {
                     loStreamwriter.Close();
-                    string lcResult36 = loLdcommon.setUserImportFilesstat(System.DateTime.Now, "FT", lcSession.Trim(), "", "", 0, lnreccount, lnCounter, new System.IO.FileInfo(lcSession).Length, System.IO.File.GetLastWriteTime(lcSession), 0, 0.00);
+                    loLdcommon.setUserImportFilesstat(System.DateTime.Now, "FT", lcSession.Trim(), "", "", 0, lnreccount, lnCounter, new System.IO.FileInfo(lcSession).Length, System.IO.File.GetLastWriteTime(lcSession), 0, 0.00);
                 }
 
                 // Names for the first client/dealer file pair come from the first row's session
@@ -640,12 +640,12 @@ namespace Veldevio
                 }
 
                 loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Mtf poistion list", lcFilename + tcVersioncontrol + "CLIENTS.csv", "", "", 0, lnreccount, lnMasterclients, new System.IO.FileInfo(lcFilename).Length, System.IO.File.GetLastWriteTime(lcFilename), 0, 0.00);
-                string lcResult = loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Mtf poistion list", lcTextnew + tcVersioncontrol + "CLIENTS.csv", "", "", 0, lnreccount, lnSlaveclients, new System.IO.FileInfo(lcTextnew).Length, System.IO.File.GetLastWriteTime(lcTextnew), 0, 0.00);
+                loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Mtf poistion list", lcTextnew + tcVersioncontrol + "CLIENTS.csv", "", "", 0, lnreccount, lnSlaveclients, new System.IO.FileInfo(lcTextnew).Length, System.IO.File.GetLastWriteTime(lcTextnew), 0, 0.00);
 
                 if (tnIpaddress == 1)
                 {
-                    string lcResult1 = loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Mtf poistion list", lcMasterfile + tcVersioncontrol + "CLIENTS.csv", "", "", 0, lnreccount, lnClientson, new System.IO.FileInfo(lcMasterfile).Length, System.IO.File.GetLastWriteTime(lcMasterfile), 0, 0.00);
-                    string lcResult2 = loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Mtf poistion list", lcMasterfilenew + tcVersioncontrol + "CLIENTS.csv", "", "", 0, lnreccount, lnClientsnew, new System.IO.FileInfo(lcMasterfilenew).Length, System.IO.File.GetLastWriteTime(lcMasterfilenew), 0, 0.00);
+                    loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Mtf poistion list", lcMasterfile + tcVersioncontrol + "CLIENTS.csv", "", "", 0, lnreccount, lnClientson, new System.IO.FileInfo(lcMasterfile).Length, System.IO.File.GetLastWriteTime(lcMasterfile), 0, 0.00);
+                    loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Mtf poistion list", lcMasterfilenew + tcVersioncontrol + "CLIENTS.csv", "", "", 0, lnreccount, lnClientsnew, new System.IO.FileInfo(lcMasterfilenew).Length, System.IO.File.GetLastWriteTime(lcMasterfilenew), 0, 0.00);
                 }
 
                 // On success the message reports the total row count, not a per-file count.

@@ -100,7 +100,7 @@ namespace Veldevio
                 {
                     try
                     {
-                        System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(lcFilePath);
+                        System.IO.Directory.CreateDirectory(lcFilePath);
                     }
                     catch (System.Exception lc_Exception)
                     {
@@ -151,7 +151,7 @@ namespace Veldevio
                     // SQL text.
                     loCommand.Parameters.Add(new OracleParameter("firmnumber", loLdcommon.gcFirmnumber));
                     loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
-                    int liRecordcount = loLdcommon.moDataadapter.Fill(loDatatable);
+                    loLdcommon.moDataadapter.Fill(loDatatable);
 
                     // An empty result ends the run with Resources.Nodatafound, and no output file
                     // is written.
@@ -184,7 +184,7 @@ namespace Veldevio
                     lcSql += " FROM trsmexp_var@bofrmx_link WHERE 1 = 0";
 
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
-                    int liRecordcount_dfnd = loLdcommon.moDataadapter.Fill(loDatavar);
+                    loLdcommon.moDataadapter.Fill(loDatavar);
 
                     loFiletoimport = File.OpenText(lcFiletocheck);
 
@@ -421,7 +421,7 @@ namespace Veldevio
                     // The statistics record the database row count as the records read and the
                     // lines written as the records processed. The file size and write time are
                     // read back from the closed output file.
-                    String lcInfo = loLdcommon.setUserImportFilesstat(DateTime.Now, Resources.Ftodpostrunimported, String.Concat(lcOutputfile, " |", tcOperation), "", "", 0, liGetcount_Actual, liDatacount, new FileInfo(lcOutputfile).Length, System.IO.File.GetLastWriteTime(lcOutputfile), 0, 0);
+                    loLdcommon.setUserImportFilesstat(DateTime.Now, Resources.Ftodpostrunimported, String.Concat(lcOutputfile, " |", tcOperation), "", "", 0, liGetcount_Actual, liDatacount, new FileInfo(lcOutputfile).Length, System.IO.File.GetLastWriteTime(lcOutputfile), 0, 0);
 
                     tcVarfile = lcOutputfile;
 
@@ -443,7 +443,7 @@ namespace Veldevio
                     OracleCommand loCommand = new OracleCommand(lcSql, loLdcommon.gcConn);
                     loCommand.Parameters.Add(new OracleParameter("firmnumber", loLdcommon.gcFirmnumber));
                     loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
-                    int liRecordcount = loLdcommon.moDataadapter.Fill(loDatatable);
+                    loLdcommon.moDataadapter.Fill(loDatatable);
 
                     if (loDatatable.Rows.Count == 0)
                     {
@@ -610,7 +610,7 @@ namespace Veldevio
                     loDatavar?.Dispose();
                     loDatavar = null;
 
-                    String lcInfo = loLdcommon.setUserImportFilesstat(DateTime.Now, Resources.Ftodpostrunimported, String.Concat(lcOutputfile, " |", tcOperation), "", "", 0, liGetcount_Actual, liDatacount, new FileInfo(lcOutputfile).Length, System.IO.File.GetLastWriteTime(lcOutputfile), 0, 0);
+                    loLdcommon.setUserImportFilesstat(DateTime.Now, Resources.Ftodpostrunimported, String.Concat(lcOutputfile, " |", tcOperation), "", "", 0, liGetcount_Actual, liDatacount, new FileInfo(lcOutputfile).Length, System.IO.File.GetLastWriteTime(lcOutputfile), 0, 0);
                 }
 
                 // On success gcErrormessage holds this count message rather than an error, so

@@ -84,7 +84,7 @@ namespace Veldevio
                 {
                     try
                     {
-                        DirectoryInfo di = Directory.CreateDirectory(lcFilepath);
+                        Directory.CreateDirectory(lcFilepath);
 
                     }
                     catch (Exception Ex)
@@ -118,7 +118,7 @@ namespace Veldevio
                 lcString = "SELECT CAST(NULL AS VARCHAR2(500)) AS FILEPATH, 0 AS Result FROM dual WHERE 1 = 0";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcString, loLdcommon.gcConn);
 
-                int _ = loLdcommon.moDataadapter.Fill(tblFilename);
+                loLdcommon.moDataadapter.Fill(tblFilename);
 
                 lcFirmfilter = String.IsNullOrEmpty(tcFirmfilter) ? "and a.firmno = " + loLdcommon.gcFirmnumber + " \n " : "and " + tcFirmfilter.Replace("\"", "\'") + " \n ";
 
@@ -201,7 +201,7 @@ namespace Veldevio
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcString, loLdcommon.gcConn);
 
                 loDatatable = new DataTable();
-                int _1 = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
 
                 if (loDatatable.Rows.Count == 0)
                 {
@@ -229,7 +229,7 @@ namespace Veldevio
                     liRowcount = liRowcount + 1;
                 }
        
-                string capturedoffline =  loLdcommon.setUserImportFilesstat(DateTime.Now,
+                loLdcommon.setUserImportFilesstat(DateTime.Now,
                   "ClientDetail", lcFullfilename, "", "", 0, liRowtotal, liRowcount, (new FileInfo(lcFullfilename)).Length, File.GetLastWriteTime(lcFullfilename), 0, 0);
              
                 if (loStreamwriter != null) loStreamwriter.Close();
@@ -252,7 +252,7 @@ namespace Veldevio
                     liRowcount = liRowcount + 1;
                 }
 
-                string capturedoffline1 = loLdcommon.setUserImportFilesstat(DateTime.Now,
+                loLdcommon.setUserImportFilesstat(DateTime.Now,
                   "ClientDetail", lcFullfilename, "", "", 0, liRowtotal, liRowcount, (new FileInfo(lcFullfilename)).Length, File.GetLastWriteTime(lcFullfilename), 0, 0);
 
                 if (loStreamwriter != null) loStreamwriter.Close();
@@ -275,7 +275,7 @@ namespace Veldevio
                     liRowcount = liRowcount + 1;
                 }
 
-                string capturedoffline2 = loLdcommon.setUserImportFilesstat(DateTime.Now,
+                loLdcommon.setUserImportFilesstat(DateTime.Now,
                   "ClientDetailContact", lcFullfilename, "", "", 0, liRowtotal, liRowcount, (new FileInfo(lcFullfilename)).Length, File.GetLastWriteTime(lcFullfilename), 0, 0);
 
                 if (loStreamwriter != null) loStreamwriter.Close();
@@ -300,7 +300,7 @@ namespace Veldevio
                 }
                 
 
-                string capturedoffline3 = loLdcommon.setUserImportFilesstat(DateTime.Now,
+                loLdcommon.setUserImportFilesstat(DateTime.Now,
                   "ClientDetail", lcFullfilename, "", "", 0, liRowtotal, liRowcount, (new FileInfo(lcFullfilename)).Length, File.GetLastWriteTime(lcFullfilename), 0, 0);
 
                 if (loStreamwriter != null) loStreamwriter.Close();
@@ -323,7 +323,7 @@ namespace Veldevio
                     liRowcount = liRowcount + 1;
                 }
 
-                string capturedoffline4 = loLdcommon.setUserImportFilesstat(DateTime.Now,
+                loLdcommon.setUserImportFilesstat(DateTime.Now,
                   "ClientDetail", lcFullfilename, "", "", 0, liRowtotal, liRowcount, (new FileInfo(lcFullfilename)).Length, File.GetLastWriteTime(lcFullfilename), 0, 0);
 
                 if (loStreamwriter != null) loStreamwriter.Close();

@@ -88,7 +88,7 @@ namespace Veldevio
                 {
                     try
                     {
-                        DirectoryInfo loDir = System.IO.Directory.CreateDirectory(filepath);
+                        System.IO.Directory.CreateDirectory(filepath);
                     }
                     catch (Exception eErr)
                     {
@@ -123,7 +123,7 @@ namespace Veldevio
                 copyTofilepath += NullToConstant(29595);
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(copyTofilepath, loLdcommon.gcConn);
-                int iTestthis = loLdcommon.moDataadapter.Fill(tblFilename);
+                loLdcommon.moDataadapter.Fill(tblFilename);
                 // An empty tcFirmfilter restricts to the current firm number. Otherwise the
                 // caller's filter text is embedded with each single quote doubled, so O'Neil
                 // becomes O''Neil and cannot end the SQL literal early. The filter also has one
@@ -722,7 +722,7 @@ namespace Veldevio
                 loLdcommon.moDataadapter = new OracleDataAdapter(copyTofilepath, loLdcommon.gcConn);
 
                 DataTable dt = new DataTable();
-                int iTestthis1 = loLdcommon.moDataadapter.Fill(dt);
+                loLdcommon.moDataadapter.Fill(dt);
                 // No rows means no files are written and no log entries are made. The method
                 // returns null with a message, and the connection is closed before the return.
                 if (dt.Rows.Count == 0)
@@ -781,7 +781,7 @@ namespace Veldevio
                         // This logs the file just closed. It must run before filename is
                         // reassigned on the next line, or the entry would describe the new,
                         // still-empty file.
-                        string bStatus1 = loLdcommon.setUserImportFilesstat(System.DateTime.Now, NullToConstant(234758), filename, NullToConstant(27454), NullToConstant(27454), 0, nTotalLineCount, nCountUpload, new System.IO.FileInfo(filename).Length, System.IO.File.GetLastWriteTime(filename), 0, 0);
+                        loLdcommon.setUserImportFilesstat(System.DateTime.Now, NullToConstant(234758), filename, NullToConstant(27454), NullToConstant(27454), 0, nTotalLineCount, nCountUpload, new System.IO.FileInfo(filename).Length, System.IO.File.GetLastWriteTime(filename), 0, 0);
                         filename = filepath + NullToConstant(234721) + System.Convert.ToString(dt.Rows[iLoop][NullToConstant(133574)]).Trim() + NullToConstant(133603) + tcFilename;
                         sw = new StreamWriter(filename);
                         dr = tblFilename.NewRow();
@@ -803,7 +803,7 @@ namespace Veldevio
                 }
                 // This logs the final file. When there is only one group, this is the only log
                 // entry written.
-                string bStatus2 = loLdcommon.setUserImportFilesstat(System.DateTime.Now, NullToConstant(234758), filename, NullToConstant(27454), NullToConstant(27454), 0, nTotalLineCount, nCountUpload, new System.IO.FileInfo(filename).Length, System.IO.File.GetLastWriteTime(filename), 0, 0);
+                loLdcommon.setUserImportFilesstat(System.DateTime.Now, NullToConstant(234758), filename, NullToConstant(27454), NullToConstant(27454), 0, nTotalLineCount, nCountUpload, new System.IO.FileInfo(filename).Length, System.IO.File.GetLastWriteTime(filename), 0, 0);
                 // The success message reports the total number of rows exported across all files,
                 // not the number of files.
                 loLdcommon.gcErrormessage = NullToConstant(27773)  + dt.Rows.Count.ToString();

@@ -60,7 +60,7 @@ namespace Veldevio
                 {
                     try
                     {
-                        DirectoryInfo di = System.IO.Directory.CreateDirectory(pcFilepath);
+                        System.IO.Directory.CreateDirectory(pcFilepath);
                     }
                     catch (Exception ex1)
                     {
@@ -665,7 +665,7 @@ namespace Veldevio
                 loLdcommon.moDataadapter = new OracleDataAdapter(Sqlquery, loLdcommon.gcConn);
                 
                 DataTable SelectedDealerChild = new DataTable();
-                int SelectedDealerChildcnt = loLdcommon.moDataadapter.Fill(SelectedDealerChild);
+                loLdcommon.moDataadapter.Fill(SelectedDealerChild);
                                     
                 if (SelectedDealerChild.Rows.Count == 0)
                 {

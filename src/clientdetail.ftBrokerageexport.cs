@@ -301,10 +301,9 @@ namespace Veldevio
                 }
                 if (Directory.Exists(lcFilepath) != true)
                 {
-                    DirectoryInfo loDirectoryinfo;
                     try
                     {
-                        loDirectoryinfo = Directory.CreateDirectory(lcFilepath);
+                        Directory.CreateDirectory(lcFilepath);
                     }
                     catch (Exception ex)
                     {
@@ -356,10 +355,9 @@ namespace Veldevio
                     loStreamwriter.Close();
                 }
 
-                string lcErrormessage;
                 // The statistics record total fetched rows as the source count and lines written
                 // as the transfer count.
-                lcErrormessage = loLdcommon.setUserImportFilesstat(tdStartdate, "150", tcBrokerageOutputFilename, "", "", 0, lnSourcerow, lnTransferrow, new FileInfo(tcBrokerageOutputFilename).Length, File.GetLastWriteTime(tcBrokerageOutputFilename), 0, 0);                
+                loLdcommon.setUserImportFilesstat(tdStartdate, "150", tcBrokerageOutputFilename, "", "", 0, lnSourcerow, lnTransferrow, new FileInfo(tcBrokerageOutputFilename).Length, File.GetLastWriteTime(tcBrokerageOutputFilename), 0, 0);                
 
                 // The master file goes into the same folder as the position file.
                 tcMasterpostionOutputFilename = lcFilepath + "\\" + tcMasterPositionfile;                
@@ -392,7 +390,7 @@ namespace Veldevio
                     loStreamwriter.Close();
                 }
 
-                lcErrormessage = loLdcommon.setUserImportFilesstat(tdStartdate, "149", tcMasterpostionOutputFilename, "", "", 0, lnSourcerow, lnTransferrow, new FileInfo(tcMasterpostionOutputFilename).Length, File.GetLastWriteTime(tcMasterpostionOutputFilename), 0, 0);
+                loLdcommon.setUserImportFilesstat(tdStartdate, "149", tcMasterpostionOutputFilename, "", "", 0, lnSourcerow, lnTransferrow, new FileInfo(tcMasterpostionOutputFilename).Length, File.GetLastWriteTime(tcMasterpostionOutputFilename), 0, 0);
                 // On success the code carries the row count, for example "OK42" for 42 rows.
                 loLdcommon.gcErrormessage = "OK" + loFetchdata.Rows.Count.ToString();
                 if (loLdcommon.gcConn.State == ConnectionState.Open)

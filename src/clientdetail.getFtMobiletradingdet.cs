@@ -251,7 +251,7 @@ namespace Veldevio
                 // path.
                 loLdcommon.moDataadapter = loDataadapter;
                 DataTable ert = new DataTable();
-                int liRowpos = loLdcommon.moDataadapter.Fill(ert);
+                loLdcommon.moDataadapter.Fill(ert);
                
                 // Cleared once the fill succeeds, so the error log below receives the query text
                 // only when the failure happened before this point.

@@ -225,7 +225,7 @@ namespace Veldevio
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSQLString, loLdcommon.gcConn);
 
                 var loRstable = new DataTable();
-                var lnReturnval = loLdcommon.moDataadapter.Fill(loRstable);
+                loLdcommon.moDataadapter.Fill(loRstable);
 
                 if (loRstable.Rows.Count == 0)
                 {

@@ -113,7 +113,7 @@ namespace Veldevio
                 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
                 
                 DataTable loDatatable = new DataTable();
-                var rowsAffected = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 // An empty result returns null just like a failure does, so callers tell them
                 // apart by gcErrormessage ("8761" here).
                 if(loDatatable.Rows.Count == 0)

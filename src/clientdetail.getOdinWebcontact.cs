@@ -106,7 +106,7 @@ namespace Veldevio
                 loAdapter.SelectCommand.Parameters.Add("blankemail", OracleDbType.Varchar2).Value = tcBlankemailaddress.Trim();
                 loAdapter.SelectCommand.Parameters.Add("blankmobile", OracleDbType.Varchar2).Value = tcBlankmobilenumber.Trim();
                 loLdcommon.moDataadapter = loAdapter;
-                int dtRetrunvalue = loLdcommon.moDataadapter.Fill(dtPartytype); //To Fill the Table
+                loLdcommon.moDataadapter.Fill(dtPartytype); //To Fill the Table
                 // No matching account is treated as a failure, and the method returns null rather
                 // than an empty set.
                 if (dtPartytype.Rows.Count == 0)
@@ -135,7 +135,7 @@ namespace Veldevio
                 sqlString = sqlString + " WHERE 1 = 0";
                 loLdcommon.moDataadapter.Dispose();
                 loLdcommon.moDataadapter = new OracleDataAdapter(sqlString, loLdcommon.gcConn);
-                dtRetrunvalue = loLdcommon.moDataadapter.Fill(dtWCCons); //To Fill the Table
+                loLdcommon.moDataadapter.Fill(dtWCCons); //To Fill the Table
 
                 tsw = File.OpenText(tcContactfile);
                 string line = tsw.ReadLine();

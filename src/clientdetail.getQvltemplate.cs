@@ -504,7 +504,7 @@ namespace Veldevio
 
                     DataTable loClientdetail = new DataTable();
 
-                    int lnResult = loLdcommon.moDataadapter.Fill(loClientdetail);
+                    loLdcommon.moDataadapter.Fill(loClientdetail);
                     // An empty result is reported as an error and returns null rather than an
                     // empty table.
                     if (loClientdetail.Rows.Count == 0)

@@ -249,7 +249,7 @@ namespace Veldevio
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(getUsertemplate_query, loLdcommon.gcConn);
                 DataTable loDataTable = new DataTable();
-                int lnFill = loLdcommon.moDataadapter.Fill(loDataTable);
+                loLdcommon.moDataadapter.Fill(loDataTable);
 
                 if (loDataTable.Rows.Count == 0)
                 {
