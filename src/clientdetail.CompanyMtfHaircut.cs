@@ -130,7 +130,7 @@ namespace Veldevio
                 // unless BindByName is set, so a single named parameter would fill only the first
                 // placeholder.
                 loLdcommon.moDataadapter.SelectCommand.BindByName = true;
-                loLdcommon.moDataadapter.SelectCommand.Parameters.Add("firmnumber", Convert.ToString(loLdcommon.gcFirmnumber));
+                loLdcommon.moDataadapter.SelectCommand.Parameters.Add("firmnumber", loLdcommon.gcFirmnumber);
                 loLdcommon.moDataadapter.Fill(dataTable);
                 writer = new StreamWriter(destFileName);
                 writer2 = new StreamWriter(path2);
@@ -163,8 +163,8 @@ namespace Veldevio
                 }
                 // Each file gets its own stats entry. Both share the same selected and exported
                 // counts because each row feeds one line in each file.
-                loLdcommon.setUserImportFilesstat(DateTime.Now, "Export" + tcExchangeOperation.Trim(), destFileName.Trim() + "," + tcVersionnumber.Trim(), ",", ",", 0, (long)rowcount, numberofrowsexported, new FileInfo(destFileName).Length, File.GetLastWriteTime(destFileName), 0, 0.0);
-                loLdcommon.setUserImportFilesstat(DateTime.Now, "ExportCompanyHaircutDetail" + tcExchangeOperation.Trim(), path2.Trim() + "," + tcVersionnumber.Trim(), ",", ",", 0, (long)rowcount, numberofrowsexported, new FileInfo(path2).Length, File.GetLastWriteTime(path2), 0, 0.0);
+                loLdcommon.setUserImportFilesstat(DateTime.Now, "Export" + tcExchangeOperation.Trim(), destFileName.Trim() + "," + tcVersionnumber.Trim(), ",", ",", 0, rowcount, numberofrowsexported, new FileInfo(destFileName).Length, File.GetLastWriteTime(destFileName), 0, 0.0);
+                loLdcommon.setUserImportFilesstat(DateTime.Now, "ExportCompanyHaircutDetail" + tcExchangeOperation.Trim(), path2.Trim() + "," + tcVersionnumber.Trim(), ",", ",", 0, rowcount, numberofrowsexported, new FileInfo(path2).Length, File.GetLastWriteTime(path2), 0, 0.0);
                 tcProductfile = destFileName;
                 tcSecondProductfile = path2;
                 // gcErrormessage carries the row count on success as well as error text on

@@ -271,13 +271,13 @@ namespace Veldevio
             {
                 int lnError = 0;
 
-                if (Regex.IsMatch(ex.StackTrace.ToString(), @"(\.cs):line (\d+)"))
+                if (Regex.IsMatch(ex.StackTrace, @"(\.cs):line (\d+)"))
                 {
 
-                    if (Regex.Match(ex.StackTrace.ToString(), @"(\.cs):line (\d+)").Index > 0)
+                    if (Regex.Match(ex.StackTrace, @"(\.cs):line (\d+)").Index > 0)
                     {
 
-                        lnError = Convert.ToInt32(Regex.Match(ex.StackTrace.ToString(), @"(\.cs):line (\d+)").Groups[2].Value);
+                        lnError = Convert.ToInt32(Regex.Match(ex.StackTrace, @"(\.cs):line (\d+)").Groups[2].Value);
                     }
                 }
 

@@ -79,7 +79,7 @@ namespace Veldevio
                 }
 
                 // Only negative values are rejected. Zero is allowed and adds nothing.
-                if (tnAddpercentage < (double)0.0)
+                if (tnAddpercentage < 0.0)
                 {
                     loLdcommon.gcErrormessage = "Value for percentage entered is invalid";
                     if (loLdcommon.gcConn.State == ConnectionState.Open)

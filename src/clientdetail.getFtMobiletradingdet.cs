@@ -32,7 +32,7 @@ namespace Veldevio
               
                 // An unopened connection is reported and returned as null before any query text is
                 // built. The finally block still disposes the connection.
-                if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State != System.Data.ConnectionState.Open)
+                if (loLdcommon.gcConn.State != System.Data.ConnectionState.Open)
                 {
                     loLdcommon.gcErrormessage = "Error 1 - Failed to connect DB. Please try again or contact support(support@helpdesk.example).";
                     return null;
@@ -47,9 +47,9 @@ namespace Veldevio
                     if (!Environment.Is64BitProcess)
                     {
                         loLdcommon.gcErrormessage = "Should run client veldevio.exe by using AnyCPU (64 bit setting), while the client is still 32 bit. Please change your project file. More info see ticket 201112123098";
-                        if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+                        if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                         {
-                            ((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+                            loLdcommon.gcConn.Close();
                         }
                         return null;
                     }
@@ -262,9 +262,9 @@ namespace Veldevio
               
                 // Closed as soon as the data is in memory. The DataTable stays usable after the
                 // connection is gone.
-                if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+                if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                 {
-                    ((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+                    loLdcommon.gcConn.Close();
                 }
                 return ert;
             }
@@ -286,9 +286,9 @@ namespace Veldevio
                 // message.
                 loLdcommon.gcErrormessage = "Error - could not  get data .Please try again or contact support(support@helpdesk.example) and give the following:" + x.Message + Environment.NewLine + " Name=" + MethodBase.GetCurrentMethod().Name + ",Line No=" + lnErrors.ToString();
 
-                if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+                if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                 {
-                    ((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+                    loLdcommon.gcConn.Close();
                 }
 
                 // The user field is the user id and login IP address joined with no separator.
