@@ -20,7 +20,7 @@ namespace Veldevio
         {
             StreamWriter writer = null;
             StreamWriter writer2 = null;
-            string lcMyError = string.Empty;
+            string lcSql = string.Empty;
             try
             {
                 // A connection that is not open stops the export before any file is touched.
@@ -70,7 +70,7 @@ namespace Veldevio
                             }
                         }
                         loLdcommon.gcErrormessage = "Error in creating Directory" + path + ", Error=";
-                        loLdcommon.WriteToErrorLog("Error", exception.StackTrace, loLdcommon.gcErrormessage, "", ",", lcMyError);
+                        loLdcommon.WriteToErrorLog("Error", exception.StackTrace, loLdcommon.gcErrormessage, "", ",", lcSql);
                         if (loLdcommon.gcConn.State == ConnectionState.Open)
                         {
                             loLdcommon.gcConn.Close();
@@ -81,51 +81,51 @@ namespace Veldevio
                     }
                 }
                 string destFileName = string.Empty;
-                string path2 = string.Empty;
+                string detailFileName = string.Empty;
                 // GETPAYOUT gets the "Doc" prefix on both file names. Any other operation value
                 // uses the plain names.
                 destFileName = (tcExchangeOperation.Trim() == "GETPAYOUT") ? (path + @"DocMstMTFCompanyMTFHaircut.xml") : (path + @"MstMTFCompanyMTFHaircut.xml");
-                path2 = (tcExchangeOperation.Trim() == "GETPAYOUT") ? (path + @"DocMstMTFCompanyMTFHaircutDetail.xml") : (path + @"MstMTFCompanyMTFHaircutDetail.xml");
+                detailFileName = (tcExchangeOperation.Trim() == "GETPAYOUT") ? (path + @"DocMstMTFCompanyMTFHaircutDetail.xml") : (path + @"MstMTFCompanyMTFHaircutDetail.xml");
                 DataTable dataTable = new DataTable();
                 if (tcExchangeOperation.Trim() == "GETPAYOUT")
                 {
-                    lcMyError = "Select Mtfinterestcode_PK,";
-                    lcMyError = lcMyError + "'INS' || FN_ADD_LEADING_CHAR(:firmnumber,'0',3)||MTFINTERESTCODE_PK AS CPCODE,";
+                    lcSql = "Select Mtfinterestcode_PK,";
+                    lcSql = lcSql + "'INS' || FN_ADD_LEADING_CHAR(:firmnumber,'0',3)||MTFINTERESTCODE_PK AS CPCODE,";
                     // REQUESTKEY is "DSE" followed by a random fraction scaled to six digits. For
                     // example, 0.123456 becomes 123456. It is regenerated on every run.
-                    lcMyError = lcMyError + "'D' || 'S' || 'E' || FN_TO_REAL_ZERO(ROUND(DBMS_RANDOM.VALUE,6)*1000000,6) AS REQUESTKEY,";
-                    lcMyError = lcMyError + "'I' || FN_ADD_LEADING_CHAR(MTFINTERESTCODE_PK,'0',3) || FN_ADD_LEADING_CHAR(:firmnumber,'0',3) as INSCODE,";
-                    lcMyError = lcMyError + "MTFINTERESTCODE_PK as CUSTOMERCODE,";
-                    lcMyError = lcMyError + "Mtfinterestname as customername,";
-                    lcMyError = lcMyError + "'CP' as cpccode,";
-                    lcMyError = lcMyError + ":firmnumber as cpfirmnumber,";
-                    lcMyError = lcMyError + "1 as haircutbatch,";
-                    lcMyError = lcMyError + "Cbldttrandate as haircutdate,";
-                    lcMyError = lcMyError + ":firmnumber as insblcustofirm,";
-                    lcMyError = lcMyError + ":firmnumber as insblcustacfirm,";
-                    lcMyError = lcMyError + "Cbldttrandate as digeneratedate,";
-                    lcMyError = lcMyError + "'1' as haircutversion";
+                    lcSql = lcSql + "'D' || 'S' || 'E' || FN_TO_REAL_ZERO(ROUND(DBMS_RANDOM.VALUE,6)*1000000,6) AS REQUESTKEY,";
+                    lcSql = lcSql + "'I' || FN_ADD_LEADING_CHAR(MTFINTERESTCODE_PK,'0',3) || FN_ADD_LEADING_CHAR(:firmnumber,'0',3) as INSCODE,";
+                    lcSql = lcSql + "MTFINTERESTCODE_PK as CUSTOMERCODE,";
+                    lcSql = lcSql + "Mtfinterestname as customername,";
+                    lcSql = lcSql + "'CP' as cpccode,";
+                    lcSql = lcSql + ":firmnumber as cpfirmnumber,";
+                    lcSql = lcSql + "1 as haircutbatch,";
+                    lcSql = lcSql + "Cbldttrandate as haircutdate,";
+                    lcSql = lcSql + ":firmnumber as insblcustofirm,";
+                    lcSql = lcSql + ":firmnumber as insblcustacfirm,";
+                    lcSql = lcSql + "Cbldttrandate as digeneratedate,";
+                    lcSql = lcSql + "'1' as haircutversion";
                     // Every mtfinterest row pairs with every controlbl row past the date, so the
                     // row count is interest codes times matching controlbl rows. For example, 3
                     // codes and 1 controlbl row give 3 rows.
-                    lcMyError = lcMyError + " from mtfinterest inner join controlbl on cbldttrandate>'15-DEC-14'";
+                    lcSql = lcSql + " from mtfinterest inner join controlbl on cbldttrandate>'15-DEC-14'";
                 }
                 else
                 {
                     // This query reads only CONTROLBL, so it yields one row per CONTROLBL row and
                     // no interest codes.
-                    lcMyError = "Select 'BRANEFEN' AS DOCSENDER,'CP' || FN_ADD_LEADING_CHAR(:firmnumber,'0',3) AS CPCODE,";
-                    lcMyError = lcMyError + "'INS' || FN_ADD_LEADING_CHAR(:firmnumber,'0',3) AS INSCODE,";
-                    lcMyError = lcMyError + "'D' || 'S' || 'E' || FN_TO_REAL_ZERO(ROUND(DBMS_RANDOM.VALUE,6)*1000000,6) AS REQUESTKEY,";
-                    lcMyError = lcMyError + ":firmnumber AS CPFIRMNUMBER,'I' ||";
-                    lcMyError = lcMyError + "FN_ADD_LEADING_CHAR(:firmnumber,'0',3) AS INSBLCUSTOFIRM,";
-                    lcMyError = lcMyError + ":firmnumber AS INSBLCUSTACFIRM,";
-                    lcMyError = lcMyError + "Cbldttrandate as DIGENERATEDATE,1 AS haircutbatch,";
-                    lcMyError = lcMyError + "Cbldttrandate as HAIRCUTDATE,1 haircutversion,";
-                    lcMyError = lcMyError + "'N' as Staypositioncutoff ";
-                    lcMyError = lcMyError + " FROM CONTROLBL";
+                    lcSql = "Select 'BRANEFEN' AS DOCSENDER,'CP' || FN_ADD_LEADING_CHAR(:firmnumber,'0',3) AS CPCODE,";
+                    lcSql = lcSql + "'INS' || FN_ADD_LEADING_CHAR(:firmnumber,'0',3) AS INSCODE,";
+                    lcSql = lcSql + "'D' || 'S' || 'E' || FN_TO_REAL_ZERO(ROUND(DBMS_RANDOM.VALUE,6)*1000000,6) AS REQUESTKEY,";
+                    lcSql = lcSql + ":firmnumber AS CPFIRMNUMBER,'I' ||";
+                    lcSql = lcSql + "FN_ADD_LEADING_CHAR(:firmnumber,'0',3) AS INSBLCUSTOFIRM,";
+                    lcSql = lcSql + ":firmnumber AS INSBLCUSTACFIRM,";
+                    lcSql = lcSql + "Cbldttrandate as DIGENERATEDATE,1 AS haircutbatch,";
+                    lcSql = lcSql + "Cbldttrandate as HAIRCUTDATE,1 haircutversion,";
+                    lcSql = lcSql + "'N' as Staypositioncutoff ";
+                    lcSql = lcSql + " FROM CONTROLBL";
                 }
-                loLdcommon.moDataadapter = new OracleDataAdapter(lcMyError, loLdcommon.gcConn);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 // :firmnumber appears several times in both queries. ODP.NET binds by position
                 // unless BindByName is set, so a single named parameter would fill only the first
                 // placeholder.
@@ -133,7 +133,7 @@ namespace Veldevio
                 loLdcommon.moDataadapter.SelectCommand.Parameters.Add("firmnumber", loLdcommon.gcFirmnumber);
                 loLdcommon.moDataadapter.Fill(dataTable);
                 writer = new StreamWriter(destFileName);
-                writer2 = new StreamWriter(path2);
+                writer2 = new StreamWriter(detailFileName);
                 int rowcount = dataTable.Rows.Count;
                 long numberofrowsexported = 0L;
                 // Lines are written only for GETPAYOUT. For any other operation both files are
@@ -164,9 +164,9 @@ namespace Veldevio
                 // Each file gets its own stats entry. Both share the same selected and exported
                 // counts because each row feeds one line in each file.
                 loLdcommon.setUserImportFilesstat(DateTime.Now, "Export" + tcExchangeOperation.Trim(), destFileName.Trim() + "," + tcVersionnumber.Trim(), ",", ",", 0, rowcount, numberofrowsexported, new FileInfo(destFileName).Length, File.GetLastWriteTime(destFileName), 0, 0.0);
-                loLdcommon.setUserImportFilesstat(DateTime.Now, "ExportCompanyHaircutDetail" + tcExchangeOperation.Trim(), path2.Trim() + "," + tcVersionnumber.Trim(), ",", ",", 0, rowcount, numberofrowsexported, new FileInfo(path2).Length, File.GetLastWriteTime(path2), 0, 0.0);
+                loLdcommon.setUserImportFilesstat(DateTime.Now, "ExportCompanyHaircutDetail" + tcExchangeOperation.Trim(), detailFileName.Trim() + "," + tcVersionnumber.Trim(), ",", ",", 0, rowcount, numberofrowsexported, new FileInfo(detailFileName).Length, File.GetLastWriteTime(detailFileName), 0, 0.0);
                 tcProductfile = destFileName;
-                tcSecondProductfile = path2;
+                tcSecondProductfile = detailFileName;
                 // gcErrormessage carries the row count on success as well as error text on
                 // failure.
                 loLdcommon.gcErrormessage = "Number of Rows = " + dataTable.Rows.Count.ToString();
@@ -182,21 +182,21 @@ namespace Veldevio
                 writer2 = null;
                 return dataTable;
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
                 int lnError = 0;
-                if (Regex.IsMatch(exception3.StackTrace, "line \\d+"))
+                if (Regex.IsMatch(exception.StackTrace, "line \\d+"))
                 {
-                    Match match2 = Regex.Match(exception3.StackTrace, "line \\d+");
-                    if (match2.Index > 0)
+                    Match match = Regex.Match(exception.StackTrace, "line \\d+");
+                    if (match.Index > 0)
                     {
                         // The line number is the number in the first "line N" of the stack trace.
                         // It stays 0 when no match is found.
-                        lnError = Convert.ToInt32(match2.Value.Substring(5));
+                        lnError = Convert.ToInt32(match.Value.Substring(5));
                     }
                 }
-                loLdcommon.gcErrormessage = "Error = " + exception3.Message + Environment.NewLine + "Sub Routine=" + MethodBase.GetCurrentMethod().Name + ",Error Line No :" + lnError.ToString();
-                loLdcommon.WriteToErrorLog("Error", exception3.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcMyError);
+                loLdcommon.gcErrormessage = "Error = " + exception.Message + Environment.NewLine + "Sub Routine=" + MethodBase.GetCurrentMethod().Name + ",Error Line No :" + lnError.ToString();
+                loLdcommon.WriteToErrorLog("Error", exception.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSql);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();

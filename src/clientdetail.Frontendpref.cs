@@ -256,15 +256,15 @@ namespace Veldevio
                 lcSqlStatement += " ORDER BY HOCODENAME DESC, NAME3";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
-                DataTable MyDataTable = new DataTable();
-                loLdcommon.moDataadapter.Fill(MyDataTable);
-                loLdcommon.gcErrormessage = "Rows Processed : " + MyDataTable.Rows.Count.ToString();
+                DataTable loDatatable = new DataTable();
+                loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.gcErrormessage = "Rows Processed : " + loDatatable.Rows.Count.ToString();
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
                 }
                 lcSqlStatement = null;
-                return MyDataTable;
+                return loDatatable;
             } //end try
 
             catch (Exception ex)

@@ -21,10 +21,10 @@ namespace Veldevio
 			string cSQL = string.Empty;
 			
             StreamWriter lofile = null;
-            DataTable gcdset, curDatatable;
+            DataTable loDatatable, curDatatable;
             string cWHERESUBFAMILY, cWHEREFAMILY, cWHEREBRANCH, cWHEREZONE, cWHEREREGION, cWHEREDEALER, cWHERETEAM, cWHEREINTRODUCER, cWHERERELATIONSHIP, cWHEREPERIODICITY, cLwhere, cWherehierarchy;
             string cMainbranch;
-            string tcFilename;
+            string lcFilepath;
             DataRow dr;
             string fname;
 
@@ -52,7 +52,7 @@ namespace Veldevio
                 }
 
                 //Initalization of Variables/objects
-                gcdset = new DataTable();
+                loDatatable = new DataTable();
                 curDatatable = new DataTable();
                 // The filter lists are bound, one parameter per code.
                 List<OracleParameter> loParameters = new List<OracleParameter>();
@@ -67,18 +67,18 @@ namespace Veldevio
                 cWHEREPERIODICITY = string.Empty;
                 cWHEREREGION = string.Empty;
                 cWherehierarchy = string.Empty;
-                tcFilename = string.Empty;
+                lcFilepath = string.Empty;
 
                 //25-Oct-2021 N032 - Check Directory exists or not to place the input file
                 if (tcFilepath.Trim() == "")
-                    tcFilename = System.IO.Path.GetTempPath();
+                    lcFilepath = System.IO.Path.GetTempPath();
                 else
-                    tcFilename = tcFilepath.Trim();
+                    lcFilepath = tcFilepath.Trim();
 
                 //25-Oct-2021 N032 - Directory Creation 
-                if (!System.IO.Directory.Exists(tcFilename))
+                if (!System.IO.Directory.Exists(lcFilepath))
                 {
-                    if (loLdcommon.Createdirectory(tcFilename) == false)
+                    if (loLdcommon.Createdirectory(lcFilepath) == false)
                         return null;
                 }
 
@@ -182,42 +182,42 @@ namespace Veldevio
                             {
                                 // Only the first role flag that is set, in the order checked
                                 // below, picks the prefix added to every sub-branch code.
-                                int Int32 = 0;
+                                int lnIndex = 0;
                                 cLwhere += " AND $HOBR=''";
-                                for (Int32 = 0; Int32 <= loLdcommon.gaSubbranchcode.Length - 1; Int32++)
+                                for (lnIndex = 0; lnIndex <= loLdcommon.gaSubbranchcode.Length - 1; lnIndex++)
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        cLwhere += ",'$BROJCOL" + Sqlquote(loLdcommon.gaSubbranchcode[Int32]) + "'";
+                                        cLwhere += ",'$BROJCOL" + Sqlquote(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        cLwhere += ",'$BRGFAMILY" + Sqlquote(loLdcommon.gaSubbranchcode[Int32]) + "'";
+                                        cLwhere += ",'$BRGFAMILY" + Sqlquote(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        cLwhere += ",'$BRDEFFAMILY" + Sqlquote(loLdcommon.gaSubbranchcode[Int32]) + "'";
+                                        cLwhere += ",'$BRDEFFAMILY" + Sqlquote(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        cLwhere += ",'$BRCOMFAMILY" + Sqlquote(loLdcommon.gaSubbranchcode[Int32]) + "'";
+                                        cLwhere += ",'$BRCOMFAMILY" + Sqlquote(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        cLwhere += ",'$BRZOCFAMILY" + Sqlquote(loLdcommon.gaSubbranchcode[Int32]) + "'";
+                                        cLwhere += ",'$BRZOCFAMILY" + Sqlquote(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        cLwhere += ",'$TOWNCODE" + Sqlquote(loLdcommon.gaSubbranchcode[Int32]) + "'";
+                                        cLwhere += ",'$TOWNCODE" + Sqlquote(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
                                     }
                                     else
                                     {
-                                        cLwhere = cLwhere + ",'" + Sqlquote(loLdcommon.gaSubbranchcode[Int32]) + "'";
+                                        cLwhere = cLwhere + ",'" + Sqlquote(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
                                     }
 
-                                    if (Int32 + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
+                                    if (lnIndex + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
-                                        if (loLdcommon.gaSubbranchcode[Int32 + 1].Trim() != string.Empty)
+                                        if (loLdcommon.gaSubbranchcode[lnIndex + 1].Trim() != string.Empty)
                                         {
                                             cLwhere += "|";
                                         }
@@ -264,17 +264,17 @@ namespace Veldevio
                 {
                     loLdcommon.moDataadapter.SelectCommand.Parameters.Add(loParameter);
                 }
-                loLdcommon.moDataadapter.Fill(gcdset);
+                loLdcommon.moDataadapter.Fill(loDatatable);
 
                 // On no rows, only gcErrormessage tells the caller why null came back. Both the
                 // error case and the success case leave the message in that same field.
-                if (gcdset.Rows.Count == 0)
+                if (loDatatable.Rows.Count == 0)
                 {
                     loLdcommon.gcErrormessage = "No rows found";
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                         loLdcommon.gcConn.Close();
-                    gcdset?.Dispose();
-                    gcdset = null;
+                    loDatatable?.Dispose();
+                    loDatatable = null;
                     curDatatable?.Dispose();
                     curDatatable = null;
                     tblFrontfileexport?.Dispose();
@@ -289,34 +289,34 @@ namespace Veldevio
                 // The connection is closed right after the second fill, because everything after
                 // this point works only on the in-memory tables.
                 loLdcommon.moDataadapter.Fill(curDatatable);
-                loLdcommon.gcErrormessage = "TOTAL ROWS FOUND  :" + gcdset.Rows.Count;
+                loLdcommon.gcErrormessage = "TOTAL ROWS FOUND  :" + loDatatable.Rows.Count;
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
 
                 //16-Apr-13 T1 gcFilename -new logic 
-                fname = tcFilename + @"\EXP" + Convert.ToString(gcdset.Rows[0]["cMainBranch"]).Trim() + "_" + loLdcommon.gcUserid.Trim() + "_" + DateTime.Now.ToString("ddMMyyhhmmss") + ".txt";
+                fname = lcFilepath + @"\EXP" + Convert.ToString(loDatatable.Rows[0]["cMainBranch"]).Trim() + "_" + loLdcommon.gcUserid.Trim() + "_" + DateTime.Now.ToString("ddMMyyhhmmss") + ".txt";
 
                 dr = curDatatable.NewRow();
                 dr["FILENAME"] = fname;
                 curDatatable.Rows.Add(dr);
 
-                cMainbranch = Convert.ToString(gcdset.Rows[0]["cMainBranch"]);
+                cMainbranch = Convert.ToString(loDatatable.Rows[0]["cMainBranch"]);
 
                 lofile = new StreamWriter(fname);
                 // Rows come back ordered by BRANCHCODE, and a new file is opened each time
                 // cMainBranch differs from the previous row. If rows of one main branch are not
                 // contiguous, that branch gets more than one file, and a later file with the same
                 // name inside the same second overwrites the earlier one.
-                for (int liRowIndex = 0; liRowIndex <= gcdset.Rows.Count - 1; liRowIndex++)
+                for (int liRowIndex = 0; liRowIndex <= loDatatable.Rows.Count - 1; liRowIndex++)
                 {
                     //16-Apr-13 T1 gcFilename -new logic 
-                    if (cMainbranch != Convert.ToString(gcdset.Rows[liRowIndex]["cMainBranch"]))
+                    if (cMainbranch != Convert.ToString(loDatatable.Rows[liRowIndex]["cMainBranch"]))
                     {
                         if (lofile != null)
                             lofile.Close();
-                        cMainbranch = Convert.ToString(gcdset.Rows[liRowIndex]["cMainBranch"]);
+                        cMainbranch = Convert.ToString(loDatatable.Rows[liRowIndex]["cMainBranch"]);
 
-                        fname = tcFilename + @"\EXP" + Convert.ToString(gcdset.Rows[liRowIndex]["cMainBranch"]).Trim() + "_" + loLdcommon.gcUserid.Trim() + "_" + DateTime.Now.ToString("ddMMyyhhmmss") + ".txt";
+                        fname = lcFilepath + @"\EXP" + Convert.ToString(loDatatable.Rows[liRowIndex]["cMainBranch"]).Trim() + "_" + loLdcommon.gcUserid.Trim() + "_" + DateTime.Now.ToString("ddMMyyhhmmss") + ".txt";
 
                         dr = curDatatable.NewRow();
                         dr["FILENAME"] = fname;
@@ -329,9 +329,9 @@ namespace Veldevio
                     // other version writes the full pipe-delimited layout, so the column order
                     // there is the file format and must not be reordered.
                     if (tcVersioncontrol.Trim() == "004")
-                        lofile.WriteLine(Convert.ToString(gcdset.Rows[liRowIndex]["OFFICECODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["CCUSTCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["CSUBCUSTCODE"]).Trim() + "|");
+                        lofile.WriteLine(Convert.ToString(loDatatable.Rows[liRowIndex]["OFFICECODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["CCUSTCODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["CSUBCUSTCODE"]).Trim() + "|");
                     else
-                        lofile.WriteLine(Convert.ToString(gcdset.Rows[liRowIndex]["OFFICECODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["CCUSTCODE"]).Trim() + "|" + Convert.ToString(Convert.ToInt32(gcdset.Rows[liRowIndex]["CFAMILYCODE"])).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["NRCCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["ZONECODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["REGIONCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TANKCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["LEVELCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["PENDCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TEAMLEADERCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TOWNCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["FAMILYCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["FAMILYMAXLIMIT"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["DEALERCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TEAMINGDATE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["RELATIONSHIPCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["ZRANK"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["ZINTRODATE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["ZTEAMCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["ZMONTHLYCREDITDAYS"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["BusinessPartnerid"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["C101PartnerStatus"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["COMPLIANCESERVICECODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["NOMINEECOMPLIANCESERVICECODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["CFAMILYNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["DEALERNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["PENDNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TEAMLEADERNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["NRCCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TOWNNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["LEVELNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["ZONENAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["REGIONNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TANKNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["RELATIONSHIPNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["CFAMILYCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["FIRMNUMBER"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TELEPH1"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TELEPH2"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TELEPH3"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TELEPH4"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["TELEFAX"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["Zintrocode"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["CREATEPROJECTCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["CSUBFAMILYCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["CSUBFAMILYNAME"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["ACTIVITYCODE"]).Trim() + "|" + Convert.ToString(gcdset.Rows[liRowIndex]["PeriodicityCode"]).Trim());
+                        lofile.WriteLine(Convert.ToString(loDatatable.Rows[liRowIndex]["OFFICECODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["CCUSTCODE"]).Trim() + "|" + Convert.ToString(Convert.ToInt32(loDatatable.Rows[liRowIndex]["CFAMILYCODE"])).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["NRCCODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["ZONECODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["REGIONCODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["TANKCODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["LEVELCODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["PENDCODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["TEAMLEADERCODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["TOWNCODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["FAMILYCODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["FAMILYMAXLIMIT"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["DEALERCODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["TEAMINGDATE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["RELATIONSHIPCODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["ZRANK"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["ZINTRODATE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["ZTEAMCODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["ZMONTHLYCREDITDAYS"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["BusinessPartnerid"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["C101PartnerStatus"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["COMPLIANCESERVICECODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["NOMINEECOMPLIANCESERVICECODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["CFAMILYNAME"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["DEALERNAME"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["PENDNAME"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["TEAMLEADERNAME"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["NRCCODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["TOWNNAME"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["LEVELNAME"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["ZONENAME"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["REGIONNAME"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["TANKNAME"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["RELATIONSHIPNAME"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["CFAMILYCODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["FIRMNUMBER"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["TELEPH1"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["TELEPH2"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["TELEPH3"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["TELEPH4"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["TELEFAX"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["Zintrocode"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["CREATEPROJECTCODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["CSUBFAMILYCODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["CSUBFAMILYNAME"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["ACTIVITYCODE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[liRowIndex]["PeriodicityCode"]).Trim());
                 }
 
                 if (lofile != null)
@@ -346,21 +346,21 @@ namespace Veldevio
                 curDatatable = null;
 				cSQL = null;
 
-                return gcdset;
+                return loDatatable;
             }
             catch (Exception loEx)
             {
-                Int64 ErrLein = 0;
+                Int64 lnErrline = 0;
                 // Reads the number that follows "line" in the stack trace into the error message.
                 // It stays 0 when the trace carries no line information.
                 if (Regex.IsMatch(loEx.StackTrace, @"line (\d+)"))
                 {
                     if (Regex.Match(loEx.StackTrace, @"line (\d+)").Index > 0)
                     {
-                        ErrLein = Convert.ToInt32(Regex.Match(loEx.StackTrace, @"line (\d+)").Groups[1].Value);
+                        lnErrline = Convert.ToInt32(Regex.Match(loEx.StackTrace, @"line (\d+)").Groups[1].Value);
                     }
                 }
-                loLdcommon.gcErrormessage = "Error : " + loEx.Message + Environment.NewLine + "Function : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " and the error Line is : " + ErrLein.ToString();
+                loLdcommon.gcErrormessage = "Error : " + loEx.Message + Environment.NewLine + "Function : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " and the error Line is : " + lnErrline.ToString();
                 // The SQL text is logged along with the error. cSQL holds whichever query was last
                 // built when the failure happened.
                 loLdcommon.WriteToErrorLog("ERROR", loEx.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, cSQL);

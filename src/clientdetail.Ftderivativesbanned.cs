@@ -19,7 +19,7 @@ namespace Veldevio
         {
             StreamWriter loFilewrite = null;
             string lcSql = string.Empty;
-            string lcSourceDir, lcBannedpathfile, lcRequiredPath;
+            string lcMarketpathfile, lcBannedpathfile, lcRequiredPath;
             DataTable dtEnquiry;
             StreamReader sr;
             double dYesNo;
@@ -59,10 +59,10 @@ namespace Veldevio
                     return null;
                 }
                 // Paths are joined with a backslash, so tcFilepath should not end in one.
-                lcSourceDir = tcFilepath + @"\" + tcMarketfile;
-                if (File.Exists(lcSourceDir) == false)
+                lcMarketpathfile = tcFilepath + @"\" + tcMarketfile;
+                if (File.Exists(lcMarketpathfile) == false)
                 {
-                    loLdcommon.gcErrormessage = Lorrivik.MessageManager.GetSysMessage(449268) + lcSourceDir + "." + " Procedure terminated.";
+                    loLdcommon.gcErrormessage = Lorrivik.MessageManager.GetSysMessage(449268) + lcMarketpathfile + "." + " Procedure terminated.";
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                         loLdcommon.gcConn.Close();
                     tcUnbannedscrips = null;
@@ -147,7 +147,7 @@ namespace Veldevio
                 loLdcommon.moDataadapter.Fill(dtEnquiry);
 
                 sr = null;
-                sr = File.OpenText(lcSourceDir);
+                sr = File.OpenText(lcMarketpathfile);
                 // The first line of each input file is read and discarded as a header.
                 String srtitle = sr.ReadLine();
                 dYesNo = 0;
@@ -358,16 +358,16 @@ namespace Veldevio
                 dBannedPositionDate = new DateTime(dBannedPositionDate.Year, dBannedPositionDate.Month, 20);
                 for (var i = 0; i <= dtEnquiry.Rows.Count - 1; i++)
                 {
-                    bool lllp = false;
+                    bool llBanned = false;
                     if (dtbanseries.Rows.Find(dtEnquiry.Rows[i]["SYMBOL"]) != null)
                     {
-                        lllp = true;
+                        llBanned = true;
                     }
                     // A row goes to the ban file when its INSTRUMENT date is on or after the
                     // cut-off date, or when its symbol appears in the ban list. INSTRUMENT must
                     // hold a date that Convert.ToDateTime can read under the current culture, or
                     // the whole run fails in the catch block.
-                    if (DateTime.Compare(Convert.ToDateTime(dtEnquiry.Rows[i]["INSTRUMENT"]), Convert.ToDateTime(dBannedPositionDate.ToString("dd-MM-yyyy"))) >= 0 || lllp == true)
+                    if (DateTime.Compare(Convert.ToDateTime(dtEnquiry.Rows[i]["INSTRUMENT"]), Convert.ToDateTime(dBannedPositionDate.ToString("dd-MM-yyyy"))) >= 0 || llBanned == true)
                     {
                         // INSTRUMENT is written as its first seven characters plus characters 9
                         // and 10, so it must be at least eleven characters long. A CATEGORY of
@@ -394,15 +394,15 @@ namespace Veldevio
 
                 for (var i = 0; i <= dtEnquiry.Rows.Count - 1; i++)
                 {
-                    bool lllp = false;
+                    bool llBanned = false;
                     if (dtbanseries.Rows.Find(dtEnquiry.Rows[i]["SYMBOL"]) != null)
                     {
-                        lllp = true;
+                        llBanned = true;
                     }
                     // This uses the same selection as the ban file, so both files list the same
                     // contracts and differ only in the leading U or D action code. Any change to
                     // the rule must be made in both loops.
-                    if (DateTime.Compare(Convert.ToDateTime(dtEnquiry.Rows[i]["INSTRUMENT"]), Convert.ToDateTime(dBannedPositionDate.ToString("dd-MM-yyyy"))) >= 0 || lllp==true)
+                    if (DateTime.Compare(Convert.ToDateTime(dtEnquiry.Rows[i]["INSTRUMENT"]), Convert.ToDateTime(dBannedPositionDate.ToString("dd-MM-yyyy"))) >= 0 || llBanned==true)
                     {
                         loFilewrite.WriteLine("D," + (Convert.ToDouble(dtEnquiry.Rows[i]["CATEGORY"]) == 0 ? "FUFUT" : "FUTIDX") + "," + Convert.ToString(dtEnquiry.Rows[i]["CENTRALIZED_PROCESS"]).Trim() + "," + Convert.ToString(dtEnquiry.Rows[i]["SYMBOL"]).Trim() + "," + Convert.ToString(dtEnquiry.Rows[i]["INSTRUMENT"]).Substring(0, 7) + Convert.ToString(dtEnquiry.Rows[i]["INSTRUMENT"]).Substring(9, 2) + "," + (Convert.ToDouble(dtEnquiry.Rows[i]["CATEGORY"]) == 0 ? "" : Convert.ToString(dtEnquiry.Rows[i]["CATEGORY"])) + "," + (Convert.ToString(dtEnquiry.Rows[i]["STATUS"]).Trim() == "ACTIVE" ? "" : Convert.ToString(dtEnquiry.Rows[i]["STATUS"])) + ",,");
                         WriteCount++;

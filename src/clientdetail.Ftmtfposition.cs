@@ -480,7 +480,7 @@ namespace Veldevio
                     lnDealerlen = 1;
                 }
 
-                string lcClients01 = string.Empty;
+                string lcSubhocode = string.Empty;
                 string lcSubbranch = string.Empty;
                 string lcCurrentsession = string.Empty;
 
@@ -528,7 +528,7 @@ namespace Veldevio
                         loDevdatatable.Rows.Add(loConrow);
                     }
 
-                    lcClients01 = loDatatable.Rows[lnI]["subhocode"].ToString();
+                    lcSubhocode = loDatatable.Rows[lnI]["subhocode"].ToString();
 
                     lcClients = System.Convert.ToString(loDatatable.Rows[lnI]["branchcode"]);
 
@@ -540,7 +540,7 @@ namespace Veldevio
                     }
                     else
                     {
-                        lcSubbranch = lcClients01;
+                        lcSubbranch = lcSubhocode;
                     }
 
                     double lnMargin = System.Convert.ToDouble(loDatatable.Rows[lnI]["bkbuy"]);

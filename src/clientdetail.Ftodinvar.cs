@@ -190,7 +190,7 @@ namespace Veldevio
 
                     // The first line is treated as a header. It is not validated, and it is copied
                     // unchanged as the first line of the output file.
-                    string lcDummy = loFiletoimport.ReadLine();
+                    string lcHeader = loFiletoimport.ReadLine();
                     double dblParsCheck = 0; // declared as defualt number to check is number parseres smooth
 
                     String[] lcDataarray;
@@ -360,7 +360,7 @@ namespace Veldevio
                     // extension is used in both modes.
                     lcOutputfile = lcFilePath + "\\" + Path.GetRandomFileName() + ".csv";
                     loFiletocreate = new StreamWriter(lcOutputfile);
-                    loFiletocreate.WriteLine(lcDummy);
+                    loFiletocreate.WriteLine(lcHeader);
 
                     int liCount = 0;
 

@@ -154,7 +154,7 @@ namespace Veldevio
                 }
                 lnrowcount = lodatatable.Rows.Count;
                 lnexportcount = 0;
-                var gcPrefix = Convert.ToString(lodatatable.Rows[0]["SOURCE_UNIQUEID"]);
+                var lcPrefix = Convert.ToString(lodatatable.Rows[0]["SOURCE_UNIQUEID"]);
                 lcfilename = lcfilepath + "\\" + Convert.ToString(lodatatable.Rows[0]["SOURCE_UNIQUEID"]).Trim() + "_" + tcFilename;
                 swfileopen = new StreamWriter(lcfilename);
                 ldRow = tblFilename.NewRow();
@@ -163,13 +163,13 @@ namespace Veldevio
                 tblFilename.Rows.Add(ldRow);
                 for (var lni = 0; lni <= (lodatatable.Rows.Count - 1); lni++)
                 {
-                    if (gcPrefix != Convert.ToString(lodatatable.Rows[lni]["SOURCE_UNIQUEID"]))
+                    if (lcPrefix != Convert.ToString(lodatatable.Rows[lni]["SOURCE_UNIQUEID"]))
                     {
                         if (swfileopen != null)
                             swfileopen.Close();
                         loLdcommon.setUserImportFilesstat(DateTime.Now, "Client", lcfilename, string.Empty, string.Empty, 0, lnrowcount, lnexportcount, new FileInfo(lcfilename).Length, File.GetLastWriteTime(lcfilename), 0, 0);
                         lnexportcount = 0;
-                        gcPrefix = Convert.ToString(lodatatable.Rows[lni]["SOURCE_UNIQUEID"]);
+                        lcPrefix = Convert.ToString(lodatatable.Rows[lni]["SOURCE_UNIQUEID"]);
                         lcfilename = lcfilepath + "\\" + Convert.ToString(lodatatable.Rows[lni]["SOURCE_UNIQUEID"]).Trim() + "_" + tcFilename;
                         swfileopen = new StreamWriter(lcfilename);
                         ldRow = tblFilename.NewRow();

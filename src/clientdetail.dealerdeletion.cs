@@ -92,15 +92,15 @@ namespace Veldevio
                     }
                     catch (Exception eErr)
                     {
-                        string remoteHost = "";
+                        string lcLinetext = "";
 
-                        // Reads the text after a marker in the stack trace. remoteHost stays empty
+                        // Reads the text after a marker in the stack trace. lcLinetext stays empty
                         // when the marker is absent or found at index 0.
                         if (System.Text.RegularExpressions.Regex.IsMatch(eErr.StackTrace, NullToConstant(27337)))
                         {
                             if (System.Text.RegularExpressions.Regex.Match(eErr.StackTrace, NullToConstant(27337)).Index > 0)
                             {
-                                remoteHost = System.Convert.ToString(eErr.StackTrace.Substring(eErr.StackTrace.IndexOf(NullToConstant(27348), 0) + 6));
+                                lcLinetext = System.Convert.ToString(eErr.StackTrace.Substring(eErr.StackTrace.IndexOf(NullToConstant(27348), 0) + 6));
                             }
                         }
                         // The message includes the folder path so the user can see which location

@@ -64,9 +64,9 @@ namespace Veldevio
                     }
                     catch (Exception ex1)
                     {
-                        string lcRrgex = @"\d+(?!\d)";
+                        string lcRegex = @"\d+(?!\d)";
                         string lnLineNumber = string.Empty;
-                        if (System.Text.RegularExpressions.Regex.IsMatch(ex1.StackTrace, lcRrgex))
+                        if (System.Text.RegularExpressions.Regex.IsMatch(ex1.StackTrace, lcRegex))
                         {
                             if (System.Text.RegularExpressions.Regex.Match(ex1.StackTrace, @"\d+(?!\d)").Index > 0)                // RegEx to find only numbers
                             {
@@ -753,9 +753,9 @@ namespace Veldevio
             catch (Exception ex2)
             {
                 int lnLineNo = 0;
-                string lcRrgex = @"\d+(?!\d)";
+                string lcRegex = @"\d+(?!\d)";
 
-                if (System.Text.RegularExpressions.Regex.IsMatch(ex2.StackTrace, lcRrgex))
+                if (System.Text.RegularExpressions.Regex.IsMatch(ex2.StackTrace, lcRegex))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex2.StackTrace, @"\d+(?!\d)").Index > 0)                // RegEx to find only numbers
                     {

@@ -250,15 +250,15 @@ namespace Veldevio
                 // The adapter is stored on loLdcommon so the finally block can dispose it on every
                 // path.
                 loLdcommon.moDataadapter = loDataadapter;
-                DataTable ert = new DataTable();
-                loLdcommon.moDataadapter.Fill(ert);
+                DataTable loDatatable = new DataTable();
+                loLdcommon.moDataadapter.Fill(loDatatable);
                
                 // Cleared once the fill succeeds, so the error log below receives the query text
                 // only when the failure happened before this point.
                 lcSqlcommand = null;
                 // gcErrormessage also carries the non-error status, here the row count, so callers
                 // read it after a successful call too.
-                loLdcommon.gcErrormessage = "Importing tax Details=" + ert.Rows.Count.ToString();
+                loLdcommon.gcErrormessage = "Importing tax Details=" + loDatatable.Rows.Count.ToString();
               
                 // Closed as soon as the data is in memory. The DataTable stays usable after the
                 // connection is gone.
@@ -266,25 +266,25 @@ namespace Veldevio
                 {
                     loLdcommon.gcConn.Close();
                 }
-                return ert;
+                return loDatatable;
             }
-            catch (Exception x)
+            catch (Exception loEx)
             {
                 // Stays 0 when the stack trace has no "line N" text, as happens without debug
                 // symbols. Otherwise it takes the first line number found, for example 213 from
                 // "...:line 213".
                 int lnErrors = 0;
-                if (Regex.IsMatch(x.StackTrace, @"(?<=line )(\d)+"))
+                if (Regex.IsMatch(loEx.StackTrace, @"(?<=line )(\d)+"))
                 {
                     // A match at index 0 is treated as no line number.
-                    if (Regex.Match(x.StackTrace, @"(?<=line )(\d)+").Index > 0)
-                        lnErrors = Convert.ToInt32(Regex.Match(x.StackTrace, @"(?<=line )(\d)+").Value);
+                    if (Regex.Match(loEx.StackTrace, @"(?<=line )(\d)+").Index > 0)
+                        lnErrors = Convert.ToInt32(Regex.Match(loEx.StackTrace, @"(?<=line )(\d)+").Value);
                 }
 
 
                 // Replaces any earlier status text, so after a failure the caller sees only this
                 // message.
-                loLdcommon.gcErrormessage = "Error - could not  get data .Please try again or contact support(support@helpdesk.example) and give the following:" + x.Message + Environment.NewLine + " Name=" + MethodBase.GetCurrentMethod().Name + ",Line No=" + lnErrors.ToString();
+                loLdcommon.gcErrormessage = "Error - could not  get data .Please try again or contact support(support@helpdesk.example) and give the following:" + loEx.Message + Environment.NewLine + " Name=" + MethodBase.GetCurrentMethod().Name + ",Line No=" + lnErrors.ToString();
 
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                 {
@@ -292,7 +292,7 @@ namespace Veldevio
                 }
 
                 // The user field is the user id and login IP address joined with no separator.
-                loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, x.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, (loLdcommon.gcUserid +  loLdcommon.gcLoginipaddress), lcSqlcommand);
+                loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, loEx.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, (loLdcommon.gcUserid +  loLdcommon.gcLoginipaddress), lcSqlcommand);
 
                 return null;
             }

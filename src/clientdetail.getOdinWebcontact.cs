@@ -13,10 +13,10 @@ namespace Veldevio
         //To Import client detail on Webcontacts datafile provided by SiebelDataManagement
         public DataSet getOdinWebcontact(ldclasslibrary loLdcommon, string tcFirmnumber, string tcContactfile, string tcfilepath, string tcBlankemailaddress, string tcBlankmobilenumber, DateTime tdDateofbirth, int tnEntiredate, DateTime tdStartdate, DateTime tdEnddate)
         {
-            DataSet dsWebconatct = new DataSet();
+            DataSet dsWebcontact = new DataSet();
             string sqlString = string.Empty;
             string sqlstringWhere = string.Empty;
-            StreamReader tsw = null;
+            StreamReader srContactfile = null;
             DataTable dtPartytype = null;
             DataTable dtWCCons = null;
             string lccontactfileaccountnumber = string.Empty;
@@ -48,8 +48,8 @@ namespace Veldevio
                     loLdcommon.gcErrormessage = "Please select Comma delimited file to be Imported ";
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                         loLdcommon.gcConn.Close();
-                    dsWebconatct = null;
-                    tsw = null;
+                    dsWebcontact = null;
+                    srContactfile = null;
                     return null;
                 }
                 if (!File.Exists(tcContactfile))
@@ -57,8 +57,8 @@ namespace Veldevio
                     loLdcommon.gcErrormessage = "Given File path '" + tcContactfile + "' doesn't exist";
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                         loLdcommon.gcConn.Close();
-                    dsWebconatct = null;
-                    tsw = null;
+                    dsWebcontact = null;
+                    srContactfile = null;
                     return null;
                 }
 
@@ -116,8 +116,8 @@ namespace Veldevio
                         loLdcommon.gcConn.Close();
                     dtPartytype.Dispose();
                     dtPartytype = null;
-                    dsWebconatct = null;
-                    tsw = null;
+                    dsWebcontact = null;
+                    srContactfile = null;
                     return null;
                 }
 
@@ -137,17 +137,17 @@ namespace Veldevio
                 loLdcommon.moDataadapter = new OracleDataAdapter(sqlString, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(dtWCCons); //To Fill the Table
 
-                tsw = File.OpenText(tcContactfile);
-                string line = tsw.ReadLine();
+                srContactfile = File.OpenText(tcContactfile);
+                string line = srContactfile.ReadLine();
                 string[] values;
                 // The first line was read before this loop and is never stored, so it is treated
                 // as a header row; an empty file leaves the table with no rows.
-                while (tsw.Peek() != -1) //Load datafile to datatable
+                while (srContactfile.Peek() != -1) //Load datafile to datatable
                 {
                     // The split has no quote handling, so a comma inside a field shifts every
                     // later column; a line with fewer than 19 fields throws on values[16] or
                     // values[18].
-                    values = tsw.ReadLine().Split(',');
+                    values = srContactfile.ReadLine().Split(',');
                     DataRow dr = dtWCCons.NewRow();
                     //CPID
                     dr["CPID"] = values[0];
@@ -182,25 +182,25 @@ namespace Veldevio
                     dtWCCons.Rows.Add(dr);
                 }
 
-                if (tsw != null)
-                    tsw.Close();
+                if (srContactfile != null)
+                    srContactfile.Close();
 
                 // These table names are how callers find the database rows and the file rows in
                 // the returned set.
                 dtPartytype.TableName = "Odindatatable";
-                dsWebconatct.Tables.Add(dtPartytype);
+                dsWebcontact.Tables.Add(dtPartytype);
 
                 dtWCCons.TableName = "BlankColumns";
-                dsWebconatct.Tables.Add(dtWCCons);
+                dsWebcontact.Tables.Add(dtWCCons);
 
-                tsw.Dispose();
-                tsw = null;
+                srContactfile.Dispose();
+                srContactfile = null;
                 sqlString = null;
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
 
-                return dsWebconatct;
+                return dsWebcontact;
 
             }
             catch (Exception e)
@@ -218,8 +218,8 @@ namespace Veldevio
                 }
                 loLdcommon.gcErrormessage = "The error message reported back from the database was : " + e.Message + System.Environment.NewLine + "It is in Function Name: " +System.Reflection.MethodBase.GetCurrentMethod().Name+ " Linenumber :" +linenumber.ToString()+ " with Account Number" +lccontactfileaccountnumber;
                 loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, e.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, "The Account Number:"+lccontactfileaccountnumber+ " SQL Query "+ sqlString);
-                if (tsw != null)
-                    tsw.Close();
+                if (srContactfile != null)
+                    srContactfile.Close();
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
                 return null;
