@@ -164,7 +164,7 @@ namespace Veldevio
                             cLwhere = " AND (''";
                             for (int loidx = 0; loidx <= loLdcommon.gaSubbranchho.Length - 1; loidx++)
                             {
-                                cLwhere += ",'" + Sqlquote(loLdcommon.gaSubbranchho[loidx]) + "'";
+                                cLwhere += ",'" + SqlLiteral(loLdcommon.gaSubbranchho[loidx]) + "'";
                                 if (loidx + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                 {
                                     if (loLdcommon.gaSubbranchho[loidx + 1].Trim() != string.Empty)
@@ -188,31 +188,31 @@ namespace Veldevio
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        cLwhere += ",'$BROJCOL" + Sqlquote(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
+                                        cLwhere += ",'$BROJCOL" + SqlLiteral(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        cLwhere += ",'$BRGFAMILY" + Sqlquote(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
+                                        cLwhere += ",'$BRGFAMILY" + SqlLiteral(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        cLwhere += ",'$BRDEFFAMILY" + Sqlquote(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
+                                        cLwhere += ",'$BRDEFFAMILY" + SqlLiteral(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        cLwhere += ",'$BRCOMFAMILY" + Sqlquote(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
+                                        cLwhere += ",'$BRCOMFAMILY" + SqlLiteral(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        cLwhere += ",'$BRZOCFAMILY" + Sqlquote(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
+                                        cLwhere += ",'$BRZOCFAMILY" + SqlLiteral(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        cLwhere += ",'$TOWNCODE" + Sqlquote(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
+                                        cLwhere += ",'$TOWNCODE" + SqlLiteral(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
                                     }
                                     else
                                     {
-                                        cLwhere = cLwhere + ",'" + Sqlquote(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
+                                        cLwhere = cLwhere + ",'" + SqlLiteral(loLdcommon.gaSubbranchcode[lnIndex]) + "'";
                                     }
 
                                     if (lnIndex + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
@@ -232,7 +232,7 @@ namespace Veldevio
                         }
                         else
                         {
-                            cLwhere = " AND branchcode IN( '" + Sqlquote(loLdcommon.gcBranchcode) + "')";
+                            cLwhere = " AND branchcode IN( '" + SqlLiteral(loLdcommon.gcBranchcode) + "')";
                         }
                     }
                 }
@@ -250,7 +250,7 @@ namespace Veldevio
                 cSQL += "ZMonthlyCreditDays,BusinessPartnerid,C101PartnerStatus,COMPLIANCESERVICECODE,NOMINEECOMPLIANCESERVICECODE,";
                 cSQL += "siorqs(JOINCOLL) Companyname,FIRMNUMBER,TELEPH1,TELEPH2,TELEPH3,TELEPH4,TELEFAX,CREATEPROJECTCODE,CSUBFAMILYCODE,CSUBFAMILYNAME,ACTIVITYCODE        ";
                 cSQL += "FROM VIEW_CLIENTDETAIL WHERE ";
-                cSQL = cSQL + " firmnumber =('" + Sqlquote(tcComFirmnumber) + "') " + cLwhere;
+                cSQL = cSQL + " firmnumber =('" + SqlLiteral(tcComFirmnumber) + "') " + cLwhere;
                 cSQL = cSQL + cWherehierarchy + cWHEREZONE + cWHEREREGION + cWHEREBRANCH;
                 cSQL = cSQL + cWHEREFAMILY + cWHEREDEALER + cWHERETEAM + cWHEREINTRODUCER + cWHERERELATIONSHIP + cWHERESUBFAMILY;
                 //24-AUG-2022 PeriodicityCode added for similar like function
@@ -381,16 +381,6 @@ namespace Veldevio
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
             }
-        }
-
-        /// <summary>
-        /// Doubles each single quote so a value can sit inside a '...' SQL literal; null stays
-        /// null. Callers then turn ";" into "','", so "A;B" becomes A','B and, wrapped in the outer
-        /// quotes, reads 'A','B'.
-        /// </summary>
-        private static string Sqlquote(string tcValue)
-        {
-            return tcValue == null ? null : tcValue.Replace("'", "''");
         }
         #endregion
     }

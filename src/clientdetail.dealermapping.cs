@@ -95,7 +95,7 @@ namespace Veldevio
 
                 if (tnCntDealermapping == 0)
                 {
-                    lcFirmcondition = string.IsNullOrEmpty(tcFirmfilter) ? "from syspro_local_setup where firmnumber = '" + SqlText(loLdcommon.gcFirmnumber) + "' " : "" + SqlText(tcFirmfilter).Replace("|", "") + "";
+                    lcFirmcondition = string.IsNullOrEmpty(tcFirmfilter) ? "from syspro_local_setup where firmnumber = '" + SqlLiteral(loLdcommon.gcFirmnumber) + "' " : "" + SqlLiteral(tcFirmfilter).Replace("|", "") + "";
 
                     Sqlquery = "select distinct 'T' as export_id,b.dealer,b.pos,";
                     Sqlquery += "( trim(Account_Number) || trim(account_suffix) ) AS clientcode,";
@@ -202,7 +202,7 @@ namespace Veldevio
 
                     if (tnEntireclients == 0)
                     {
-                        Sqlquery += "" + SqlText(tcClientcode.Trim()) + "";
+                        Sqlquery += "" + SqlLiteral(tcClientcode.Trim()) + "";
                     }
 
                     Sqlquery += "";
@@ -216,7 +216,7 @@ namespace Veldevio
                 }
                 else
                 {
-                    lcMappedfirmcondition = string.IsNullOrEmpty(tcFirmfilter) ? "" + SqlText(loLdcommon.gcFirmnumber) + "' " : "" + SqlText(tcFirmfilter).Replace("|", "") + "";
+                    lcMappedfirmcondition = string.IsNullOrEmpty(tcFirmfilter) ? "" + SqlLiteral(loLdcommon.gcFirmnumber) + "' " : "" + SqlLiteral(tcFirmfilter).Replace("|", "") + "";
 
                     // Clients mapped directly to the dealer
                     Sqlquery = "";
@@ -545,7 +545,7 @@ namespace Veldevio
 
                     if (tnEntireclients == 0)
                     {
-                        Sqlquery += "" + SqlText(tcClientcode.Trim()) + "";
+                        Sqlquery += "" + SqlLiteral(tcClientcode.Trim()) + "";
                     }
 
                     Sqlquery += "";
@@ -649,7 +649,7 @@ namespace Veldevio
 
                     if (tnEntireclients == 0)
                     {
-                        Sqlquery += "" + SqlText(tcClientcode.Trim()) + "";
+                        Sqlquery += "" + SqlLiteral(tcClientcode.Trim()) + "";
                     }
 
                     Sqlquery += "";
@@ -786,11 +786,6 @@ namespace Veldevio
             }
 
             return outTable;
-        }
-
-        private static string SqlText(string tcValue)
-        {
-            return tcValue == null ? null : tcValue.Replace("'", "''");
         }
     }
     #endregion
