@@ -115,8 +115,8 @@ namespace Veldevio
                         return null;
                     }
                 }
-                // This first query is used to give tblFilename its columns. The rows added later
-                // rely on the column names used at lines 709 and 725 being present in its result.
+                // This first query is used to give tblFilename its columns. The rows added for
+                // each file below rely on the column names they use being present in its result.
                 copyTofilepath = NullToConstant(29460);
                 copyTofilepath += NullToConstant(29531);
                 copyTofilepath += NullToConstant(29574);
@@ -128,12 +128,11 @@ namespace Veldevio
                 // caller's filter text is embedded with each single quote doubled, so O'Neil
                 // becomes O''Neil and cannot end the SQL literal early. The filter also has one
                 // constant replaced by another, and that first constant is the same one used as
-                // the field separator at line 729.
+                // the field separator of the written lines.
                 lcWhere = (string.IsNullOrEmpty(tcFirmfilter)) ? NullToConstant(171075) + loLdcommon.gcFirmnumber + NullToConstant(4315) : NullToConstant(170983) + tcFirmfilter.Replace("'", "''").Replace(NullToConstant(29709), NullToConstant(171026)) + NullToConstant(29785);
                 
-                // The main export query is built piece by piece. The firm number is inserted at
-                // lines 323 and 655, the firm filter at line 550, and the transaction date at line
-                // 645.
+                // The main export query is built piece by piece. The firm number, the firm filter
+                // and the transaction date are inserted further down.
                 copyTofilepath = string.Empty;
                 copyTofilepath+=NullToConstant(171116);
                 copyTofilepath +=NullToConstant(208684);
@@ -579,8 +578,8 @@ namespace Veldevio
                 copyTofilepath +=NullToConstant(183773);
                 copyTofilepath +=NullToConstant(196731);
                 copyTofilepath +=NullToConstant(196863);
-                // lcWhere is inserted into the SQL text as it stands. The quote doubling done at
-                // line 103 is the only escaping it gets.
+                // lcWhere is inserted into the SQL text as it stands. The quote doubling done where
+                // it is built is the only escaping it gets.
                 copyTofilepath += NullToConstant(197013) + lcWhere + NullToConstant(27454);
                 copyTofilepath += NullToConstant(184235);
                 copyTofilepath += NullToConstant(184302);
@@ -790,7 +789,7 @@ namespace Veldevio
                         tblFilename.Rows.Add(dr);
                     }
                     // Each line is two trimmed columns joined by the same separator constant that
-                    // the firm filter rewrites at line 103. DBNull becomes an empty field through
+                    // the firm filter rewrites. DBNull becomes an empty field through
                     // Convert.ToString.
                     sw.WriteLine(System.Convert.ToString(dt.Rows[iLoop][NullToConstant(143326)]).Trim() + NullToConstant(29709) + System.Convert.ToString(dt.Rows[iLoop][NullToConstant(27690)]).Trim());
 

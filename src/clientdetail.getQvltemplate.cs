@@ -493,8 +493,8 @@ namespace Veldevio
                     {
                         loCommand.Parameters.Add("pFirmfilter", OracleDbType.Varchar2).Value = tcFirmfilter;
                     }
-                    // This must use the same test as line 90, so the parameter exists exactly when
-                    // :pBranchcode is in the text.
+                    // This must use the same test as the office filter, so the parameter exists
+                    // exactly when :pBranchcode is in the text.
                     if (tcCtclBranchcode != string.Empty)
                     {
                         loCommand.Parameters.Add("pBranchcode", OracleDbType.Varchar2).Value = tcCtclBranchcode;

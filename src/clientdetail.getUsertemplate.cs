@@ -25,7 +25,7 @@ namespace Veldevio
                     return null;
                 }
 
-                // 여기서 64비트 OS이면 프로세스도 64비트일때만 실행되도록 
+                // On a 64-bit OS, run only when the process is 64-bit too.
                 if (System.Environment.Is64BitOperatingSystem)
                 {
                     if (!System.Environment.Is64BitProcess)
