@@ -249,8 +249,7 @@ namespace Veldevio
                 // panno, mod_date, acflag.
                 odtodinresponse.PrimaryKey = new DataColumn[] { odtodinresponse.Columns["firmcode"],odtodinresponse.Columns["clientcode"],odtodinresponse.Columns["name2"], odtodinresponse.Columns["panno"], odtodinresponse.Columns["mod_date"],odtodinresponse.Columns["acflag"] };
 
-                StreamReader ododinresponsefile = null;
-                ododinresponsefile = File.OpenText(tcOdinResponsefile);
+                StreamReader ododinresponsefile = File.OpenText(tcOdinResponsefile);
 
                 int lncheckint;
                 while (ododinresponsefile.Peek() != -1)

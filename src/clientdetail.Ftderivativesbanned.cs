@@ -146,7 +146,6 @@ namespace Veldevio
                 // returned table holds only the rows from the market file.
                 loLdcommon.moDataadapter.Fill(dtEnquiry);
 
-                sr = null;
                 sr = File.OpenText(lcMarketpathfile);
                 // The first line of each input file is read and discarded as a header.
                 String srtitle = sr.ReadLine();

@@ -107,7 +107,6 @@ namespace Veldevio
                     }
                 }
 
-                lcCommand = string.Empty;
                 // Developer rows with DEVCODE 'FT' start the table that then collects the output
                 // paths.
                 lcCommand = "SELECT NVL(DEVCODE, ' ') AS DEVCODE,NVL(ASSIGNDEV,' ') AS ASSIGNDEV," +

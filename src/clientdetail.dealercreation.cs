@@ -67,7 +67,6 @@ namespace Veldevio
                         return null;
                     }
                 }
-                lcsqlcmd = string.Empty;
 
                 tblFilename.Columns.Add("FileName", typeof(string));
                 tblFilename.Columns.Add("ExportFlag", typeof(int));

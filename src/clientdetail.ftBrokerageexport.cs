@@ -11,8 +11,6 @@ namespace Veldevio
 {
     public partial class clientdetail : BllDisposable
     {
-        #region variables
-        #endregion
         /// <summary>
         /// Runs the cost-basis query for the firm in loLdcommon.gcFirmnumber, writes the position
         /// file and the master account file into one folder, and returns the fetched rows. Every
@@ -77,7 +75,6 @@ namespace Veldevio
 
                 #region get setup parameters
                 DataTable loSetupparameter;
-                loSetupparameter = new DataTable();
                 loSetupparameter = loLdcommon.getsetupparameters(1, 1);
                 // Success codes from ldclasslibrary start with "OK". A message shorter than two
                 // characters makes Substring throw, and the catch block below then reports

@@ -122,7 +122,6 @@ namespace Veldevio
                 }
 
                 dtWCCons = new DataTable();
-                sqlString = string.Empty;
                 // Every column is cast from an empty string with WHERE 1 = 0, so this fill returns
                 // no rows and only builds the schema: four VARCHAR2(50) columns and a date column
                 // that the file rows fill below.
