@@ -22,7 +22,7 @@ namespace Veldevio
             string lcMarketpathfile, lcBannedpathfile, lcRequiredPath;
             DataTable dtEnquiry;
             StreamReader sr;
-            double dYesNo;
+            double dParsed;
             var WriteCount = 0;
             string lcBannedscrips;
             DateTime dBannedPositionDate;
@@ -106,7 +106,7 @@ namespace Veldevio
                             Match match = Regex.Match(loException.StackTrace, @"\d+$");
                             if (match.Index > 0)
                             {
-                                var liSecondpart = Convert.ToString(loException.StackTrace.Substring(loException.StackTrace.IndexOf("line", 0) + 6));
+                                var lcLinetext = Convert.ToString(loException.StackTrace.Substring(loException.StackTrace.IndexOf("line", 0) + 6));
                             }
                         }
 
@@ -148,8 +148,7 @@ namespace Veldevio
 
                 sr = File.OpenText(lcMarketpathfile);
                 // The first line of each input file is read and discarded as a header.
-                String srtitle = sr.ReadLine();
-                dYesNo = 0;
+                sr.ReadLine();
                 while (sr.Peek() != -1)
                 {
                     string[] parts = sr.ReadLine().Split(',');
@@ -157,7 +156,7 @@ namespace Veldevio
                     // stops. A quoted comma inside a field also changes the count.
                     if (parts.Length != 16)
                     {
-                        sr.Close(); ; 
+                        sr.Close();
                         loLdcommon.gcErrormessage = Lorrivik.MessageManager.GetSysMessage(450119);
                         if (loLdcommon.gcConn.State == ConnectionState.Open)
                             loLdcommon.gcConn.Close();
@@ -176,7 +175,7 @@ namespace Veldevio
                     // Fields 5 to 13 must each parse as a double, or the run stops and names the
                     // symbol. The original string is stored in the row, not the parsed number.
                     // Field 15 is never read.
-                    if (double.TryParse(Convert.ToString(parts[5]), out dYesNo) == true)
+                    if (double.TryParse(Convert.ToString(parts[5]), out dParsed) == true)
                     {
                         drToInsert["UPPER_PRICE_BAND"] = parts[5];
                     }   
@@ -190,7 +189,7 @@ namespace Veldevio
                         dtEnquiry?.Dispose(); dtEnquiry = null; sr?.Dispose(); sr = null; loFilewrite?.Dispose(); loFilewrite = null;
                         return null;
                     }
-                    if (double.TryParse(Convert.ToString(parts[6]), out dYesNo) == true)
+                    if (double.TryParse(Convert.ToString(parts[6]), out dParsed) == true)
                     {
                          drToInsert["LOWER_PRICE_BAND"] = parts[6];
                     }                 
@@ -204,7 +203,7 @@ namespace Veldevio
                         dtEnquiry?.Dispose(); dtEnquiry = null; sr?.Dispose(); sr = null; loFilewrite?.Dispose(); loFilewrite = null;
                         return null;
                     }
-                    if (double.TryParse(Convert.ToString(parts[7]), out dYesNo) == true)
+                    if (double.TryParse(Convert.ToString(parts[7]), out dParsed) == true)
                     {
                         drToInsert["VOLUME_FREEZE_QUANTITY"] = parts[7];
                     }
@@ -218,7 +217,7 @@ namespace Veldevio
                         dtEnquiry?.Dispose(); dtEnquiry = null; sr?.Dispose(); sr = null; loFilewrite?.Dispose(); loFilewrite = null;
                         return null;
                     }
-                    if (double.TryParse(Convert.ToString(parts[8]), out dYesNo) == true)
+                    if (double.TryParse(Convert.ToString(parts[8]), out dParsed) == true)
                     {
                         drToInsert["BASE_PRICE"] = parts[8];
                     }
@@ -232,7 +231,7 @@ namespace Veldevio
                         dtEnquiry?.Dispose(); dtEnquiry = null; sr?.Dispose(); sr = null; loFilewrite?.Dispose(); loFilewrite = null;
                         return null;
                     }
-                    if (double.TryParse(Convert.ToString(parts[9]), out dYesNo) == true)
+                    if (double.TryParse(Convert.ToString(parts[9]), out dParsed) == true)
                     {
                         drToInsert["INDEX_NAME"] = parts[9];
                     }
@@ -246,7 +245,7 @@ namespace Veldevio
                         dtEnquiry?.Dispose(); dtEnquiry = null; sr?.Dispose(); sr = null; loFilewrite?.Dispose(); loFilewrite = null;
                         return null;
                     }
-                    if (double.TryParse(Convert.ToString(parts[10]), out dYesNo) == true)
+                    if (double.TryParse(Convert.ToString(parts[10]), out dParsed) == true)
                     {
                         drToInsert["INST_DATE1"] = parts[10];
                     }
@@ -260,7 +259,7 @@ namespace Veldevio
                         dtEnquiry?.Dispose(); dtEnquiry = null; sr?.Dispose(); sr = null; loFilewrite?.Dispose(); loFilewrite = null;
                         return null;
                     }
-                    if (double.TryParse(Convert.ToString(parts[11]), out dYesNo) == true)
+                    if (double.TryParse(Convert.ToString(parts[11]), out dParsed) == true)
                     {
                         drToInsert["INST_DATE2"] = parts[11];
                     }
@@ -274,7 +273,7 @@ namespace Veldevio
                         dtEnquiry?.Dispose(); dtEnquiry = null; sr?.Dispose(); sr = null; loFilewrite?.Dispose(); loFilewrite = null;
                         return null;
                     }
-                    if (double.TryParse(Convert.ToString(parts[12]), out dYesNo) == true)
+                    if (double.TryParse(Convert.ToString(parts[12]), out dParsed) == true)
                     {
                         drToInsert["POSITION_DATE"] = parts[12];
                     }
@@ -288,7 +287,7 @@ namespace Veldevio
                         dtEnquiry?.Dispose(); dtEnquiry = null; sr?.Dispose(); sr = null; loFilewrite?.Dispose(); loFilewrite = null;
                         return null;
                     }
-                    if (double.TryParse(Convert.ToString(parts[13]), out dYesNo) == true)
+                    if (double.TryParse(Convert.ToString(parts[13]), out dParsed) == true)
                     {
                         drToInsert["PROSPECTURS_IND"] = parts[13];
                     }
@@ -318,8 +317,7 @@ namespace Veldevio
                 loLdcommon.moDataadapter.Fill(dtbanseries);
 
                 sr = File.OpenText(lcBannedpathfile);
-                String strtitle = sr.ReadLine();
-                dYesNo = 0;
+                sr.ReadLine();
                 while (sr.Peek() != -1)
                 {
                     DataRow drToInsert = dtbanseries.NewRow();
@@ -345,7 +343,7 @@ namespace Veldevio
                 // usable below.
                 dtbanseries.PrimaryKey = new DataColumn[] { dtbanseries.Columns["SYMBOL"] };
 
-                var dtent = dtEnquiry.Rows.Count;
+                var liMarketrows = dtEnquiry.Rows.Count;
                 WriteCount = 0;
                 // A random name keeps each run from overwriting an earlier output file in the same
                 // folder.
@@ -383,7 +381,7 @@ namespace Veldevio
                 // the number of lines written as the output count.
                 // It is recorded only after the writer is closed, so the file length and write
                 // time are final.
-                loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Banned Securities", lcBannedscrips, "", "", 0, dtent, WriteCount, new FileInfo(lcBannedscrips).Length, File.GetLastWriteTime(lcBannedscrips), 0, 0);
+                loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Banned Securities", lcBannedscrips, "", "", 0, liMarketrows, WriteCount, new FileInfo(lcBannedscrips).Length, File.GetLastWriteTime(lcBannedscrips), 0, 0);
                 tcBannedscrips = lcBannedscrips;
 
                 lcUnbannedscrips = lcRequiredPath + @"\FOUNBANNEDSEC_" + Path.GetRandomFileName() + ".txt";
@@ -410,7 +408,7 @@ namespace Veldevio
 
                 if (loFilewrite != null)
                     loFilewrite.Close();
-                loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Unbanned Securities", lcUnbannedscrips, "", "", 0, dtent, WriteCount, new FileInfo(lcUnbannedscrips).Length, File.GetLastWriteTime(lcUnbannedscrips), 0, 0);
+                loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Unbanned Securities", lcUnbannedscrips, "", "", 0, liMarketrows, WriteCount, new FileInfo(lcUnbannedscrips).Length, File.GetLastWriteTime(lcUnbannedscrips), 0, 0);
                 tcBannedscrips = lcBannedscrips;
                 tcUnbannedscrips= lcUnbannedscrips;
                 loLdcommon.gcErrormessage = Lorrivik.MessageManager.GetSysMessage(27773);
@@ -422,7 +420,7 @@ namespace Veldevio
             }
             catch (Exception loException)
             {
-                var liSecondpart = 0;
+                var liLinenumber = 0;
                 // This takes the number that ends the stack trace, after "line" in the last stack
                 // frame, as the line number for the message.
                 if (Regex.IsMatch(loException.StackTrace, @"\d+$"))
@@ -430,10 +428,10 @@ namespace Veldevio
                     Match match = Regex.Match(loException.StackTrace, @"\d+$");
                     if (match.Index > 0)
                     {
-                        liSecondpart = Convert.ToInt32(match.Value);
+                        liLinenumber = Convert.ToInt32(match.Value);
                     }
                 }
-                loLdcommon.gcErrormessage = Lorrivik.MessageManager.GetSysMessage(27780) + loException.Message + Environment.NewLine + Lorrivik.MessageManager.GetSysMessage(27827) + System.Reflection.MethodBase.GetCurrentMethod().Name + Lorrivik.MessageManager.GetSysMessage(27846) + "" + liSecondpart.ToString();
+                loLdcommon.gcErrormessage = Lorrivik.MessageManager.GetSysMessage(27780) + loException.Message + Environment.NewLine + Lorrivik.MessageManager.GetSysMessage(27827) + System.Reflection.MethodBase.GetCurrentMethod().Name + Lorrivik.MessageManager.GetSysMessage(27846) + "" + liLinenumber.ToString();
                 loLdcommon.WriteToErrorLog(Lorrivik.MessageManager.GetSysMessage(147038), loException.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSql);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();

@@ -137,7 +137,7 @@ namespace Veldevio
                 loLdcommon.moDataadapter.Fill(dtWCCons); //To Fill the Table
 
                 srContactfile = File.OpenText(tcContactfile);
-                string line = srContactfile.ReadLine();
+                srContactfile.ReadLine();
                 string[] values;
                 // The first line was read before this loop and is never stored, so it is treated
                 // as a header row; an empty file leaves the table with no rows.
